@@ -1,0 +1,9 @@
+using Steamworks;
+using UnityEngine;
+
+public class BullshitPuzzleRotator : MonoBehaviour
+{
+		public void DoTheFuckingRotation()
+		{
+		}
+}

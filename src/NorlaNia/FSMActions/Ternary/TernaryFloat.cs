@@ -1,0 +1,16 @@
+using HutongGames.PlayMaker;
+
+namespace NorlaNia.FSMActions.Ternary
+{
+    [ActionCategory(ActionCategory.Logic)]
+    [Tooltip("A ternary operation for floats!")]
+    public class TernaryFloat : TernaryOperation<FsmFloat>
+    {
+        protected override void DoAssignment()
+        {
+            // Both branch values are read each call, so an everyFrame run follows changes to any
+            // of the three inputs.
+            store.Value = booleanVar.Value ? trueValue.Value : falseValue.Value;
+        }
+    }
+}

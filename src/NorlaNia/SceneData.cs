@@ -1,0 +1,36 @@
+using UnityEngine;
+
+namespace NorlaNia
+{
+    [CreateAssetMenu(menuName="Scene Data", order=1+400)]
+    public class SceneData : ScriptableObject
+    {
+        public string zoneName;
+        public CollectibleCharacter[] associatedCharacters;
+        public SceneType sceneType;
+
+        /// <summary>
+        /// A user-readable name for this scene.
+        /// </summary>
+        public string humanName;
+        public Sprite familyMedal;
+        public Sprite postcardSpriteFront;
+        public Sprite[] postcardSpriteTutorial;
+	    public bool maskSfxInitially;
+		public bool trollyDestination;
+		public bool hasTrollyApproach;
+
+
+
+        /// <summary>
+        /// The scene name is the asset name, so renaming the asset breaks lookups.
+        /// </summary>
+        public string sceneName => name;
+
+        /// <summary>
+        /// Unity serializes an empty string rather than null, so an unset human name usually comes
+        /// back empty instead of falling back.
+        /// </summary>
+        public string HumanName => humanName ?? sceneName;
+    }
+}

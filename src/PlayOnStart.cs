@@ -1,0 +1,12 @@
+using UnityEngine;
+
+public class PlayOnStart : MonoBehaviour
+{
+	void Start()
+	{
+	}
+
+	void Update()
+	{
+	}
+}

@@ -1,0 +1,74 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace ZalnoFen
+{
+    /// <summary>
+    /// Cameras register in Awake. A default camera goes to the front of the list and starts
+    /// enabled; the others start disabled.
+    /// </summary>
+    [DisallowMultipleComponent]
+    [RequireComponent(typeof(Camera))]
+    public class ABCameraBehaviour : MonoBehaviour
+    {
+        private static List<ABCameraBehaviour> availableCameras = new List<ABCameraBehaviour>();
+        private static int currentIdx;
+
+        [SerializeField]
+        private bool defaultCamera;
+
+        private Camera myCamera;
+        public static ABCameraBehaviour LiveCamera { get; private set; }
+        /// <summary>
+        /// With no registered cameras, the modulo throws DivideByZeroException.
+        /// </summary>
+        public static ABCameraBehaviour NextCamera { get { return availableCameras[(currentIdx + 1) % availableCameras.Count]; } }
+
+        public static void ActivateNextCamera()
+        {
+            NextCamera.Activate();
+        }
+
+        /// <summary>
+        /// Disables every listed camera except the one at currentIdx, then enables this one.
+        /// </summary>
+        protected virtual void Activate()
+        {
+            int prev = (currentIdx + 1) % availableCameras.Count;
+            while (prev != currentIdx)
+            {
+                availableCameras[prev].Deactivate();
+                prev = (prev + 1) % availableCameras.Count;
+            }
+
+            myCamera.enabled = true;
+        }
+
+        protected virtual void Deactivate()
+        {
+            myCamera.enabled = false;
+        }
+
+        protected virtual void Awake()
+        {
+            myCamera = GetComponent<Camera>();
+            if (defaultCamera)
+            {
+                availableCameras.Insert(0, this);
+                currentIdx = 0;
+                myCamera.enabled = true;
+            }
+            else
+            {
+                availableCameras.Add(this);
+                myCamera.enabled = false;
+            }
+        }
+
+        protected virtual void OnDestroy()
+        {
+            // Keeps the static list free of destroyed cameras across scene changes.
+            availableCameras.Remove(this);
+        }
+    }
+}

@@ -1,0 +1,41 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace ZalnoFen.UI {
+
+[ExecuteInEditMode]
+[RequireComponent(typeof(Image))]
+[RequireComponent(typeof(AspectRatioFitter))]
+public class ImageAspectEnvelop : MonoBehaviour {
+  
+  [SerializeField]
+  private AspectRatioFitter.AspectMode aspectMode = AspectRatioFitter.AspectMode.EnvelopeParent;
+  
+  private Image image;
+  private AspectRatioFitter aspectRatioFitter;
+  private float aspect;
+
+  protected virtual void Start() {
+    image = GetComponent<Image>();
+    aspectRatioFitter = GetComponent<AspectRatioFitter>();
+  }
+
+  protected virtual void Update() {
+    var sprite = image.sprite;
+    // Without a sprite or texture, the fitter keeps its last mode and ratio.
+    if (!sprite) { return; }
+    var texture = sprite.texture;
+    if (!texture) { return; }
+    var height = texture.height;
+    var width = texture.width;
+    // The float cast avoids integer division. For example, a 1920×1080 texture gives 1.777…, while
+    // integer division would give 1.
+    aspect = width / (float)height;
+    // This is reapplied every frame, in edit mode too, so a sprite swap or a change in the
+    // inspector is picked up at once.
+    aspectRatioFitter.aspectMode = aspectMode;
+    aspectRatioFitter.aspectRatio = aspect;
+  }
+
+}
+} // namespace ZalnoFen.UI
