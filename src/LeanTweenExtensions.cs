@@ -1,4 +1,5 @@
 using UnityEngine;
+using ZalnoFen;
 using LTR = LeanTweenType;
 
 /// <summary>

@@ -113,7 +113,7 @@ namespace NorlaNia {
         /// false.
         /// </summary>
         public bool UnlockAndShowMedalIfNeeded(CollectibleCharacter character) {
-            if (character != CollectibleCharacter.None &&
+            if (character != CollectibleCharacter.NONE &&
                 !dataStore.PortraitUnlocked(character)
             ) {
                 dataStore.MarkPortraitUnlocked(character);

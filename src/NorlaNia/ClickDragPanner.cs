@@ -91,6 +91,7 @@ namespace NorlaNia {
         }
 
         protected void OnMouseDrag() {
+            if(dragging) DragHold?.Invoke();
         }
 
         Vector3 GetMouseWorldPos() {

@@ -17,7 +17,7 @@ namespace NorlaNia
             {
                 if (!string.IsNullOrEmpty(targetSceneName))
                 {
-                    NorlaNiaGameScene.Instance.DoSoftSceneChange(this.targetSceneName, dontSavePersist: false);
+                    NorlaNiaGameScene.Instance.DoSoftSceneChange(this.targetSceneName, clearInstance: false);
                 }
             }
         }

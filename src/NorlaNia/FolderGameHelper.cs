@@ -17,7 +17,7 @@ namespace NorlaNia
         /// </summary>
         public void HideRealPhone()
         {
-            phone.SnapOpacity(0);
+            phone.SnapOpacity(0, false);
         }
 
         /// <summary>

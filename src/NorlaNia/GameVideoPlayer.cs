@@ -275,6 +275,7 @@ namespace NorlaNia
             {
                 yield return null;
             }
+            VideoCued = false;
         }
         
         public void PauseForCallbackImmediate()

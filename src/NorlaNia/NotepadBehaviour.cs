@@ -121,10 +121,8 @@ namespace NorlaNia {
       StartCoroutine(TryDismissAndRunBlock(NextBlock, nextButton));
     }
 
-    /// <summary>
-    /// Empty handler; CancelBlock is stored but never run from here.
-    /// </summary>
     public void CancelClicked() {
+      StartCoroutine(TryDismissAndRunBlock(CancelBlock, null));
     }
 
     /// <summary>

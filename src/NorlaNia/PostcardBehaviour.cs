@@ -146,7 +146,7 @@ namespace NorlaNia {
         }
 
         public TerminableYieldInstruction DropBlurForGame(float time) {
-            return TerminableYieldInstruction.Complete;
+            return new LeanTweenYieldInstruction(LeanTween.value(gameObject, v => { BlurIntensity = v; ApplyFakeBlur(); }, BlurIntensity, 0f, time));
         }
 
         /// <summary>
@@ -160,6 +160,7 @@ namespace NorlaNia {
         }
 
         private void ApplyFakeBlur() {
+            backingImage.material.SetFloat(sizePropertyId, blurIntensity);
         }
 
 

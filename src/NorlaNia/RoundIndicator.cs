@@ -134,6 +134,7 @@ namespace NorlaNia {
         /// </summary>
         public IEnumerator ShowForPhase(RoundIndicatorPhase phase, Action onComplete = null) {
             if (Visible) {
+                onComplete?.Invoke();
                 yield break;
             }
 
@@ -155,8 +156,6 @@ namespace NorlaNia {
             CanvasGroup.alpha = 0;
             CanvasGroup.blocksRaycasts = false;
 
-            // Never called when the banner was already visible, since the method exits before
-            // reaching here.
             onComplete?.Invoke();
         }
 

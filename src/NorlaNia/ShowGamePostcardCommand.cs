@@ -33,9 +33,9 @@ namespace NorlaNia {
 
 			PostcardBehaviour.Instance.ShowWithFungusCallback(
 				sceneName: sceneName, 
-				flowChart: GetFlowchart(), 
-				victoryBlock: acceptBlock?.BlockName, 
-				defeatBlock: rejectBlock.BlockName);
+				source: GetFlowchart(), 
+				acceptBlockName: acceptBlock?.BlockName, 
+				rejectBlockName: rejectBlock.BlockName);
 			Continue();
 		}
 		

@@ -6,5 +6,9 @@ namespace ZalnoFen.Platform {
 #pragma warning disable 0649
         [SerializeField] Serialization.SaveDepot saveDepot;
 #pragma warning restore 0649
+
+        void Awake() {
+            saveDepot.Initialize();
+        }
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using HutongGames.PlayMaker;
+using Tooltip = HutongGames.PlayMaker.TooltipAttribute;
 using UnityEngine;
 
 namespace NorlaNia.FSMActions.ArraySet

@@ -67,7 +67,7 @@ namespace ZalnoFen.StateMachine.VN
 				gameObject.StartTween(1f, 0f, logoImageFadeTime * VNStateMachine.Instance.UIAnimationScale, f => 
 				{
 					logoImage.color = new Color(1f, 1f, 1f, f);
-				}, easingType: LeanTweenType.linear).GetEnumerator(),
+				}, ease: LeanTweenType.linear).GetEnumerator(),
 				gameObject.StartTween(1f, 0f, fadeTime * VNStateMachine.Instance.UIAnimationScale, f => 
 				{
 					// The card fade is delayed by the hold plus the logo fade. With the defaults

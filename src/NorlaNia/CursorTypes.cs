@@ -1,0 +1,13 @@
+namespace NorlaNia
+{
+    public enum CursorTypes
+    {
+        Default,
+        Magnifier,
+        Pen,
+        Point,
+        Talk,
+        Walk,
+        EndingFlashlight
+    }
+}

@@ -1,0 +1,12 @@
+namespace NorlaNia
+{
+    public enum RoundIndicatorPhase
+    {
+        None,
+        GetReady,
+        RoundOne,
+        RoundTwo,
+        RoundThree,
+        MartyTime
+    }
+}

@@ -1,0 +1,11 @@
+namespace NorlaNia
+{
+    public enum SceneType
+    {
+        Environment,
+        Game,
+        Intro,
+        Ending,
+        SubwayCar
+    }
+}

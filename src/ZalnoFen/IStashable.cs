@@ -1,0 +1,9 @@
+namespace ZalnoFen
+{
+    /// <summary>
+    /// A behaviour that can save and restore its state.
+    /// </summary>
+    public interface IStashable
+    {
+    }
+}

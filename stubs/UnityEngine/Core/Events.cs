@@ -1,0 +1,129 @@
+// Stand-in for UnityEngine.Events: UnityAction delegates and UnityEvent with runtime listeners.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace UnityEngine.Events
+{
+    public delegate void UnityAction();
+    public delegate void UnityAction<T0>(T0 arg0);
+    public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
+    public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
+    public delegate void UnityAction<T0, T1, T2, T3>(T0 arg0, T1 arg1, T2 arg2, T3 arg3);
+
+    [Serializable]
+    public abstract class UnityEventBase
+    {
+        internal readonly List<Delegate> listeners = new List<Delegate>();
+
+        public void RemoveAllListeners()
+        {
+            listeners.Clear();
+        }
+
+        public int GetPersistentEventCount()
+        {
+            return 0;
+        }
+
+        protected void Add(Delegate d)
+        {
+            if (d != null)
+            {
+                listeners.Add(d);
+            }
+        }
+
+        protected void Remove(Delegate d)
+        {
+            int i = listeners.FindLastIndex(x => x.Equals(d));
+            if (i >= 0)
+            {
+                listeners.RemoveAt(i);
+            }
+        }
+
+        protected IEnumerable<T> Snapshot<T>() where T : Delegate
+        {
+            return listeners.Cast<T>().ToArray();
+        }
+
+        // Instantiate: a listener on an object of the copied hierarchy calls the copy, as Unity's persistent calls do.
+        internal UnityEventBase CloneRemapped(Dictionary<Object, Object> map)
+        {
+            var copy = (UnityEventBase)Activator.CreateInstance(GetType());
+            foreach (Delegate d in listeners)
+            {
+                if (d.Target is Object o && map.TryGetValue(o, out Object m))
+                {
+                    copy.listeners.Add(Delegate.CreateDelegate(d.GetType(), m, d.Method));
+                }
+                else
+                {
+                    copy.listeners.Add(d);
+                }
+            }
+            return copy;
+        }
+    }
+
+    [Serializable]
+    public class UnityEvent : UnityEventBase
+    {
+        public void AddListener(UnityAction call) { Add(call); }
+        public void RemoveListener(UnityAction call) { Remove(call); }
+
+        public void Invoke()
+        {
+            foreach (UnityAction a in Snapshot<UnityAction>())
+            {
+                a();
+            }
+        }
+    }
+
+    [Serializable]
+    public class UnityEvent<T0> : UnityEventBase
+    {
+        public void AddListener(UnityAction<T0> call) { Add(call); }
+        public void RemoveListener(UnityAction<T0> call) { Remove(call); }
+
+        public void Invoke(T0 arg0)
+        {
+            foreach (UnityAction<T0> a in Snapshot<UnityAction<T0>>())
+            {
+                a(arg0);
+            }
+        }
+    }
+
+    [Serializable]
+    public class UnityEvent<T0, T1> : UnityEventBase
+    {
+        public void AddListener(UnityAction<T0, T1> call) { Add(call); }
+        public void RemoveListener(UnityAction<T0, T1> call) { Remove(call); }
+
+        public void Invoke(T0 arg0, T1 arg1)
+        {
+            foreach (UnityAction<T0, T1> a in Snapshot<UnityAction<T0, T1>>())
+            {
+                a(arg0, arg1);
+            }
+        }
+    }
+
+    [Serializable]
+    public class UnityEvent<T0, T1, T2> : UnityEventBase
+    {
+        public void AddListener(UnityAction<T0, T1, T2> call) { Add(call); }
+        public void RemoveListener(UnityAction<T0, T1, T2> call) { Remove(call); }
+
+        public void Invoke(T0 arg0, T1 arg1, T2 arg2)
+        {
+            foreach (UnityAction<T0, T1, T2> a in Snapshot<UnityAction<T0, T1, T2>>())
+            {
+                a(arg0, arg1, arg2);
+            }
+        }
+    }
+}
