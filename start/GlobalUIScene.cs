@@ -256,9 +256,13 @@ namespace NorlaNiaStart
             StandIn.SetField(options, "resolutionText", UI<Text>("Resolution", suitcase.transform));
             StandIn.SetField(options, "fullscreenText", UI<Text>("Fullscreen", suitcase.transform));
             StandIn.SetField(options, "applyButtonCanvasGroup", UI<CanvasGroup>("Apply", suitcase.transform));
-            StandIn.SetField(options, "resetButton", UI<Button>("ResetButton", suitcase.transform));
-            StandIn.SetField(options, "mainMenuButton", UI<Button>("MainMenuButton", suitcase.transform));
-            StandIn.SetField(options, "quitButton", UI<Button>("QuitButton", suitcase.transform));
+            StandIn.SetField(options, "resetButton", MenuButton("ResetButton", suitcase.transform, options.OnResetClicked).GetComponent<Button>());
+            StandIn.SetField(options, "mainMenuButton", MenuButton("MainMenuButton", suitcase.transform, options.OnMainClicked).GetComponent<Button>());
+            StandIn.SetField(options, "quitButton", MenuButton("QuitButton", suitcase.transform, options.OnQuitClicked).GetComponent<Button>());
+            MenuButton("CloseButton", suitcase.transform, options.BackingClicked);
+            MenuButton("NextResolutionButton", suitcase.transform, options.NextResolution);
+            MenuButton("FullScreenButton", suitcase.transform, options.ToggleFullScreen);
+            MenuButton("ApplyButton", suitcase.transform, options.ApplyClicked);
             StandIn.SetField(options, "familyCountText", UI<Text>("FamilyCount", suitcase.transform));
             StandIn.SetField(options, "puzzleCountText", UI<Text>("PuzzleCount", suitcase.transform));
             StandIn.SetField(options, "audioSource", audio);

@@ -98,7 +98,7 @@ namespace NorlaNia
                 if (!Mathf.Approximately(_voiceVolume, value))
                 {
                     _voiceVolume = value;
-                    SaveDepot.Instance.SetSystem(VoiceVolumeMixerProp, _voiceVolume);
+                    SaveDepot.Instance.SetSystem(VoiceVolumeFieldName, _voiceVolume);
                     PushVoiceVolumeToMixer(_voiceVolume);
                 }
             }

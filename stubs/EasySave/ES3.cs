@@ -1,4 +1,4 @@
-// Stand-in for Easy Save 3's static ES3 class: deleting save files and saving/loading images as PNG files.
+// Stand-in for Easy Save 3's static ES3 class: checking for and deleting save files, saving/loading images as PNG files.
 using System.IO;
 using UnityEngine;
 
@@ -16,6 +16,11 @@ public static class ES3
         {
             File.Delete(fullPath);
         }
+    }
+
+    public static bool FileExists(string filePath)
+    {
+        return File.Exists(new ES3Settings(filePath).FullPath);
     }
 
     public static void SaveImage(Texture2D texture, string imagePath)

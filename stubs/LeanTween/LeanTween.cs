@@ -165,6 +165,12 @@ public static class LeanTween
         return AddTo(gameObject, time, F(to), () => F(gameObject.transform.position), v => gameObject.transform.position = V3(v));
     }
 
+    /// <summary>Moves in x and y; z stays where it is at creation.</summary>
+    public static LTDescr move(GameObject gameObject, Vector2 to, float time)
+    {
+        return move(gameObject, new Vector3(to.x, to.y, gameObject.transform.position.z), time);
+    }
+
     /// <summary>Moves a RectTransform's anchoredPosition3D.</summary>
     public static LTDescr move(RectTransform rectTrans, Vector3 to, float time)
     {

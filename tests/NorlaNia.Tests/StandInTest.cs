@@ -14,6 +14,7 @@ namespace NorlaNia.Tests
         protected StandInTest()
         {
             StandIn.Reset();
+            NorlaNiaStart.GlobalUIScene.AllScenes.Clear();
         }
     }
 }

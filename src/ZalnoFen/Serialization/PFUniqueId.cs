@@ -104,6 +104,12 @@ namespace ZalnoFen.Serialization {
     }
 
     public void GenerateGuidAndCollectComponents(bool collect = false) {
+      if (string.IsNullOrEmpty(guid)) {
+        guid = System.Guid.NewGuid().ToString();
+      }
+      if (collect) {
+        serializeThese = System.Array.FindAll(GetComponents<Component>(), c => CanSerialize(c.GetType()));
+      }
     }
 
     bool CanSerialize(System.Type type) {

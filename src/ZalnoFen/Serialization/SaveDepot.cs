@@ -178,6 +178,7 @@ namespace ZalnoFen.Serialization {
       transientFile = new ES3File(GetFullFilename(TransientFileName));
       persistentFile = new ES3File(GetFullFilename(PersistentFileName));
       systemFile = new ES3File(GetFullFilename(SystemFileName));
+      readTextIds = new HashSet<string>(new ES3File(GetFullFilename(ReadTextFilename)).Load(WrittenIdsKey, new List<string>()));
 
       Debug.Log("SaveDepot Load complete!");
       return true;
@@ -259,6 +260,8 @@ namespace ZalnoFen.Serialization {
 
       systemFile.Sync();
 
+      SaveReadTextIfNeeded();
+
       // The preview follows the latest save: with no screenshot, any previous "LG_Preview.png" is
       // deleted.
       if (screenshot) {
@@ -289,7 +292,7 @@ namespace ZalnoFen.Serialization {
     }
 
     public bool HasScreenshot(string saveName) {
-      return false;
+      return ES3.FileExists(GetFullFilename(saveName, "png"));
     }
 
     public Texture2D LoadScreenshot(string saveName) {
@@ -434,6 +437,13 @@ namespace ZalnoFen.Serialization {
     }
 
     void SaveReadTextIfNeeded() {
+      if (!readTextDirty) {
+        return;
+      }
+      var readTextFile = new ES3File(GetFullFilename(ReadTextFilename));
+      readTextFile.Save(WrittenIdsKey, new List<string>(readTextIds));
+      readTextFile.Sync();
+      readTextDirty = false;
     }
   }
 }
