@@ -109,6 +109,7 @@ public class GrillDadMartyMove : MonoBehaviour
 
 		var newScale = transform.localScale;
 		newScale.Set(1*(xVel>0?1:-1),1,1);
+		transform.localScale = newScale;
 		
 		var newPosition = transform.position;
 		(newPosition.x, newPosition.y) = (newPosition.x += xVel * deltaTime, newPosition.y + yVel * deltaTime);

@@ -110,8 +110,8 @@ public class BubbleSortManager : MonoBehaviour {
     }
 
     /// <summary>
-    /// One bubble-sort pass per loop, with a pause after each swap. An empty plate counts as larger
-    /// than any filled plate, so empty plates move to the right.
+    /// One bubble-sort pass per loop, with a pause after each swap. An empty plate counts as smaller
+    /// than any filled plate (as PancakeData.CompareTo sorts null), so empty plates move to the left.
     /// </summary>
     IEnumerator DoSortCoroutine() {
         while (true) {

@@ -81,13 +81,11 @@ namespace NorlaNia
 			ClawMachineJunkBall.SFXMasked = true;
 			DespawnAllJunk();
 			var leftoverCount = JunkCount;
-			// The puzzle piece only spawns until found; afterwards its slot is taken off the count
-			// instead.
+			// The puzzle piece only spawns until found, and while it spawns it uses up one of the
+			// count.
 			if (!NorlaNiaDataStore.Instance.FoundPuzzlePiece(1))
 			{
 				DoSpawn("PuzzlePiece");
-			} else
-			{
 				leftoverCount--;
 			}
 			DoSpawn("ClodStripe");

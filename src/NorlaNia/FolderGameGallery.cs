@@ -134,7 +134,7 @@ namespace NorlaNia
         public override void PresentScreen(bool animate = true)
         {
             ghostModeButton.gameObject.SetActive(root.GhostModeAvailable);
-            Apply(FirstSprite);
+            Apply(FirstSprite, false);
             base.PresentScreen(animate);
         }
 

@@ -60,6 +60,12 @@ namespace NorlaNia {
             }
         }
 
+        public override void PresentScreen(bool animate = true)
+        {
+            currentScreen = FirstScreen;
+            base.PresentScreen(animate);
+        }
+
         public int GetScreenIdx(FolderGameScreen child)
         {
             return children.IndexOf(child);

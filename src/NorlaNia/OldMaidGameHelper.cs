@@ -167,6 +167,10 @@ namespace NorlaNia
             }
 
             oldMaidAnimator.SetTrigger("AddCard");
+            while (oldMaidAnimator.GetCurrentAnimatorStateInfo(2).IsName("Idle"))
+            {
+                yield return null;
+            }
             while (oldMaidAnimator.GetCurrentAnimatorStateInfo(2).IsName("AddCard"))
             {
                 yield return null;

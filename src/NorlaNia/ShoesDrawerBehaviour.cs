@@ -458,6 +458,14 @@ namespace NorlaNia {
         /// is ready to be retreated into the drawer
         /// </summary>
         public void SignalTimeToClose() {
+            this.closeSignaled = true;
+        }
+
+        private IEnumerator WaitForClose() {
+            float end = Time.time + 2.2f;
+            while (!this.closeSignaled && Time.time < end) {
+                yield return null;
+            }
         }
 
         public IEnumerator RunShowNothing() {
@@ -473,9 +481,9 @@ namespace NorlaNia {
 
             this.animator.SetTrigger("Open");
 
-            // Fixed 2.2 s hold, matching the other Run* methods. Clearing the field afterwards
-            // lets the next reveal start.
-            yield return new WaitForSeconds(2.2f);
+            // Holds 2.2 s, or less once SignalTimeToClose is called, matching the other Run*
+            // methods. Clearing the field afterwards lets the next reveal start.
+            yield return this.WaitForClose();
             this.runningCoroutine = null;
 
             yield break;
@@ -509,7 +517,7 @@ namespace NorlaNia {
                 source.Play();
             }
 
-            yield return new WaitForSeconds(2.2f);
+            yield return this.WaitForClose();
             this.runningCoroutine = null;
 
             yield break;
@@ -541,7 +549,7 @@ namespace NorlaNia {
                 source.Play();
             }
 
-            yield return new WaitForSeconds(2.2f);
+            yield return this.WaitForClose();
             this.runningCoroutine = null;
 
             yield break;

@@ -128,9 +128,9 @@ namespace NorlaNia {
         public IEnumerator MarkShoeFound(ShoesDrawerBehaviour drawer) {
             var contentType = drawer.Contents;
 
-            // A match needs the same type as the previous shoe from a different drawer. Opening
-            // the same drawer twice counts as a new first shoe.
-            if (this.RoundPair == contentType && drawer != this.lastShoeDrawer) {
+            // A match needs a shoe of the same type as the previous shoe from a different drawer.
+            // Opening the same drawer twice counts as a new first shoe.
+            if (this.RoundPair == contentType && drawer != this.lastShoeDrawer && drawer.IsShoe) {
                 // mark round over, pattern matched!
                 this.RoundOver = true;
                 // mark this pair as done, so it doesn't come up again

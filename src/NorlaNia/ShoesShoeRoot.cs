@@ -6,7 +6,7 @@ namespace NorlaNia {
         /// The child name passed here is what Show looks up under this root.
         /// </summary>
         public void ShowFlop() {
-            this.Show("FLOP");
+            this.Show("FLOPS");
         }
 
         public void ShowShoe() {

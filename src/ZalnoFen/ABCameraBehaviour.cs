@@ -30,10 +30,11 @@ namespace ZalnoFen
         }
 
         /// <summary>
-        /// Disables every listed camera except the one at currentIdx, then enables this one.
+        /// Makes this the current camera: disables every other listed camera, then enables this one.
         /// </summary>
         protected virtual void Activate()
         {
+            currentIdx = availableCameras.IndexOf(this);
             int prev = (currentIdx + 1) % availableCameras.Count;
             while (prev != currentIdx)
             {
@@ -42,6 +43,7 @@ namespace ZalnoFen
             }
 
             myCamera.enabled = true;
+            LiveCamera = this;
         }
 
         protected virtual void Deactivate()
@@ -56,6 +58,7 @@ namespace ZalnoFen
             {
                 availableCameras.Insert(0, this);
                 currentIdx = 0;
+                LiveCamera = this;
                 myCamera.enabled = true;
             }
             else

@@ -108,6 +108,7 @@ namespace ZalnoFen {
             // substituted values.
             string subbedText = flowchart.SubstituteVariables(displayText);
 
+            lastSayWasExtend = extendPrevious;
             sayDialog.Say(subbedText, !extendPrevious, waitForClick,
                           fadeWhenDone, stopVoiceover, waitForVO,
                           voiceOverClip,

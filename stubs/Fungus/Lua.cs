@@ -16,7 +16,6 @@ namespace Fungus
 
         protected Script interpreter;
         protected bool initialised;
-        protected string lastSource = "";
 
         public virtual Script Interpreter { get { return interpreter; } }
 
@@ -66,9 +65,10 @@ namespace Fungus
             interpreter.Options.ScriptLoader = new TextAssetScriptLoader(luaScriptFiles);
         }
 
+        // The most recently loaded chunk's source, as the interpreter holds it.
         protected virtual string GetSourceCode()
         {
-            return lastSource;
+            return interpreter != null && interpreter.SourceCodeCount > 0 ? interpreter.GetSourceCode(interpreter.SourceCodeCount - 1).Code : "";
         }
 
         public virtual Closure LoadLuaFunction(string luaString, string friendlyName)
@@ -76,7 +76,6 @@ namespace Fungus
             InitEnvironment();
             var initializer = GetComponent<LuaEnvironmentInitializer>();
             string processed = initializer != null ? initializer.PreprocessScript(luaString) : luaString;
-            lastSource = processed;
 
             DynValue result = null;
             try

@@ -56,7 +56,9 @@ namespace HutongGames.PlayMaker
     /// OnUpdate every frame (OnFixedUpdate only when HandleFixedUpdate is set); when all have finished the state sends
     /// FINISHED. An event sent while an action runs ends that pass and is taken once the action returns.
     /// Build it in code: <c>AddState</c>, <c>AddTransition</c>, <c>AddGlobalTransition</c>, <c>StartState</c>.
+    /// Serializable as PlayMaker's is, so Instantiate hands the copy's PlayMakerFSM this Fsm to clone.
     /// </summary>
+    [Serializable]
     public class Fsm
     {
         public const string FinishedEvent = "FINISHED";
@@ -98,6 +100,7 @@ namespace HutongGames.PlayMaker
             {
                 action.Fsm = this;
                 action.State = state;
+                action.OnPreprocess();
             }
             states.Add(state);
             if (StartState == null)

@@ -29,6 +29,11 @@ namespace HutongGames.PlayMaker
         {
         }
 
+        /// <summary>Called once when the action joins its FSM; an action that needs OnFixedUpdate sets Fsm.HandleFixedUpdate here.</summary>
+        public virtual void OnPreprocess()
+        {
+        }
+
         public virtual void OnEnter()
         {
         }

@@ -6,6 +6,7 @@ using UnityEngine;
 using UnityEngine.Audio;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
+using UnityEngine.Video;
 using Xunit;
 using ZalnoFen;
 using ZalnoFen.Serialization;
@@ -208,6 +209,47 @@ namespace NorlaNia.Tests
 
             Assert.True(StandIn.RunUntil(() => machine.State is NorlaNiaMainMenu && !machine.IsTransitioning, 20f));
             Assert.Equal(-1, NorlaNiaDataStore.Instance.GetPlaythrough());
+        }
+
+        [Fact]
+        public void LoadingPicksItsTransitionFromTheTwoScenesData()
+        {
+            var machine = TestScenes.BootToMenu();
+            var loading = machine.LoadingState;
+            TestScenes.RegisterGameScene("LocationPark").hasTrollyApproach = true;
+            TestScenes.RegisterGameScene("OldMaid", SceneType.Game);
+            TestScenes.RegisterGameScene("LocationSubwayCar", SceneType.SubwayCar);
+            TestScenes.RegisterGameScene("Ending-PartyScene", SceneType.Ending);
+            TestScenes.RegisterGameScene("Ending-Credits", SceneType.Ending);
+            var approach = new GameObject("LocationPark").AddComponent<VideoPlayer>();
+            approach.playOnAwake = false;
+            approach.clip = new VideoClip("Approach", 1f);
+            approach.transform.SetParent(loading.transform.Find("TrollyVideos"), false);
+            NorlaNiaDataStore.Instance.InitializeNewGame();
+
+            machine.TransitionToScene("LocationPark");
+            Assert.True(StandIn.RunUntil(() => InGame(machine, "LocationPark"), 20f));
+            Assert.False(loading.UseGameTransition || loading.UseTrollyTransition || loading.UseEndingTransition);
+
+            machine.TransitionToScene("OldMaid");
+            Assert.True(StandIn.RunUntil(() => loading.transform.Find("Curtain").GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("CURTAIN-CLOSED"), 5f));
+            Assert.True(StandIn.RunUntil(() => InGame(machine, "OldMaid"), 20f));
+            Assert.True(loading.UseGameTransition);
+
+            machine.TransitionToScene("LocationPark");
+            Assert.True(StandIn.RunUntil(() => InGame(machine, "LocationPark"), 20f));
+            machine.DoLongTravelScene("OldMaid");
+            Assert.True(StandIn.RunUntil(() => InGame(machine, "LocationSubwayCar"), 20f));
+            Assert.True(loading.UseTrollyTransition);
+            Assert.False(approach.isPlaying);
+            Assert.Equal("OldMaid", machine.LongTravelDestination);
+            Assert.False(SceneManager.GetSceneByName("LocationPark").isLoaded);
+
+            machine.TransitionToScene("Ending-PartyScene");
+            Assert.True(StandIn.RunUntil(() => InGame(machine, "Ending-PartyScene"), 20f));
+            machine.TransitionToScene("Ending-Credits");
+            Assert.True(StandIn.RunUntil(() => InGame(machine, "Ending-Credits"), 20f));
+            Assert.True(loading.UseEndingTransition);
         }
 
         [Fact]

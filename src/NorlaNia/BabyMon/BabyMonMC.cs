@@ -131,8 +131,8 @@ namespace NorlaNia.BabyMon
 
             var behav = obj.GetComponent<BabyMonGhostMovement>();
             // A new ghost gets the current effect and reveal color so it matches the live ones.
-            behav.NotifyOfEffect(this.notifyGhosts);
             behav.NotifyOfRevealColor(this.revealColor);
+            behav.NotifyOfEffect(this.notifyGhosts);
             behav.SpeedBoost(speedBoost);
 
             this.liveGhosts.Add(obj);

@@ -389,10 +389,10 @@ namespace NorlaNia.GleeClub
             // Cleared so an empty payload is treated as "no target yet". IsCorrectSinger then
             // accepts any singer until the first Koreography event arrives.
             TargetEventPayload = "";
-            InitializeLeadIn();
-            // Stops any earlier playback first. InitializeLeadIn may already have called Play when
-            // there is no lead-in, so that case restarts straight away.
+            // Stops any earlier playback first, so with no lead-in the Play in InitializeLeadIn
+            // restarts straight away.
             musicPlayer.Stop();
+            InitializeLeadIn();
             playingKoreo = Koreographer.Instance.GetKoreographyAtIndex(0);
 
             // Each round reads its own track: round 1 uses track index 0, round 3 uses index 2.
@@ -848,6 +848,11 @@ namespace NorlaNia.FSMActions
             {
                 Finish();
             }
+        }
+
+        public override void OnPreprocess()
+        {
+            Fsm.HandleFixedUpdate = true;
         }
 
         /// <summary>

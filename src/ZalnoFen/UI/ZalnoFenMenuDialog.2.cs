@@ -180,7 +180,7 @@ namespace ZalnoFen.UI
 
                     // The payload index is the cached button slot, not the order of adding. For
                     // example, adding to slots 0 and 2 records idx 0 and 2.
-                    livePayloads.Add(GetPayload(i, text, interactable, targetBlock.name));
+                    livePayloads.Add(GetPayload(i, text, interactable, targetBlock.BlockName));
                     addedCount++;
                     
                     return button;
@@ -188,6 +188,24 @@ namespace ZalnoFen.UI
             }
 
             return null;
+        }
+
+        /// <summary>
+        /// Fungus's Menu command adds each option here. Every add restarts WaitForFinalButton, so
+        /// input opens a few frames after the last option.
+        /// </summary>
+        public override bool AddOption(string text, bool interactable, bool hideOption, Block targetBlock)
+        {
+            if (hideOption)
+            {
+                return false;
+            }
+            if (waitContinuation != null)
+            {
+                StopCoroutine(waitContinuation);
+            }
+            waitContinuation = StartCoroutine(WaitForFinalButton());
+            return AddOptionInternal(text, interactable, targetBlock) != null;
         }
 
         /// <summary>
