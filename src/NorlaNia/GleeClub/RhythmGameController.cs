@@ -455,6 +455,7 @@ namespace NorlaNia.GleeClub
                 if (timeLeftToPlay <= 0.0f)
                 {
                     // Actually start playback now.
+                    WaitingToStart = false;
                     musicPlayer.Play();
 
                     // Round it out for consistency.

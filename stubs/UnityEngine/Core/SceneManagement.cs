@@ -127,6 +127,16 @@ namespace UnityEngine.SceneManagement
             return LoadedRecs(true);
         }
 
+        // The world is reset by unloading every scene as the player does, so the game's
+        // sceneUnloaded listeners let go of what they tracked.
+        internal static void UnloadAll()
+        {
+            foreach (SceneRec s in scenes.ToArray())
+            {
+                Unload(s);
+            }
+        }
+
         internal static void Reset()
         {
             scenes.Clear();

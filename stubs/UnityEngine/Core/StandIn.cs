@@ -33,6 +33,7 @@ namespace UnityEngine
 
         public static void Reset()
         {
+            SceneManager.UnloadAll();
             Engine.ResetWorld();
             SceneManager.Reset();
             Time.Reset();
