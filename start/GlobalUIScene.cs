@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Reflection;
+using System.Runtime.CompilerServices;
 using NorlaNia;
 using ZalnoFen;
 using ZalnoFen.Audio;
@@ -34,7 +36,10 @@ namespace NorlaNiaStart
 
         public static void Register()
         {
-            StandIn.RegisterScene(Name, Build);
+            // At the asset path that NorlaNiaEnsureUIBehaviour looks for among the loaded scenes.
+            var ensureUI = (NorlaNiaEnsureUIBehaviour)RuntimeHelpers.GetUninitializedObject(typeof(NorlaNiaEnsureUIBehaviour));
+            var path = typeof(NorlaNiaEnsureUIBehaviour).GetProperty("UIScenePath", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(ensureUI);
+            StandIn.RegisterScene(Name, Build, "Assets/" + path + ".unity");
         }
 
         public static void Build(Scene scene)
@@ -59,8 +64,8 @@ namespace NorlaNiaStart
             canvas.AddComponent<CanvasScaler>();
             var raycaster = canvas.AddComponent<GraphicRaycaster>();
 
-            var bgm = MakeConductor("BGMConductor", "MainThemeInitial", "MainThemeLoop");
-            var drone = MakeConductor("DroneConductor", "DroneLoop");
+            var bgm = MakeConductor("BGM", "MainThemeInitial", "MainThemeLoop", "BirthdaySongAndMazeEnd");
+            var drone = MakeConductor("Drone", "DroneLoop");
             var mixer = new AudioMixer();
 
             var cursor = MakeCursorManager(canvas.GetComponent<Canvas>(), raycaster);
@@ -219,6 +224,9 @@ namespace NorlaNiaStart
             wait.AddTransition(closed).AddCondition(AnimatorConditionMode.If, 0, "Visible");
             closed.AddTransition(opening).AddCondition(AnimatorConditionMode.IfNot, 0, "Visible");
             opening.AddTransition(wait, true);
+            // The curtain's animation events cue the loading state's sounds through LoadScreenCurtains.
+            closed.AddEvent(0f, "CueCurtainCloseSFX");
+            opening.AddEvent(0f, "CueCurtainOpenSFX");
             curtainAnimator.runtimeAnimatorController = controller;
             var audio = loading.gameObject.AddComponent<AudioSource>();
             audio.playOnAwake = false;
@@ -233,6 +241,7 @@ namespace NorlaNiaStart
             StandIn.SetField(loading, "audioSource", audio);
             StandIn.SetField(loading, "curtainCloseSFX", AudioClip.Create("CurtainClose", 44100, 1, 44100, false));
             StandIn.SetField(loading, "curtainOpenFX", AudioClip.Create("CurtainOpen", 44100, 1, 44100, false));
+            StandIn.SetField(curtainImage.gameObject.AddComponent<LoadScreenCurtains>(), "loadingState", loading);
             return loading;
         }
 
