@@ -187,8 +187,11 @@ namespace NorlaNia.Tests
             NorlaNiaDataStore.Instance.InitializeNewGame();
             machine.TransitionToScene("LocationPark");
             Assert.True(StandIn.RunUntil(() => InGame(machine, "LocationPark"), 20f));
+            NorlaNiaDataStore.Instance.MarkPortraitUnlocked(CollectibleCharacter.Pat);
             var options = OpenOptions(machine);
             Assert.False(options.transform.Find("Suitcase/ResetButton").gameObject.activeSelf);
+            Assert.Equal("1", options.transform.Find("Suitcase/FamilyCount").GetComponent<Text>().text);
+            Assert.Equal(0f, Time.timeScale);
 
             Confirm(options, "MainMenuButton");
 
@@ -284,6 +287,21 @@ namespace NorlaNia.Tests
             Assert.False(again.HasTransient("t"));
             Assert.False(again.HasPersistent("p"));
             Assert.Throws<ArgumentException>(() => again.Get(SaveDepot.StorageLocation.NONE, "t", 0));
+        }
+
+        [Fact]
+        public void UniqueIdsGetAGuidAndDeadOnesAreCleared()
+        {
+            var first = new GameObject("First").AddComponent<PFUniqueId>();
+            var second = new GameObject("Second").AddComponent<PFUniqueId>();
+
+            Assert.False(string.IsNullOrEmpty(first.Guid));
+            Assert.NotEqual(first.Guid, second.Guid);
+            Assert.Contains(second, PFUniqueId.UniqueIds);
+            UnityEngine.Object.DestroyImmediate(second.gameObject);
+            PFUniqueId.ClearDeadIds();
+            Assert.DoesNotContain(second, PFUniqueId.UniqueIds);
+            Assert.Contains(first, PFUniqueId.UniqueIds);
         }
 
         [Fact]
