@@ -516,7 +516,7 @@ namespace NorlaNia.Tests
             Assert.Single(Insects("Wasp"));
 
             // Round 2: thirteen wasps, the first two of them paying the two owed; the thirteenth unlocks "AllBees".
-            var achievements = new Achievements();
+            var achievements = new RecordingPlatform();
             Social.Active = achievements;
             var machineGo = Go("StateMachine");
             machineGo.SetActive(false);
@@ -526,29 +526,7 @@ namespace NorlaNia.Tests
             machineGo.SetActive(true);
             h.spawner.StartRound(2);
             Assert.True(StandIn.RunUntil(() => Insects("Wasp").Length == 14, 21, 0.1f));
-            Assert.Contains("AllBees", achievements.Reported);
-        }
-
-        /// <summary>A platform where Steam's would be once one is active: records the achievements reported.</summary>
-        class Achievements : ISocialPlatform
-        {
-            public readonly List<string> Reported = new List<string>();
-            public void ReportProgress(string id, double progress, Action<bool> callback) { Reported.Add(id); callback(true); }
-            public ILocalUser localUser => null;
-            public void LoadAchievementDescriptions(Action<IAchievementDescription[]> callback) { }
-            public void LoadAchievements(Action<IAchievement[]> callback) { }
-            public IAchievement CreateAchievement() => null;
-            public void ReportScore(long score, string board, Action<bool> callback) { }
-            public void LoadScores(string leaderboardID, Action<IScore[]> callback) { }
-            public ILeaderboard CreateLeaderboard() => null;
-            public void ShowAchievementsUI() { }
-            public void ShowLeaderboardUI() { }
-            public void LoadUsers(string[] userIDs, Action<IUserProfile[]> callback) { }
-            public void Authenticate(ILocalUser user, Action<bool> callback) { }
-            public void Authenticate(ILocalUser user, Action<bool, string> callback) { }
-            public void LoadFriends(ILocalUser user, Action<bool> callback) { }
-            public void LoadScores(ILeaderboard board, Action<bool> callback) { }
-            public bool GetLoading(ILeaderboard board) => false;
+            Assert.Contains("AllBees:100", achievements.Reported);
         }
 
         // ---------------- J49 Folder game ----------------

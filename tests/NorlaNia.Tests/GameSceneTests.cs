@@ -15,28 +15,6 @@ namespace NorlaNia.Tests
 {
     public class GameSceneTests : StandInTest
     {
-        // A platform standing where Steam's would be, once one is active: records what is reported.
-        class RecordingPlatform : ISocialPlatform
-        {
-            public readonly List<string> Reported = new List<string>();
-            public void ReportProgress(string id, double progress, Action<bool> callback) { Reported.Add(id + ":" + progress); callback(true); }
-            public ILocalUser localUser => null;
-            public void LoadAchievementDescriptions(Action<IAchievementDescription[]> callback) { }
-            public void LoadAchievements(Action<IAchievement[]> callback) { }
-            public IAchievement CreateAchievement() => null;
-            public void ReportScore(long score, string board, Action<bool> callback) { }
-            public void LoadScores(string leaderboardID, Action<IScore[]> callback) { }
-            public ILeaderboard CreateLeaderboard() => null;
-            public void ShowAchievementsUI() { }
-            public void ShowLeaderboardUI() { }
-            public void LoadUsers(string[] userIDs, Action<IUserProfile[]> callback) { }
-            public void Authenticate(ILocalUser user, Action<bool> callback) { }
-            public void Authenticate(ILocalUser user, Action<bool, string> callback) { }
-            public void LoadFriends(ILocalUser user, Action<bool> callback) { }
-            public void LoadScores(ILeaderboard board, Action<bool> callback) { }
-            public bool GetLoading(ILeaderboard board) => false;
-        }
-
         // A command that keeps its block executing, as a line waiting to be read does.
         class Hold : Command
         {

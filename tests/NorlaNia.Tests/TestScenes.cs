@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Generic;
 using Fungus;
 using NorlaNiaStart;
 using UnityEngine;
+using UnityEngine.SocialPlatforms;
 using UnityStandardAssets.ImageEffects;
 
 namespace NorlaNia.Tests
@@ -88,5 +90,29 @@ namespace NorlaNia.Tests
             handler.ParentBlock = block;
             block._EventHandler = handler;
         }
+    }
+
+    /// <summary>
+    /// A platform standing where Steam's would be once one is active: records what is reported.
+    /// </summary>
+    public class RecordingPlatform : ISocialPlatform
+    {
+        public readonly List<string> Reported = new List<string>();
+        public void ReportProgress(string id, double progress, Action<bool> callback) { Reported.Add(id + ":" + progress); callback(true); }
+        public ILocalUser localUser => null;
+        public void LoadAchievementDescriptions(Action<IAchievementDescription[]> callback) { }
+        public void LoadAchievements(Action<IAchievement[]> callback) { }
+        public IAchievement CreateAchievement() => null;
+        public void ReportScore(long score, string board, Action<bool> callback) { }
+        public void LoadScores(string leaderboardID, Action<IScore[]> callback) { }
+        public ILeaderboard CreateLeaderboard() => null;
+        public void ShowAchievementsUI() { }
+        public void ShowLeaderboardUI() { }
+        public void LoadUsers(string[] userIDs, Action<IUserProfile[]> callback) { }
+        public void Authenticate(ILocalUser user, Action<bool> callback) { }
+        public void Authenticate(ILocalUser user, Action<bool, string> callback) { }
+        public void LoadFriends(ILocalUser user, Action<bool> callback) { }
+        public void LoadScores(ILeaderboard board, Action<bool> callback) { }
+        public bool GetLoading(ILeaderboard board) => false;
     }
 }

@@ -139,6 +139,7 @@ namespace UnityEngine
                 }
             }
             Component c = (Component)Activator.CreateInstance(type, true);
+            CreateEvents(c);
             if (c is Transform t)
             {
                 transformRef.ReplaceWith(t);
@@ -148,6 +149,22 @@ namespace UnityEngine
             AttachComponent(c);
             Engine.RefreshComponent(c);
             return c;
+        }
+
+        // Unity's serializer gives a new component an empty event in each serialized event field.
+        static void CreateEvents(Component c)
+        {
+            for (Type t = c.GetType(); t != typeof(Component); t = t.BaseType)
+            {
+                foreach (var f in t.GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly))
+                {
+                    if (typeof(Events.UnityEventBase).IsAssignableFrom(f.FieldType) && !f.FieldType.IsAbstract && !f.IsNotSerialized && f.GetValue(c) == null
+                        && (f.IsPublic || f.IsDefined(typeof(SerializeField), false)))
+                    {
+                        f.SetValue(c, Activator.CreateInstance(f.FieldType));
+                    }
+                }
+            }
         }
 
         public T GetComponent<T>()
