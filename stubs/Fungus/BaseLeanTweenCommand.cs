@@ -19,7 +19,6 @@ namespace Fungus
 
         [SerializeField] protected GameObjectData _targetObject;
         [SerializeField] protected FloatData _duration = new FloatData(1f);
-        [SerializeField] protected ToFrom _toFrom;
         [SerializeField] protected AbsAdd _absAdd;
         [SerializeField] protected LeanTweenType easeType = LeanTweenType.easeInOutQuad;
         [SerializeField] protected LeanTweenType loopType = LeanTweenType.once;
@@ -28,8 +27,6 @@ namespace Fungus
         [SerializeField] protected bool waitUntilFinished = true;
 
         [HideInInspector] protected LTDescr ourTween;
-
-        public bool IsInFromMode { get { return _toFrom == ToFrom.From; } }
 
         public bool IsInAddativeMode { get { return _absAdd == AbsAdd.Additive; } }
 

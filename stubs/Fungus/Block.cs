@@ -14,7 +14,6 @@ namespace Fungus
 
     public class Block : MonoBehaviour
     {
-        [SerializeField] protected int itemId = -1;
         [SerializeField] protected string blockName = "New Block";
         [SerializeField] protected EventHandler eventHandler;
         [SerializeField] protected List<Command> commandList = new List<Command>();
@@ -27,13 +26,9 @@ namespace Fungus
 
         public virtual string BlockName { get { return blockName; } set { blockName = value; } }
 
-        public virtual int ItemId { get { return itemId; } set { itemId = value; } }
-
         public virtual EventHandler _EventHandler { get { return eventHandler; } set { eventHandler = value; } }
 
         public virtual List<Command> CommandList { get { return commandList; } }
-
-        public virtual ExecutionState State { get { return executionState; } }
 
         public virtual Command ActiveCommand { get { return activeCommand; } }
 

@@ -1,4 +1,4 @@
-// Stand-in for Fungus's Character: a speaker's name, colour, sound, portraits and preferred say dialog.
+// Stand-in for Fungus's Character: a speaker's name, colour, sound and preferred say dialog.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -9,12 +9,9 @@ namespace Fungus
         [SerializeField] protected string nameText;
         [SerializeField] protected Color nameColor = Color.white;
         [SerializeField] protected AudioClip soundEffect;
-        [SerializeField] protected List<Sprite> portraits = new List<Sprite>();
         [SerializeField] protected SayDialog setSayDialog;
 
         protected static List<Character> activeCharacters = new List<Character>();
-
-        public static List<Character> ActiveCharacters { get { return activeCharacters; } }
 
         internal static void ResetActiveCharacters()
         {
@@ -26,8 +23,6 @@ namespace Fungus
         public virtual Color NameColor { get { return nameColor; } }
 
         public virtual AudioClip SoundEffect { get { return soundEffect; } }
-
-        public virtual List<Sprite> Portraits { get { return portraits; } }
 
         public virtual SayDialog SetSayDialog { get { return setSayDialog; } }
 

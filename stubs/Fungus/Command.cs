@@ -9,8 +9,6 @@ namespace Fungus
         [HideInInspector] [SerializeField] protected int itemId = -1;
         [HideInInspector] [SerializeField] protected int indentLevel;
 
-        public virtual int ItemId { get { return itemId; } set { itemId = value; } }
-
         public virtual int IndentLevel { get { return indentLevel; } set { indentLevel = value; } }
 
         public virtual int CommandIndex { get; set; }
@@ -98,9 +96,6 @@ namespace Fungus
     [CommandInfo("", "Comment", "Use comments to record design notes and reminders about your game.")]
     public class Comment : Command
     {
-        [SerializeField] protected string commenterName = "";
-        [TextArea(2, 4)] [SerializeField] protected string commentText = "";
-
         public override void OnEnter()
         {
             Continue();
@@ -110,10 +105,6 @@ namespace Fungus
     [CommandInfo("Flow", "Label", "Marks a position in the command list for execution to jump to.")]
     public class Label : Command
     {
-        [SerializeField] protected string key = "";
-
-        public virtual string Key { get { return key; } }
-
         public override void OnEnter()
         {
             Continue();

@@ -28,8 +28,6 @@ namespace Fungus
         protected bool nextLineInputFlag;
         protected float ignoreClickTimer;
 
-        public virtual ClickMode ClickMode { get { return clickMode; } set { clickMode = value; } }
-
         public virtual void SetNextLineFlag()
         {
             nextLineInputFlag = true;

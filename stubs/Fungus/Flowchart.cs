@@ -17,8 +17,6 @@ namespace Fungus
 
         public virtual string LocalizationId { get { return string.IsNullOrEmpty(localizationId) ? name : localizationId; } }
 
-        public virtual List<Variable> Variables { get { return new List<Variable>(GetComponents<Variable>()); } }
-
         protected virtual void OnEnable()
         {
             StringSubstituter.RegisterHandler(this);
@@ -81,15 +79,6 @@ namespace Fungus
             return false;
         }
 
-        public virtual void StopBlock(string blockName)
-        {
-            var block = FindBlock(blockName);
-            if (block != null)
-            {
-                block.Stop();
-            }
-        }
-
         public virtual void StopAllBlocks()
         {
             foreach (var block in GetComponents<Block>())
@@ -116,18 +105,6 @@ namespace Fungus
             {
                 flowchart.SendFungusMessage(messageName);
             }
-        }
-
-        public virtual Variable GetVariable(string key)
-        {
-            foreach (var variable in GetComponents<Variable>())
-            {
-                if (variable != null && variable.Key == key)
-                {
-                    return variable;
-                }
-            }
-            return null;
         }
 
         public T GetVariable<T>(string key) where T : Variable

@@ -5,9 +5,7 @@ namespace Fungus
 {
     public interface ILocalizable
     {
-        string GetStandardText();
         void SetStandardText(string standardText);
-        string GetDescription();
         string GetStringId();
     }
 
@@ -15,7 +13,6 @@ namespace Fungus
     public class Say : Command, ILocalizable
     {
         [TextArea(5, 10)] [SerializeField] protected string storyText = "";
-        [SerializeField] protected string description = "";
         [SerializeField] protected Character character;
         [SerializeField] protected Sprite portrait;
         [SerializeField] protected AudioClip voiceOverClip;
@@ -94,19 +91,9 @@ namespace Fungus
             }
         }
 
-        public virtual string GetStandardText()
-        {
-            return storyText;
-        }
-
         public virtual void SetStandardText(string standardText)
         {
             storyText = standardText;
-        }
-
-        public virtual string GetDescription()
-        {
-            return description;
         }
 
         public virtual string GetStringId()

@@ -60,11 +60,6 @@ namespace Fungus
             booleanRef = null;
         }
 
-        public static implicit operator bool(BooleanData booleanData)
-        {
-            return booleanData.Value;
-        }
-
         public bool Value
         {
             get { return booleanRef == null ? booleanVal : booleanRef.Value; }
@@ -106,11 +101,6 @@ namespace Fungus
         {
             gameObjectVal = v;
             gameObjectRef = null;
-        }
-
-        public static implicit operator GameObject(GameObjectData gameObjectData)
-        {
-            return gameObjectData.Value;
         }
 
         public GameObject Value

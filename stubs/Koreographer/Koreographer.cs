@@ -70,12 +70,6 @@ namespace SonicBloom.Koreo
             }
         }
 
-        public void UnloadKoreography(Koreography koreo)
-        {
-            FlushDelayQueue(koreo);
-            loadedKoreography.Remove(koreo);
-        }
-
         public Koreography GetKoreographyAtIndex(int index)
         {
             return index >= 0 && index < loadedKoreography.Count ? loadedKoreography[index] : null;

@@ -41,11 +41,6 @@ namespace InControl
             bindings.Add(keys.Select(ToKeyCode).ToArray());
         }
 
-        public bool IsPressed
-        {
-            get { return bindings.Any(combo => combo.Length > 0 && combo.All(Input.GetKey)); }
-        }
-
         // Pressed this frame: the combination is held and one of its keys went down this frame.
         public bool WasPressed
         {

@@ -119,11 +119,6 @@ namespace HutongGames.PlayMaker
             return value;
         }
 
-        public void SetValue(object newValue)
-        {
-            value = newValue;
-        }
-
         internal FsmVar Copy()
         {
             return (FsmVar)MemberwiseClone();

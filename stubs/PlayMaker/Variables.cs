@@ -120,7 +120,6 @@ namespace HutongGames.PlayMaker
         public FsmVector3(string name) : base(name) { }
         public Vector3 Value { get; set; }
         public override object RawValue => Value;
-        public static implicit operator FsmVector3(Vector3 value) => new FsmVector3 { Value = value };
     }
 
     public class FsmColor : NamedVariable
@@ -129,7 +128,6 @@ namespace HutongGames.PlayMaker
         public FsmColor(string name) : base(name) { }
         public Color Value { get; set; }
         public override object RawValue => Value;
-        public static implicit operator FsmColor(Color value) => new FsmColor { Value = value };
     }
 
     public class FsmGameObject : NamedVariable
@@ -147,7 +145,6 @@ namespace HutongGames.PlayMaker
         public FsmObject(string name) : base(name) { }
         public UnityEngine.Object Value { get; set; }
         public override object RawValue => Value;
-        public static implicit operator FsmObject(UnityEngine.Object value) => new FsmObject { Value = value };
     }
 
     public class FsmEnum : NamedVariable

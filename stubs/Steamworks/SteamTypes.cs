@@ -23,11 +23,6 @@ namespace Steamworks
     {
         public ulong m_SteamID;
 
-        public CSteamID(ulong id)
-        {
-            m_SteamID = id;
-        }
-
         public override string ToString()
         {
             return m_SteamID.ToString();

@@ -18,8 +18,6 @@ namespace UnityEngine
         public static bool isPlaying { get { return true; } }
         public static string persistentDataPath { get; internal set; } = "";
         public static string productName { get; internal set; } = "NorlaNia";
-        public static string companyName { get; internal set; } = "ZalnoFen";
-        public static string version { get; internal set; } = "1.0";
         public static RuntimePlatform platform { get; internal set; } = RuntimePlatform.LinuxPlayer;
         public static bool runInBackground { get; set; }
         public static int targetFrameRate { get; set; } = -1;

@@ -6,10 +6,6 @@ namespace UnityEngine
 {
     public class UnityException : Exception
     {
-        public UnityException()
-        {
-        }
-
         public UnityException(string message) : base(message)
         {
         }
@@ -44,14 +40,7 @@ namespace UnityEngine
             data = Encoding.UTF8.GetBytes(text ?? "");
         }
 
-        internal TextAsset(byte[] bytes)
-        {
-            data = bytes ?? new byte[0];
-        }
-
         public string text { get { return Encoding.UTF8.GetString(data); } }
-        public byte[] bytes { get { return (byte[])data.Clone(); } }
-        public long dataSize { get { return data.Length; } }
 
         public override string ToString()
         {
@@ -71,56 +60,10 @@ namespace UnityEngine
     }
 }
 
+// The game imports UnityEngine.Assertions but uses nothing from it; an unused internal type makes the namespace exist.
 namespace UnityEngine.Assertions
 {
-    public class AssertionException : UnityException
+    internal static class NamespaceMarker
     {
-        public AssertionException(string message, string userMessage) : base(userMessage == null ? message : message + "\n" + userMessage)
-        {
-        }
-    }
-
-    public static class Assert
-    {
-        public static bool raiseExceptions = true;
-
-        static void Fail(string message, string userMessage)
-        {
-            Debug.LogError("Assertion failed. " + message + (userMessage == null ? "" : " " + userMessage));
-            if (raiseExceptions)
-            {
-                throw new AssertionException(message, userMessage);
-            }
-        }
-
-        public static void IsTrue(bool condition, string message = null)
-        {
-            if (!condition) Fail("Value was False", message);
-        }
-
-        public static void IsFalse(bool condition, string message = null)
-        {
-            if (condition) Fail("Value was True", message);
-        }
-
-        public static void IsNull(object value, string message = null)
-        {
-            if (value is Object o ? o != null : value != null) Fail("Value was not Null", message);
-        }
-
-        public static void IsNotNull(object value, string message = null)
-        {
-            if (value is Object o ? o == null : value == null) Fail("Value was Null", message);
-        }
-
-        public static void AreEqual<T>(T expected, T actual, string message = null)
-        {
-            if (!Equals(expected, actual)) Fail("Values are not equal. Expected: " + expected + " == " + actual, message);
-        }
-
-        public static void AreNotEqual<T>(T expected, T actual, string message = null)
-        {
-            if (Equals(expected, actual)) Fail("Values are equal. Expected: " + expected + " != " + actual, message);
-        }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Component, Behaviour and MonoBehaviour (lifecycle state, coroutines, Invoke).
+// Stand-in for UnityEngine.Component, Behaviour and MonoBehaviour (lifecycle state, coroutines).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -27,31 +27,16 @@ namespace UnityEngine
 
         public bool CompareTag(string tag) { return gameObjectRef.CompareTag(tag); }
         public T GetComponent<T>() { return gameObjectRef.GetComponent<T>(); }
-        public Component GetComponent(Type type) { return gameObjectRef.GetComponent(type); }
-        public Component GetComponent(string type) { return gameObjectRef.GetComponent(type); }
-        public bool TryGetComponent<T>(out T component) { return gameObjectRef.TryGetComponent(out component); }
         public T[] GetComponents<T>() { return gameObjectRef.GetComponents<T>(); }
         public void GetComponents<T>(List<T> results) { gameObjectRef.GetComponents(results); }
-        public Component[] GetComponents(Type type) { return gameObjectRef.GetComponents(type); }
         public T GetComponentInChildren<T>() { return gameObjectRef.GetComponentInChildren<T>(false); }
         public T GetComponentInChildren<T>(bool includeInactive) { return gameObjectRef.GetComponentInChildren<T>(includeInactive); }
-        public Component GetComponentInChildren(Type type, bool includeInactive = false) { return gameObjectRef.GetComponentInChildren(type, includeInactive); }
         public T[] GetComponentsInChildren<T>() { return gameObjectRef.GetComponentsInChildren<T>(false); }
         public T[] GetComponentsInChildren<T>(bool includeInactive) { return gameObjectRef.GetComponentsInChildren<T>(includeInactive); }
         public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) { gameObjectRef.GetComponentsInChildren(includeInactive, results); }
         public void GetComponentsInChildren<T>(List<T> results) { gameObjectRef.GetComponentsInChildren(false, results); }
         public T GetComponentInParent<T>() { return gameObjectRef.GetComponentInParent<T>(false); }
         public T GetComponentInParent<T>(bool includeInactive) { return gameObjectRef.GetComponentInParent<T>(includeInactive); }
-        public T[] GetComponentsInParent<T>() { return gameObjectRef.GetComponentsInParent<T>(false); }
-        public T[] GetComponentsInParent<T>(bool includeInactive) { return gameObjectRef.GetComponentsInParent<T>(includeInactive); }
-        public void SendMessage(string methodName) { gameObjectRef.SendMessage(methodName); }
-        public void SendMessage(string methodName, object value) { gameObjectRef.SendMessage(methodName, value); }
-        public void SendMessage(string methodName, SendMessageOptions options) { gameObjectRef.SendMessage(methodName, options); }
-        public void SendMessage(string methodName, object value, SendMessageOptions options) { gameObjectRef.SendMessage(methodName, value, options); }
-        public void BroadcastMessage(string methodName) { gameObjectRef.BroadcastMessage(methodName); }
-        public void BroadcastMessage(string methodName, object parameter) { gameObjectRef.BroadcastMessage(methodName, parameter); }
-        public void BroadcastMessage(string methodName, SendMessageOptions options) { gameObjectRef.BroadcastMessage(methodName, options); }
-        public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options) { gameObjectRef.BroadcastMessage(methodName, parameter, options); }
     }
 
     public class Behaviour : Component
@@ -85,21 +70,6 @@ namespace UnityEngine
     public class MonoBehaviour : Behaviour
     {
         internal readonly List<Coroutine> coroutines = new List<Coroutine>();
-        internal readonly List<Invocation> invocations = new List<Invocation>();
-
-        internal class Invocation
-        {
-            public string method;
-            public float due;
-            public float repeat;
-        }
-
-        public bool useGUILayout { get; set; } = true;
-
-        public static void print(object message)
-        {
-            Debug.Log(message);
-        }
 
         public Coroutine StartCoroutine(IEnumerator routine)
         {
@@ -174,62 +144,6 @@ namespace UnityEngine
             foreach (Coroutine co in coroutines.ToArray())
             {
                 co.Stop();
-            }
-        }
-
-        public void Invoke(string methodName, float time)
-        {
-            invocations.Add(new Invocation { method = methodName, due = Time.time + time, repeat = -1f });
-            Engine.invokers.Add(this);
-        }
-
-        public void InvokeRepeating(string methodName, float time, float repeatRate)
-        {
-            invocations.Add(new Invocation { method = methodName, due = Time.time + time, repeat = repeatRate });
-            Engine.invokers.Add(this);
-        }
-
-        public void CancelInvoke()
-        {
-            invocations.Clear();
-        }
-
-        public void CancelInvoke(string methodName)
-        {
-            invocations.RemoveAll(i => i.method == methodName);
-        }
-
-        public bool IsInvoking()
-        {
-            return invocations.Count > 0;
-        }
-
-        public bool IsInvoking(string methodName)
-        {
-            return invocations.Any(i => i.method == methodName);
-        }
-
-        // Runs due Invoke/InvokeRepeating calls (from the frame loop).
-        internal void RunInvocations()
-        {
-            foreach (Invocation inv in invocations.ToArray())
-            {
-                if (destroyed || !invocations.Contains(inv) || Time.time < inv.due)
-                {
-                    continue;
-                }
-                if (inv.repeat > 0f)
-                {
-                    inv.due += inv.repeat;
-                }
-                else
-                {
-                    invocations.Remove(inv);
-                }
-                if (IsLive || inv.repeat <= 0f)
-                {
-                    Messages.Call(this, inv.method, null, false);
-                }
             }
         }
     }

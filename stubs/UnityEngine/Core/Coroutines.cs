@@ -1,4 +1,4 @@
-// Stand-in for Unity's coroutines and yield instructions (Coroutine, WaitForSeconds, WaitUntil, CustomYieldInstruction ...).
+// Stand-in for Unity's coroutines and yield instructions (Coroutine, WaitForSeconds, CustomYieldInstruction ...).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -216,30 +216,6 @@ namespace UnityEngine
         }
     }
 
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        readonly Func<bool> predicate;
-
-        public WaitUntil(Func<bool> predicate)
-        {
-            this.predicate = predicate;
-        }
-
-        public override bool keepWaiting { get { return !predicate(); } }
-    }
-
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> predicate;
-
-        public WaitWhile(Func<bool> predicate)
-        {
-            this.predicate = predicate;
-        }
-
-        public override bool keepWaiting { get { return predicate(); } }
-    }
-
     public class AsyncOperation : YieldInstruction
     {
         internal bool done;
@@ -255,22 +231,6 @@ namespace UnityEngine
         {
             get { return allow; }
             set { allow = value; }
-        }
-
-        public event Action<AsyncOperation> completed
-        {
-            add
-            {
-                if (done)
-                {
-                    value?.Invoke(this);
-                }
-                else
-                {
-                    completedHandlers += value;
-                }
-            }
-            remove { completedHandlers -= value; }
         }
 
         internal void Complete()

@@ -10,7 +10,6 @@ namespace UnityEngine
     {
         internal static readonly List<Component> allComponents = new List<Component>();
         internal static readonly List<Coroutine> allCoroutines = new List<Coroutine>();
-        internal static readonly HashSet<MonoBehaviour> invokers = new HashSet<MonoBehaviour>();
         static readonly List<(Object obj, float due)> destroyQueue = new List<(Object, float)>();
         static readonly List<AsyncOperation> nextFrameOps = new List<AsyncOperation>();
         internal static int updatePhase;
@@ -175,7 +174,6 @@ namespace UnityEngine
                 Messages.Send(c, "OnDestroy");
             }
             (c as MonoBehaviour)?.StopAllCoroutines();
-            (c as MonoBehaviour)?.CancelInvoke();
             c.destroyed = true;
             allComponents.Remove(c);
             if (remove)
@@ -236,7 +234,6 @@ namespace UnityEngine
             }
             allComponents.Clear();
             allCoroutines.Clear();
-            invokers.Clear();
             destroyQueue.Clear();
             nextFrameOps.Clear();
             updatePhase = fixedPhase = endOfFramePhase = 0;
@@ -303,14 +300,6 @@ namespace UnityEngine
             ResumeCoroutines(c => c.ReadyAfterFixed());
             RunStarts();
             Each("Update", c => c.started);
-            foreach (MonoBehaviour mb in invokers.ToArray())
-            {
-                mb.RunInvocations();
-                if (mb.invocations.Count == 0 || mb.destroyed)
-                {
-                    invokers.Remove(mb);
-                }
-            }
             ResumeCoroutines(c => c.ReadyInUpdate());
             EngineHooks.CallTweenUpdate();
             Each("LateUpdate", c => c.started);

@@ -51,7 +51,6 @@ namespace UnityEngine
         public Transform transform { get { return transformRef; } }
         public GameObject gameObject { get { return this; } }
         public int layer { get; set; }
-        public bool isStatic { get; set; }
         public string tag { get { return tagValue; } set { tagValue = string.IsNullOrEmpty(value) ? "Untagged" : value; } }
         public bool activeSelf { get { return activeSelfFlag; } }
 
@@ -189,12 +188,6 @@ namespace UnityEngine
             return components.FirstOrDefault(c => c.GetType().Name == type && !c.destroyed);
         }
 
-        public bool TryGetComponent<T>(out T component)
-        {
-            component = GetComponent<T>();
-            return component != null;
-        }
-
         public T[] GetComponents<T>()
         {
             return components.Where(c => !c.destroyed).OfType<T>().ToArray();
@@ -254,11 +247,6 @@ namespace UnityEngine
                 }
             }
             return default(T);
-        }
-
-        public Component GetComponentInChildren(Type type, bool includeInactive = false)
-        {
-            return SelfAndDescendants(includeInactive).Select(g => g.GetComponent(type)).FirstOrDefault(c => c != null);
         }
 
         public T[] GetComponentsInChildren<T>()
@@ -403,21 +391,6 @@ namespace UnityEngine
                 }
             }
             return null;
-        }
-
-        public static GameObject FindWithTag(string tag)
-        {
-            return FindGameObjectsWithTag(tag).FirstOrDefault();
-        }
-
-        public static GameObject FindGameObjectWithTag(string tag)
-        {
-            return FindWithTag(tag);
-        }
-
-        public static GameObject[] FindGameObjectsWithTag(string tag)
-        {
-            return Engine.LoadedRoots().SelectMany(r => r.SelfAndDescendants(false)).Where(g => g.tagValue == tag).ToArray();
         }
     }
 }

@@ -192,15 +192,5 @@ namespace UnityEngine
         {
             return Engine.FindObjects(typeof(T), includeInactive).Cast<T>().ToArray();
         }
-
-        public static Object[] FindObjectsOfType(Type type)
-        {
-            return FindObjectsOfType(type, false);
-        }
-
-        public static Object[] FindObjectsOfType(Type type, bool includeInactive)
-        {
-            return Engine.FindObjects(type, includeInactive).ToArray();
-        }
     }
 }

@@ -38,29 +38,10 @@ namespace UnityEngine.SceneManagement
         public string path { get { return rec?.path; } }
         public int buildIndex { get { return rec == null ? -1 : rec.buildIndex; } }
         public bool isLoaded { get { return rec != null && rec.isLoaded; } }
-        public int rootCount { get { return rec == null ? 0 : rec.roots.Count; } }
-
-        public bool IsValid()
-        {
-            return rec != null;
-        }
-
-        public GameObject[] GetRootGameObjects()
-        {
-            return rec == null ? new GameObject[0] : rec.roots.ToArray();
-        }
-
-        public void GetRootGameObjects(List<GameObject> rootGameObjects)
-        {
-            rootGameObjects.Clear();
-            rootGameObjects.AddRange(GetRootGameObjects());
-        }
 
         public bool Equals(Scene other) { return handle == other.handle; }
         public override bool Equals(object obj) { return obj is Scene s && Equals(s); }
         public override int GetHashCode() { return handle; }
-        public static bool operator ==(Scene a, Scene b) { return a.handle == b.handle; }
-        public static bool operator !=(Scene a, Scene b) { return a.handle != b.handle; }
     }
 
     public static class SceneManager

@@ -13,8 +13,6 @@ namespace UnityEngine
 
         public static bool QuitRequested { get { return Application.quitRequested; } }
 
-        public static string LastOpenedURL { get { return Application.lastOpenedURL; } }
-
         public static string PersistentDataPath
         {
             get { return Application.persistentDataPath; }

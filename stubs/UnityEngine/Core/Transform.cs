@@ -64,8 +64,6 @@ namespace UnityEngine
         }
 
         public Vector3 forward { get { return rotation * Vector3.forward; } set { rotation = Quaternion.LookRotation(value); } }
-        public Vector3 up { get { return rotation * Vector3.up; } }
-        public Vector3 right { get { return rotation * Vector3.right; } }
 
         public Transform parent
         {
@@ -136,54 +134,6 @@ namespace UnityEngine
                     m03 = o.x, m13 = o.y, m23 = o.z, m33 = 1f
                 };
             }
-        }
-
-        public Vector3 TransformDirection(Vector3 d)
-        {
-            return rotation * d;
-        }
-
-        public void Translate(Vector3 translation)
-        {
-            Translate(translation, Space.Self);
-        }
-
-        public void Translate(Vector3 translation, Space relativeTo)
-        {
-            position += relativeTo == Space.Self ? TransformDirection(translation) : translation;
-        }
-
-        public void Translate(float x, float y, float z)
-        {
-            Translate(new Vector3(x, y, z), Space.Self);
-        }
-
-        public void Rotate(Vector3 eulers)
-        {
-            Rotate(eulers, Space.Self);
-        }
-
-        public void Rotate(Vector3 eulers, Space relativeTo)
-        {
-            Quaternion q = Quaternion.Euler(eulers);
-            if (relativeTo == Space.Self)
-            {
-                localRotation = localRotation * q;
-            }
-            else
-            {
-                rotation = q * rotation;
-            }
-        }
-
-        public void Rotate(float x, float y, float z)
-        {
-            Rotate(new Vector3(x, y, z), Space.Self);
-        }
-
-        public void Rotate(Vector3 axis, float angle)
-        {
-            localRotation = localRotation * Quaternion.AngleAxis(angle, axis);
         }
 
         public void SetPositionAndRotation(Vector3 position, Quaternion rotation)
@@ -267,28 +217,6 @@ namespace UnityEngine
             return false;
         }
 
-        public void DetachChildren()
-        {
-            foreach (Transform c in children.ToArray())
-            {
-                c.SetParent(null, true);
-            }
-        }
-
-        IList SiblingList()
-        {
-            return parentRef != null ? (IList)parentRef.children : gameObject.sceneRec?.roots;
-        }
-
-        public int GetSiblingIndex()
-        {
-            if (parentRef != null)
-            {
-                return parentRef.children.IndexOf(this);
-            }
-            return gameObject.sceneRec == null ? 0 : gameObject.sceneRec.roots.IndexOf(gameObject);
-        }
-
         public void SetSiblingIndex(int index)
         {
             if (parentRef != null)
@@ -303,11 +231,6 @@ namespace UnityEngine
                 l.Remove(gameObject);
                 l.Insert(Math.Max(0, Math.Min(index, l.Count)), gameObject);
             }
-        }
-
-        public void SetAsFirstSibling()
-        {
-            SetSiblingIndex(0);
         }
 
         public void SetAsLastSibling()

@@ -39,21 +39,12 @@ namespace UnityEngine
             set => transform.position = new Vector3(value.x, value.y, transform.position.z);
         }
 
-        public float rotation
-        {
-            get => transform.eulerAngles.z;
-            set { Vector3 e = transform.eulerAngles; transform.eulerAngles = new Vector3(e.x, e.y, value); }
-        }
-
         public void AddForce(Vector2 force, ForceMode2D mode = ForceMode2D.Force)
         {
             if (bodyType != RigidbodyType2D.Dynamic) return;
             if (mode == ForceMode2D.Impulse) velocity += force / mass;
             else this.force += force;
         }
-
-        // Applied at the next physics step.
-        public void MovePosition(Vector2 position) { moveTo = position; }
 
         internal void Integrate(float dt)
         {
@@ -88,13 +79,10 @@ namespace UnityEngine
 
     public class Joint2D : Behaviour
     {
-        public Rigidbody2D connectedBody;
     }
 
     public class AnchoredJoint2D : Joint2D
     {
-        public Vector2 anchor;
-        public Vector2 connectedAnchor;
     }
 
     public struct JointMotor2D
@@ -116,7 +104,5 @@ namespace UnityEngine
         public Vector2 anchor;
         public Vector2 target;
         public float frequency = 5f;
-        public float dampingRatio = 1f;
-        public float maxForce = 1000f;
     }
 }

@@ -65,19 +65,10 @@ namespace UnityEngine.SocialPlatforms
 
     public interface IScore
     {
-        void ReportScore(Action<bool> callback);
-        string leaderboardID { get; set; }
-        long value { get; set; }
-        string userID { get; }
     }
 
     public interface ILeaderboard
     {
-        void LoadScores(Action<bool> callback);
-        bool loading { get; }
-        string id { get; set; }
-        IScore[] scores { get; }
-        string title { get; }
     }
 
     public interface ISocialPlatform

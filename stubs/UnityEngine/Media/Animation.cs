@@ -100,11 +100,6 @@ namespace UnityEngine
             get { return eventList.ToArray(); }
             set { eventList.Clear(); eventList.AddRange(value); }
         }
-
-        public void AddEvent(AnimationEvent evt)
-        {
-            eventList.Add(evt);
-        }
     }
 
     public sealed class AnimationState
@@ -150,8 +145,6 @@ namespace UnityEngine
             }
         }
 
-        public bool playAutomatically { get { return m_PlayAutomatically; } set { m_PlayAutomatically = value; } }
-
         Dictionary<string, AnimationState> States
         {
             get
@@ -177,18 +170,6 @@ namespace UnityEngine
             {
                 AnimationState s;
                 return name != null && States.TryGetValue(name, out s) ? s : null;
-            }
-        }
-
-        public bool isPlaying
-        {
-            get
-            {
-                foreach (var s in States.Values)
-                {
-                    if (s.enabled) return true;
-                }
-                return false;
             }
         }
 

@@ -53,11 +53,7 @@ namespace UnityEngine
         internal float normTime, len;
         internal bool looping;
 
-        public int shortNameHash { get { return shortHash; } }
-        public int fullPathHash { get { return fullHash; } }
         public float normalizedTime { get { return normTime; } }
-        public float length { get { return len; } }
-        public bool loop { get { return looping; } }
 
         public bool IsName(string name)
         {
@@ -248,7 +244,6 @@ namespace UnityEngine
             }
         }
 
-        public float speed { get { return m_Speed; } set { m_Speed = value; } }
         public AnimatorUpdateMode updateMode { get { return m_UpdateMode; } set { m_UpdateMode = value; } }
 
         AnimatorController Controller { get { return m_Controller as AnimatorController; } }
@@ -338,8 +333,6 @@ namespace UnityEngine
         public bool GetBool(int id) { return Get(id, AnimatorControllerParameterType.Bool) != 0; }
         public void SetInteger(string name, int value) { SetInteger(StringToHash(name), value); }
         public void SetInteger(int id, int value) { Set(id, AnimatorControllerParameterType.Int, value); }
-        public int GetInteger(string name) { return GetInteger(StringToHash(name)); }
-        public int GetInteger(int id) { return (int)Get(id, AnimatorControllerParameterType.Int); }
         public void SetFloat(string name, float value) { SetFloat(StringToHash(name), value); }
         public void SetFloat(int id, float value) { Set(id, AnimatorControllerParameterType.Float, value); }
         public float GetFloat(string name) { return GetFloat(StringToHash(name)); }

@@ -150,8 +150,6 @@ namespace UnityEngine
 
         public Color GetColor() { return color; }
         public void SetColor(Color color) { this.color = color; fading = false; }
-        public float GetAlpha() { return color.a; }
-        public void SetAlpha(float alpha) { color.a = alpha; fading = false; }
 
         internal void Fade(Color target, float duration, bool ignoreTimeScale)
         {

@@ -21,7 +21,6 @@ namespace UnityEngine.EventSystems
         protected virtual void Start() { }
         protected virtual void OnDisable() { }
         protected virtual void OnDestroy() { }
-        protected virtual void OnValidate() { }
         public virtual bool IsActive() { return isActiveAndEnabled; }
     }
 
@@ -30,7 +29,6 @@ namespace UnityEngine.EventSystems
         protected readonly EventSystem m_EventSystem;
         public BaseEventData(EventSystem eventSystem) { m_EventSystem = eventSystem; }
         public bool used { get; private set; }
-        public void Use() { used = true; }
         public void Reset() { used = false; }
     }
 
@@ -44,7 +42,6 @@ namespace UnityEngine.EventSystems
         public Vector2 delta { get; set; }
         public Vector2 pressPosition { get; set; }
         public InputButton button { get; set; }
-        public int pointerId { get; set; } = -1;
         public int clickCount { get; set; }
         public float clickTime { get; set; }
         public bool eligibleForClick { get; set; }
@@ -60,8 +57,6 @@ namespace UnityEngine.EventSystems
     {
         public GameObject gameObject;
         public BaseRaycaster module;
-        public float distance;
-        public float index;
         public int depth;
         public int sortingLayer;
         public int sortingOrder;
@@ -69,7 +64,6 @@ namespace UnityEngine.EventSystems
         public Vector2 screenPosition;
 
         public bool isValid { get { return module != null && gameObject != null; } }
-        public void Clear() { this = default(RaycastResult); }
     }
 
     public abstract class BaseRaycaster : UIBehaviour
@@ -210,16 +204,6 @@ namespace UnityEngine.EventSystems
         static int Overlay(RaycastResult r)
         {
             return r.module != null && r.module.eventCamera == null ? 1 : 0;
-        }
-
-        public bool IsPointerOverGameObject()
-        {
-            return pointer != null && pointer.pointerEnter != null;
-        }
-
-        public bool IsPointerOverGameObject(int pointerId)
-        {
-            return IsPointerOverGameObject();
         }
 
         void Update()

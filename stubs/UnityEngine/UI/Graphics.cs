@@ -28,9 +28,6 @@ namespace UnityEngine.UI
         readonly List<UIVertex> verts = new List<UIVertex>();
         readonly List<int> indices = new List<int>();
 
-        public int currentVertCount { get { return verts.Count; } }
-        public int currentIndexCount { get { return indices.Count; } }
-
         public void Clear() { verts.Clear(); indices.Clear(); }
 
         public void AddVert(Vector3 position, Color32 color, Vector2 uv0)
@@ -50,9 +47,6 @@ namespace UnityEngine.UI
             indices.Add(idx1);
             indices.Add(idx2);
         }
-
-        public void PopulateUIVertex(ref UIVertex vertex, int i) { vertex = verts[i]; }
-        public void SetUIVertex(UIVertex vertex, int i) { verts[i] = vertex; }
 
         public void FillMesh(Mesh mesh)
         {
@@ -107,8 +101,6 @@ namespace UnityEngine.UI
         }
 
         public virtual Material defaultMaterial { get { return defaultGraphicMaterial; } }
-        public virtual Material materialForRendering { get { return material; } }
-        public virtual Texture mainTexture { get { return null; } }
 
         public RectTransform rectTransform { get { return UIUtil.Rect(this); } }
 
@@ -189,8 +181,6 @@ namespace UnityEngine.UI
 
         public Rect GetPixelAdjustedRect() { return rectTransform.rect; }
 
-        public virtual void SetNativeSize() { }
-
         public virtual void CrossFadeColor(Color targetColor, float duration, bool ignoreTimeScale, bool useAlpha)
         {
             CrossFadeColor(targetColor, duration, ignoreTimeScale, useAlpha, true);
@@ -203,13 +193,6 @@ namespace UnityEngine.UI
             if (!useAlpha) targetColor.a = cur.a;
             canvasRenderer.Fade(targetColor, duration, ignoreTimeScale);
         }
-
-        public virtual void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale)
-        {
-            var c = canvasRenderer.GetColor();
-            c.a = alpha;
-            canvasRenderer.Fade(c, duration, ignoreTimeScale);
-        }
     }
 
     public abstract class MaskableGraphic : Graphic
@@ -221,7 +204,6 @@ namespace UnityEngine.UI
         public enum Type { Simple = 0, Sliced = 1, Tiled = 2, Filled = 3 }
 
         Sprite spr;
-        float fill = 1f;
 
         public Sprite sprite
         {
@@ -230,15 +212,8 @@ namespace UnityEngine.UI
         }
 
         public Sprite overrideSprite { get; set; }
-        Type m_Type;
-        public Type type { get { return m_Type; } set { m_Type = value; } }
-        bool m_PreserveAspect;
-        public bool preserveAspect { get { return m_PreserveAspect; } set { m_PreserveAspect = value; } }
-        public float fillAmount { get { return fill; } set { fill = Mathf.Clamp01(value); SetVerticesDirty(); } }
 
         Sprite ActiveSprite { get { return overrideSprite != null ? overrideSprite : spr; } }
-
-        public override Texture mainTexture { get { return ActiveSprite != null ? ActiveSprite.texture : null; } }
 
         // Sprite pixels in canvas units (reference 100 pixels per unit).
         Vector2 NativeSize
@@ -250,14 +225,6 @@ namespace UnityEngine.UI
                 float k = 100f / s.pixelsPerUnit;
                 return new Vector2(s.rect.width * k, s.rect.height * k);
             }
-        }
-
-        public override void SetNativeSize()
-        {
-            if (ActiveSprite == null) return;
-            var rt = rectTransform;
-            rt.anchorMax = rt.anchorMin;
-            rt.sizeDelta = NativeSize;
         }
 
         public virtual void CalculateLayoutInputHorizontal() { }
@@ -275,17 +242,6 @@ namespace UnityEngine.UI
     {
         Texture tex;
         public Texture texture { get { return tex; } set { if (tex != value) { tex = value; SetAllDirty(); } } }
-        Rect m_UvRect = new Rect(0f, 0f, 1f, 1f);
-        public Rect uvRect { get { return m_UvRect; } set { m_UvRect = value; } }
-        public override Texture mainTexture { get { return tex; } }
-
-        public override void SetNativeSize()
-        {
-            if (tex == null) return;
-            var rt = rectTransform;
-            rt.anchorMax = rt.anchorMin;
-            rt.sizeDelta = new Vector2(tex.width * uvRect.width, tex.height * uvRect.height);
-        }
     }
 
     public class Text : MaskableGraphic, ILayoutElement
@@ -298,20 +254,13 @@ namespace UnityEngine.UI
             set { value = value ?? ""; if (txt != value) { txt = value; SetVerticesDirty(); } }
         }
 
-        Font m_Font;
-        public Font font { get { return m_Font; } set { m_Font = value; } }
         public int fontSize { get; set; } = 14;
-        FontStyle m_FontStyle;
-        public FontStyle fontStyle { get { return m_FontStyle; } set { m_FontStyle = value; } }
-        TextAnchor m_Alignment;
-        public TextAnchor alignment { get { return m_Alignment; } set { m_Alignment = value; } }
         float m_LineSpacing = 1f;
         public float lineSpacing { get { return m_LineSpacing; } set { m_LineSpacing = value; } }
         bool m_SupportRichText = true;
         public bool supportRichText { get { return m_SupportRichText; } set { m_SupportRichText = value; } }
         HorizontalWrapMode m_HorizontalOverflow;
         public HorizontalWrapMode horizontalOverflow { get { return m_HorizontalOverflow; } set { m_HorizontalOverflow = value; } }
-        public override Texture mainTexture { get { return null; } }
 
         // Width estimate: half an em per character (rich-text tags not counted).
         float Width(string line)
@@ -355,9 +304,6 @@ namespace UnityEngine.UI
 
     public class Mask : UIBehaviour
     {
-        bool m_ShowMaskGraphic = true;
-        public bool showMaskGraphic { get { return m_ShowMaskGraphic; } set { m_ShowMaskGraphic = value; } }
-        public RectTransform rectTransform { get { return UIUtil.Rect(this); } }
         public Graphic graphic { get { return GetComponent<Graphic>(); } }
 
         public override bool IsActive()
@@ -368,6 +314,5 @@ namespace UnityEngine.UI
 
     public class RectMask2D : UIBehaviour
     {
-        public RectTransform rectTransform { get { return UIUtil.Rect(this); } }
     }
 }

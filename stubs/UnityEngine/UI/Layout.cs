@@ -250,8 +250,6 @@ namespace UnityEngine.UI
             float size = LayoutUtil.Size(rect.sizeDelta, axis), p = LayoutUtil.Size(rect.pivot, axis);
             rect.anchoredPosition = LayoutUtil.With(rect.anchoredPosition, axis, axis == 0 ? pos + size * p : -pos - size * (1f - p));
         }
-
-        protected void SetDirty() { }
     }
 
     public abstract class HorizontalOrVerticalLayoutGroup : LayoutGroup

@@ -124,47 +124,11 @@ namespace UnityEngine
             }
         }
 
-        public Vector2 offsetMin
-        {
-            get { var a = anchoredPosition; return new Vector2(a.x - size.x * piv.x, a.y - size.y * piv.y); }
-            set
-            {
-                var d = value - offsetMin;
-                size = new Vector2(size.x - d.x, size.y - d.y);
-                var a = anchoredPosition;
-                anchoredPosition = new Vector2(a.x + d.x * (1f - piv.x), a.y + d.y * (1f - piv.y));
-            }
-        }
-
-        public Vector2 offsetMax
-        {
-            get { var a = anchoredPosition; return new Vector2(a.x + size.x * (1f - piv.x), a.y + size.y * (1f - piv.y)); }
-            set
-            {
-                var d = value - offsetMax;
-                size = new Vector2(size.x + d.x, size.y + d.y);
-                var a = anchoredPosition;
-                anchoredPosition = new Vector2(a.x + d.x * piv.x, a.y + d.y * piv.y);
-            }
-        }
-
         public void SetSizeWithCurrentAnchors(Axis axis, float size)
         {
             int i = (int)axis;
             var pr = ParentRect;
             this.size = Set(this.size, i, size - Get(new Vector2(pr.width, pr.height), i) * (Get(aMax, i) - Get(aMin, i)));
-        }
-
-        public void SetInsetAndSizeFromParentEdge(Edge edge, float inset, float size)
-        {
-            int i = edge == Edge.Left || edge == Edge.Right ? 0 : 1;
-            bool far = edge == Edge.Right || edge == Edge.Top;
-            var a = anchoredPosition;
-            aMin = Set(aMin, i, far ? 1f : 0f);
-            aMax = Set(aMax, i, far ? 1f : 0f);
-            this.size = Set(this.size, i, size);
-            float p = Get(piv, i);
-            anchoredPosition = Set(a, i, far ? -inset - size * (1f - p) : inset + size * p);
         }
 
         public void GetLocalCorners(Vector3[] fourCornersArray)

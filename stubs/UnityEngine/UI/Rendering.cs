@@ -19,8 +19,6 @@ namespace UnityEngine
         protected int w, h;
         public virtual int width { get { return w; } set { w = value; } }
         public virtual int height { get { return h; } set { h = value; } }
-        public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
-        public TextureWrapMode wrapMode { get; set; }
     }
 
     public class Texture2D : Texture
@@ -42,32 +40,10 @@ namespace UnityEngine
             get { return pixels ?? (pixels = new Color[w * h]); }
         }
 
-        public Color GetPixel(int x, int y)
-        {
-            x = Mathf.Clamp(x, 0, w - 1);
-            y = Mathf.Clamp(y, 0, h - 1);
-            return Pixels[y * w + x];
-        }
-
         public void SetPixel(int x, int y, Color color)
         {
             if (x >= 0 && y >= 0 && x < w && y < h) Pixels[y * w + x] = color;
         }
-
-        public Color[] GetPixels()
-        {
-            return (Color[])Pixels.Clone();
-        }
-
-        public void SetPixels(Color[] colors)
-        {
-            if (colors.Length != w * h) throw new ArgumentException("Array size must be width * height");
-            pixels = (Color[])colors.Clone();
-        }
-
-        public void Apply() { }
-
-        public void Apply(bool updateMipmaps, bool makeNoLongerReadable = false) { }
 
         // Copies the active render target (a flat fill colour here) into this texture.
         public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps = true)
@@ -190,7 +166,6 @@ namespace UnityEngine
     public class RenderTexture : Texture
     {
         internal Color fill = Color.clear;
-        bool created;
         public static RenderTexture active { get; set; }
         public int depth { get; set; }
 
@@ -203,20 +178,6 @@ namespace UnityEngine
 
         public RenderTexture(RenderTexture textureToCopy) : this(textureToCopy.width, textureToCopy.height, textureToCopy.depth)
         {
-        }
-
-        public bool Create() { return created = true; }
-        public void Release() { created = false; }
-        public bool IsCreated() { return created; }
-
-        public static RenderTexture GetTemporary(int width, int height, int depthBuffer = 0)
-        {
-            return new RenderTexture(width, height, depthBuffer);
-        }
-
-        public static void ReleaseTemporary(RenderTexture temp)
-        {
-            if (temp != null) temp.Release();
         }
     }
 
@@ -270,8 +231,6 @@ namespace UnityEngine
     public class Font : Object
     {
         public Font() { }
-        public Font(string name) { this.name = name; }
-        public int fontSize { get; set; } = 14;
     }
 
     public sealed class Shader : Object
@@ -315,15 +274,12 @@ namespace UnityEngine
         public void SetFloat(int nameID, float value) { values[nameID] = value; }
         public float GetFloat(string name) { return Get<float>(Shader.PropertyToID(name)); }
         public float GetFloat(int nameID) { return Get<float>(nameID); }
-        public void SetInt(string name, int value) { SetFloat(name, value); }
         public void SetColor(string name, Color value) { values[Shader.PropertyToID(name)] = value; }
         public void SetColor(int nameID, Color value) { values[nameID] = value; }
         public Color GetColor(string name) { return Get<Color>(Shader.PropertyToID(name)); }
         public Color GetColor(int nameID) { return Get<Color>(nameID); }
         public void SetVector(string name, Vector4 value) { values[Shader.PropertyToID(name)] = value; }
         public void SetVector(int nameID, Vector4 value) { values[nameID] = value; }
-        public Vector4 GetVector(string name) { return Get<Vector4>(Shader.PropertyToID(name)); }
-        public Vector4 GetVector(int nameID) { return Get<Vector4>(nameID); }
         public void SetTexture(string name, Texture value) { values[Shader.PropertyToID(name)] = value; }
         public void SetTexture(int nameID, Texture value) { values[nameID] = value; }
         public Texture GetTexture(string name) { return Get<Texture>(Shader.PropertyToID(name)); }
@@ -356,28 +312,18 @@ namespace UnityEngine
         public Color color { get { return GetColor(colorId); } set { SetColor(colorId, value); } }
         public Texture mainTexture { get { return GetTexture(mainTexId); } set { SetTexture(mainTexId, value); } }
 
-        public bool HasProperty(string name) { return HasProperty(Shader.PropertyToID(name)); }
-        public bool HasProperty(int nameID) { return props.values.ContainsKey(nameID); }
         public void SetFloat(string name, float value) { props.SetFloat(name, value); }
         public void SetFloat(int nameID, float value) { props.SetFloat(nameID, value); }
         public float GetFloat(string name) { return props.GetFloat(name); }
         public float GetFloat(int nameID) { return props.GetFloat(nameID); }
-        public void SetInt(string name, int value) { props.SetFloat(name, value); }
-        public int GetInt(string name) { return (int)props.GetFloat(name); }
         public void SetColor(string name, Color value) { props.SetColor(name, value); }
         public void SetColor(int nameID, Color value) { props.SetColor(nameID, value); }
         public Color GetColor(string name) { return props.GetColor(name); }
         public Color GetColor(int nameID) { return props.GetColor(nameID); }
-        public void SetVector(string name, Vector4 value) { props.SetVector(name, value); }
-        public void SetVector(int nameID, Vector4 value) { props.SetVector(nameID, value); }
-        public Vector4 GetVector(string name) { return props.GetVector(name); }
-        public Vector4 GetVector(int nameID) { return props.GetVector(nameID); }
         public void SetTexture(string name, Texture value) { props.SetTexture(name, value); }
         public void SetTexture(int nameID, Texture value) { props.SetTexture(nameID, value); }
         public Texture GetTexture(string name) { return props.GetTexture(name); }
         public Texture GetTexture(int nameID) { return props.GetTexture(nameID); }
-        public void EnableKeyword(string keyword) { keywords.Add(keyword); }
-        public void DisableKeyword(string keyword) { keywords.Remove(keyword); }
     }
 
     public class Renderer : Component
@@ -401,7 +347,6 @@ namespace UnityEngine
         public LightProbeUsage lightProbeUsage { get { return m_LightProbeUsage; } set { m_LightProbeUsage = value; } }
         ReflectionProbeUsage m_ReflectionProbeUsage = ReflectionProbeUsage.BlendProbes;
         public ReflectionProbeUsage reflectionProbeUsage { get { return m_ReflectionProbeUsage; } set { m_ReflectionProbeUsage = value; } }
-        public bool isVisible { get { return enabled && gameObject.activeInHierarchy; } }
 
         public string sortingLayerName
         {
@@ -426,23 +371,11 @@ namespace UnityEngine
             set { if (shared.Length == 0) shared = new Material[1]; shared[0] = value; instanced = false; }
         }
 
-        public Material[] sharedMaterials
-        {
-            get { return (Material[])shared.Clone(); }
-            set { shared = (Material[])value.Clone(); instanced = false; }
-        }
-
         // First access gives this renderer its own copy of the shared materials, as Unity does in play mode.
         public Material material
         {
             get { Instance(); return sharedMaterial; }
             set { sharedMaterial = value; instanced = true; }
-        }
-
-        public Material[] materials
-        {
-            get { Instance(); return (Material[])shared.Clone(); }
-            set { shared = (Material[])value.Clone(); instanced = true; }
         }
 
         void Instance()
@@ -451,11 +384,6 @@ namespace UnityEngine
             instanced = true;
             for (int i = 0; i < shared.Length; i++)
                 if (shared[i] != null) shared[i] = new Material(shared[i]) { name = shared[i].name + " (Instance)" };
-        }
-
-        public virtual Bounds bounds
-        {
-            get { return new Bounds(transform.position, Vector3.zero); }
         }
 
         public void SetPropertyBlock(MaterialPropertyBlock properties)
@@ -474,57 +402,14 @@ namespace UnityEngine
 
     public class SpriteRenderer : Renderer
     {
-        Vector2 sz;
         Sprite m_Sprite;
         public Sprite sprite { get { return m_Sprite; } set { m_Sprite = value; } }
         Color m_Color = Color.white;
         public Color color { get { return m_Color; } set { m_Color = value; } }
-        bool m_FlipX;
-        public bool flipX { get { return m_FlipX; } set { m_FlipX = value; } }
-        bool m_FlipY;
-        public bool flipY { get { return m_FlipY; } set { m_FlipY = value; } }
-        SpriteDrawMode m_DrawMode;
-        public SpriteDrawMode drawMode { get { return m_DrawMode; } set { m_DrawMode = value; } }
-        SpriteMaskInteraction m_MaskInteraction;
-        public SpriteMaskInteraction maskInteraction { get { return m_MaskInteraction; } set { m_MaskInteraction = value; } }
-
-        public Vector2 size
-        {
-            get { return drawMode == SpriteDrawMode.Simple && sprite != null ? (Vector2)sprite.bounds.size : sz; }
-            set { sz = value; }
-        }
-
-        // The sprite's local bounds carried to world space (axis-aligned).
-        public override Bounds bounds
-        {
-            get
-            {
-                if (sprite == null) return new Bounds(transform.position, Vector3.zero);
-                var b = sprite.bounds;
-                if (drawMode != SpriteDrawMode.Simple) b = new Bounds(b.center, new Vector3(sz.x, sz.y, 0f));
-                var min = b.min;
-                var max = b.max;
-                var result = new Bounds(transform.TransformPoint(min), Vector3.zero);
-                result.Encapsulate(transform.TransformPoint(new Vector3(min.x, max.y, 0f)));
-                result.Encapsulate(transform.TransformPoint(new Vector3(max.x, min.y, 0f)));
-                result.Encapsulate(transform.TransformPoint(max));
-                return result;
-            }
-        }
     }
 
     public class MeshRenderer : Renderer
     {
-        public override Bounds bounds
-        {
-            get
-            {
-                var f = GetComponent<MeshFilter>();
-                if (f == null || f.sharedMesh == null) return base.bounds;
-                var b = f.sharedMesh.bounds;
-                return new Bounds(transform.TransformPoint(b.center), Vector3.Scale(b.size, transform.lossyScale));
-            }
-        }
     }
 
     public class SpriteMask : Renderer
@@ -554,7 +439,6 @@ namespace UnityEngine
         public int[] triangles { get; set; } = new int[0];
         public Color[] colors { get; set; } = new Color[0];
         public Bounds bounds { get; set; }
-        public int vertexCount { get { return verts.Length; } }
 
         public Vector3[] vertices
         {
@@ -592,9 +476,5 @@ namespace UnityEngine.Rendering
     {
         int m_SortingOrder;
         public int sortingOrder { get { return m_SortingOrder; } set { m_SortingOrder = value; } }
-        string m_SortingLayerName = "Default";
-        public string sortingLayerName { get { return m_SortingLayerName; } set { m_SortingLayerName = value; } }
-        int m_SortingLayerID;
-        public int sortingLayerID { get { return m_SortingLayerID; } set { m_SortingLayerID = value; } }
     }
 }

@@ -66,7 +66,6 @@ namespace UnityEngine.UI
         public AnimationTriggers animationTriggers { get { return m_AnimationTriggers; } set { m_AnimationTriggers = value; } }
         Graphic m_TargetGraphic;
         public Graphic targetGraphic { get { return m_TargetGraphic; } set { m_TargetGraphic = value; } }
-        public Image image { get { return targetGraphic as Image; } set { targetGraphic = value; } }
         public Animator animator { get { return GetComponent<Animator>(); } }
 
         public bool interactable
@@ -230,16 +229,7 @@ namespace UnityEngine.UI
 
         SliderEvent m_OnValueChanged = new SliderEvent();
         public SliderEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
-        public float minValue { get { return min; } set { min = value; Set(val, true); } }
-        public float maxValue { get { return max; } set { max = value; Set(val, true); } }
-        public bool wholeNumbers { get { return whole; } set { whole = value; Set(val, true); } }
         public virtual float value { get { return val; } set { Set(value, true); } }
-
-        public float normalizedValue
-        {
-            get { return Mathf.Approximately(min, max) ? 0f : Mathf.InverseLerp(min, max, val); }
-            set { this.value = Mathf.Lerp(min, max, value); }
-        }
 
         // Clamped to the range (rounded for whole numbers); listeners hear of a change.
         protected virtual void Set(float input, bool sendCallback)
@@ -269,12 +259,6 @@ namespace UnityEngine.UI
         Graphic m_Placeholder;
         public Graphic placeholder { get { return m_Placeholder; } set { m_Placeholder = value; } }
         public bool isFocused { get; private set; }
-
-        public int characterLimit
-        {
-            get { return limit; }
-            set { limit = Mathf.Max(0, value); text = txt; }
-        }
 
         public string text
         {
