@@ -226,7 +226,7 @@ public class CardAndPuzzleGameTests : StandInTest
     static string Rank(string sprite) => sprite.TrimStart("ClubsDiamondsHeartsSpades".ToCharArray());
 
     [Fact]
-    public void OldMaid_FsmPlaysTurnsUntilOneCardIsLeftAndTheHolderOfTheJokerLoses()
+    public void OldMaidFsmPlaysTurnsUntilOneCardIsLeftAndTheHolderOfTheJokerLoses()
     {
         var t = OldMaid(6);
         var fsm = t.Helper.gameObject.AddComponent<PlayMakerFSM>();
@@ -279,7 +279,7 @@ public class CardAndPuzzleGameTests : StandInTest
     }
 
     [Fact]
-    public void OldMaid_DealPairsEveryCardAcrossTheHandsAndOnlyRealCardsOfOneRankPair()
+    public void OldMaidDealPairsEveryCardAcrossTheHandsAndOnlyRealCardsOfOneRankPair()
     {
         var t = OldMaid(11, theirsFaceDown: false);
         t.Scene.SetActive(true);
@@ -311,7 +311,7 @@ public class CardAndPuzzleGameTests : StandInTest
     // Oldest Maid (J33)
 
     [Fact]
-    public void OldestMaid_CandleStartsTheDealAndAClickedCardGoesToTheFsmWhichRevealsItInFocus()
+    public void OldestMaidCandleStartsTheDealAndAClickedCardGoesToTheFsmWhichRevealsItInFocus()
     {
         var scene = Scene();
         MainCamera(scene);
@@ -387,7 +387,7 @@ public class CardAndPuzzleGameTests : StandInTest
     // Slick Mickey (J34)
 
     [Fact]
-    public void SlickMickey_ShuffleDealsTheCardsHoverSetsMickeysMoodAndAClickRunsItsZonesBlock()
+    public void SlickMickeyShuffleDealsTheCardsHoverSetsMickeysMoodAndAClickRunsItsZonesBlock()
     {
         var scene = Scene();
         MainCamera(scene);
@@ -525,7 +525,7 @@ public class CardAndPuzzleGameTests : StandInTest
     static Animator ShoeIn(ShoesDrawerBehaviour d, ShoesContents c) => d.transform.Find("ShoeRoot/" + c).GetComponent<Animator>();
 
     [Fact]
-    public void Shoes_DrawersAreDealtAScareEndsItsRevealAtItsRetreatAndAFoundPairEndsTheRoundOnTheShelf()
+    public void ShoesDrawersAreDealtAScareEndsItsRevealAtItsRetreatAndAFoundPairEndsTheRoundOnTheShelf()
     {
         var r = Shoes(10);
         var fsm = r.Helper.gameObject.AddComponent<PlayMakerFSM>();
@@ -573,7 +573,7 @@ public class CardAndPuzzleGameTests : StandInTest
     }
 
     [Fact]
-    public void Shoes_OnlyTwoDrawersOfOneShoeMakeAPair()
+    public void ShoesOnlyTwoDrawersOfOneShoeMakeAPair()
     {
         var r = Shoes(10);
         r.Scene.SetActive(true);
@@ -610,7 +610,7 @@ public class CardAndPuzzleGameTests : StandInTest
     // Knife (J36)
 
     [Fact]
-    public void Knife_FsmWaitsForTheInputStateFlagsTheCursorAndPlaysTheStabsOfEachSlotLetter()
+    public void KnifeFsmWaitsForTheInputStateFlagsTheCursorAndPlaysTheStabsOfEachSlotLetter()
     {
         // The GlobalUI cursor: the game hands it its knife flags and shows or hides its image.
         var cursor = new GameObject("Cursor").AddComponent<CursorManager>();
@@ -728,7 +728,7 @@ public class CardAndPuzzleGameTests : StandInTest
     }
 
     [Fact]
-    public void Puzzle_FoundPiecesShowAndTheLastPieceDroppedHomeIsSavedAndCompletesThePuzzle()
+    public void PuzzleFoundPiecesShowAndTheLastPieceDroppedHomeIsSavedAndCompletesThePuzzle()
     {
         var store = Store();
         var save = SaveDepot.Instance;
@@ -785,7 +785,7 @@ public class CardAndPuzzleGameTests : StandInTest
     }
 
     [Fact]
-    public void Puzzle_OnlyAnUnplacedPieceDroppedNearItsHomeIsPlacedAndNotWhileTheGameIsBusy()
+    public void PuzzleOnlyAnUnplacedPieceDroppedNearItsHomeIsPlacedAndNotWhileTheGameIsBusy()
     {
         var store = Store();
         for (int id = 1; id <= 16; id++) store.MarkFoundPuzzlePiece(id);
@@ -825,7 +825,7 @@ public class CardAndPuzzleGameTests : StandInTest
     // Safe code (J38)
 
     [Fact]
-    public void SafeCode_TypedDigitsGoToTheFsmTheBackdropScrollsOutAndTheRightCodeOpensTheSafe()
+    public void SafeCodeTypedDigitsGoToTheFsmTheBackdropScrollsOutAndTheRightCodeOpensTheSafe()
     {
         var scene = Scene();
         var helper = Go<SafeCodeHelper>("SafeGame", scene);

@@ -135,7 +135,7 @@ namespace NorlaNia.Tests
         }
 
         [Fact]
-        public void Pancakes_CarriedPancakeRoundTrainAliceHungerAndSorting()
+        public void PancakesCarriedPancakeRoundTrainAliceHungerAndSorting()
         {
             var scene = Scene();
             var fsm = Fsm(Go("PancakeGame", scene), "Play", "Lost");
@@ -231,7 +231,7 @@ namespace NorlaNia.Tests
         }
 
         [Fact]
-        public void Pancakes_StackingRule()
+        public void PancakesStackingRule()
         {
             var scene = Scene();
             var fsm = Fsm(Go("PancakeGame", scene), "Play");
@@ -311,7 +311,7 @@ namespace NorlaNia.Tests
         }
 
         [Fact]
-        public void SodaKid_FungusHandsOffDispensersFillTheCupAndTheRightRecipeReturns()
+        public void SodaKidFungusHandsOffDispensersFillTheCupAndTheRightRecipeReturns()
         {
             var scene = Scene();
             var helper = SodaScene(scene, "Sick Lemon", "Cold Cola", "Cool Guy Juice", "Dr. Giggler", out var flowchart, out var fsm, out var cup);
@@ -366,7 +366,7 @@ namespace NorlaNia.Tests
         }
 
         [Fact]
-        public void SodaKid_RecipeChecks()
+        public void SodaKidRecipeChecks()
         {
             var scene = Scene();
             var helper = SodaScene(scene, "Bug Creme", "Dr. Soda", "Cool Guy Juice", "Dr. Giggler", out _, out _, out var cup);
@@ -411,7 +411,7 @@ namespace NorlaNia.Tests
             .Select(o => ((GameObject)o).GetComponent<PlayMakerFSM>().FsmVariables.FindFsmString("selectedSpriteName").Value).ToArray();
 
         [Fact]
-        public void ClawMachine_RoundsSpawnNamedJunkAndThePuzzlePieceUntilFound()
+        public void ClawMachineRoundsSpawnNamedJunkAndThePuzzlePieceUntilFound()
         {
             var store = Store();
             var scene = Scene();
@@ -493,7 +493,7 @@ namespace NorlaNia.Tests
         // ---------------------------------------------------------------- Match inheritance (J42)
 
         [Fact]
-        public void MatchInheritance_SiblingItemButtonPicksTheItemAndReactionsRecalculate()
+        public void MatchInheritanceSiblingItemButtonPicksTheItemAndReactionsRecalculate()
         {
             var scene = Scene();
             new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
@@ -621,7 +621,7 @@ namespace NorlaNia.Tests
         }
 
         [Fact]
-        public void FamilyTree_PegDroppedHomeIsPlacedStarredAndShownThenBackExits()
+        public void FamilyTreePegDroppedHomeIsPlacedStarredAndShownThenBackExits()
         {
             var t = TreeScene();
             t.Store.MarkPortraitUnlocked(CollectibleCharacter.Maria);
@@ -660,7 +660,7 @@ namespace NorlaNia.Tests
         }
 
         [Fact]
-        public void FamilyTree_PlacementAndCompletionRules()
+        public void FamilyTreePlacementAndCompletionRules()
         {
             var t = TreeScene();
             t.Store.MarkPortraitUnlocked(CollectibleCharacter.Maria);
@@ -715,7 +715,7 @@ namespace NorlaNia.Tests
         }
 
         [Fact]
-        public void ArtDealer_MagnifierFindsTargetsAndPairsUntilAllFound()
+        public void ArtDealerMagnifierFindsTargetsAndPairsUntilAllFound()
         {
             var scene = Scene();
             var cam = Go("Main Camera", scene, typeof(Camera), typeof(UnityStandardAssets.ImageEffects.PostEffectsBase), typeof(NorlaNiaGameCamera));

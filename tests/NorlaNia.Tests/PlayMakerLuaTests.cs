@@ -31,7 +31,7 @@ namespace NorlaNia.Tests
 
         // J15: the set operations in one state, then the two comparisons branching on their events.
         [Fact]
-        public void ArraySetActions_WriteResultsAndBranchOnComparisons()
+        public void ArraySetActionsWriteResultsAndBranchOnComparisons()
         {
             var fsm = new GameObject("Sets").AddComponent<PlayMakerFSM>();
             var t = VariableType.Int;
@@ -77,7 +77,7 @@ namespace NorlaNia.Tests
 
         // J15: copy, remove falsy, remove all (by an FSM variable's current value) and empty.
         [Fact]
-        public void ArrayUtilityActions_CopyRemoveAndEmpty()
+        public void ArrayUtilityActionsCopyRemoveAndEmpty()
         {
             var dead = new GameObject("Dead");
             var alive = new GameObject("Alive");
@@ -114,7 +114,7 @@ namespace NorlaNia.Tests
 
         // The rules the array actions rest on: type and none guards, empty arrays, counts, falsy values.
         [Fact]
-        public void ArrayActions_GuardsEmptyArraysAndFalsyRules()
+        public void ArrayActionsGuardsEmptyArraysAndFalsyRules()
         {
             var fsm = new GameObject("Rules").AddComponent<PlayMakerFSM>();
             var ints = Arr(fsm, "ints", VariableType.Int, 1, 2);
@@ -165,7 +165,7 @@ namespace NorlaNia.Tests
 
         // J16: the ternaries follow the FSM bool each time the state is entered.
         [Fact]
-        public void TernaryActions_PickByTheFsmBool()
+        public void TernaryActionsPickByTheFsmBool()
         {
             var fsm = new GameObject("Ternary").AddComponent<PlayMakerFSM>();
             var flag = fsm.FsmVariables.Add(new FsmBool("flag") { Value = true });
@@ -191,7 +191,7 @@ namespace NorlaNia.Tests
         // J16: the random actions draw from UnityEngine.Random (seeded), and the random wait sends its event after
         // the drawn time.
         [Fact]
-        public void RandomActions_DrawFromTheSeededRandomAndWait()
+        public void RandomActionsDrawFromTheSeededRandomAndWait()
         {
             Random.InitState(42);
             float expectedFloat = Random.Range(2f, 5f);
@@ -228,7 +228,7 @@ namespace NorlaNia.Tests
 
         // J16: pick a point in a BoxCollider2D, read the ambient light, set an audio play state and the cursor.
         [Fact]
-        public void SceneActions_PickPositionAmbientAudioAndCursor()
+        public void SceneActionsPickPositionAmbientAudioAndCursor()
         {
             var area = new GameObject("Area");
             area.transform.position = new Vector3(10f, -2f, 0f);
@@ -277,7 +277,7 @@ namespace NorlaNia.Tests
 
         // J16: the Physics2D actions of RhythmGameController.cs on a free body, a hinge and a target joint.
         [Fact]
-        public void PhysicsActions_SpinMotorAndPull()
+        public void PhysicsActionsSpinMotorAndPull()
         {
             var spinner = new GameObject("Spinner").AddComponent<Rigidbody2D>();
             spinner.gravityScale = 0f;
@@ -307,7 +307,7 @@ namespace NorlaNia.Tests
 
         // Error paths of the J16 actions: no collider, no audio source, no cursor manager; a zero wait goes on at once.
         [Fact]
-        public void OtherActions_MissingTargetsAndZeroWait()
+        public void OtherActionsMissingTargetsAndZeroWait()
         {
             var fsm = new GameObject("Bare").AddComponent<PlayMakerFSM>();
             var position = fsm.FsmVariables.Add(new FsmVector2("position") { Value = Vector2.one });
@@ -330,7 +330,7 @@ namespace NorlaNia.Tests
 
         // J17: a Say command's text gets {$Var} from the FSM of an enabled FSMStringSubstituter; unknown names stay.
         [Fact]
-        public void SayText_IsSubstitutedFromFsmVariables()
+        public void SayTextIsSubstitutedFromFsmVariables()
         {
             var dialog = new GameObject("SayDialog").AddComponent<SayDialog>();
             var holder = new GameObject("Dealer");
@@ -360,7 +360,7 @@ namespace NorlaNia.Tests
         // J17: the extension helpers as the game calls them: the character creator's buttons step the FSM's
         // indices (GetIntValue) and the park map watcher writes its FSM bool (TrySetBoolValue).
         [Fact]
-        public void FsmExtensions_DriveCreatorIndicesAndWatcherBool()
+        public void FsmExtensionsDriveCreatorIndicesAndWatcherBool()
         {
             var creatorObject = new GameObject("Customize");
             var creatorFsm = creatorObject.AddComponent<PlayMakerFSM>();
@@ -401,7 +401,7 @@ namespace NorlaNia.Tests
         // J18: a string and a file (TextAsset) run, a syntax and a runtime error are reported decorated with the
         // source listed, and a function runs as a coroutine across frames.
         [Fact]
-        public void LuaEnvironment_RunsStringFileErrorsAndCoroutine()
+        public void LuaEnvironmentRunsStringFileErrorsAndCoroutine()
         {
             var env = MakeLua(out var store);
             DynValue result = null;
@@ -441,7 +441,7 @@ namespace NorlaNia.Tests
         // J18: GlobalLuaStore/NorlaNiaLuaStore typed get/set round trips, seen from Lua too, and a
         // DebuggableLuaScript executed (as a Fungus event or button would).
         [Fact]
-        public void LuaStore_TypedRoundTripsAndLuaScript()
+        public void LuaStoreTypedRoundTripsAndLuaScript()
         {
             var env = MakeLua(out var store);
             Assert.Same(store, NorlaNiaLuaStore.Instance);
@@ -480,7 +480,7 @@ namespace NorlaNia.Tests
         // J18: the Lua FSM actions: SetLuaFloat writes the store, RunLuaFile waits for its coroutine to end before
         // the state finishes, RunLuaString runs under the owner's name.
         [Fact]
-        public void LuaFsmActions_SetFloatRunFileAndString()
+        public void LuaFsmActionsSetFloatRunFileAndString()
         {
             MakeLua(out var store);
             var fsm = new GameObject("Stage").AddComponent<PlayMakerFSM>();
@@ -508,7 +508,7 @@ namespace NorlaNia.Tests
         // The rules the Lua jobs rest on: the store's casts, one store only, and the actions' and environment's
         // error paths (no file, no store, an error inside a coroutine).
         [Fact]
-        public void Lua_StoreCastsAndErrorPaths()
+        public void LuaStoreCastsAndErrorPaths()
         {
             var env = MakeLua(out var store);
             env.DoLuaString("store.zero = 0 store.half = 2.5 store.text = '7' store.word = 'abc'", "casts", false);

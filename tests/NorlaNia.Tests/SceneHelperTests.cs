@@ -139,7 +139,7 @@ namespace NorlaNia.Tests
         }
 
         [Fact]
-        public void Ending_selfie_then_dismiss_plays_the_maze_video_and_routes_to_the_video_takeover()
+        public void EndingSelfieThenDismissPlaysTheMazeVideoAndRoutesToTheVideoTakeover()
         {
             Ending e = null;
             RegisterGameScene("Maze", SceneType.Game);
@@ -218,7 +218,7 @@ namespace NorlaNia.Tests
             Assert.True(StandIn.RunUntil(() => ended, 11f));
         }
         [Fact]
-        public void Ending_dismiss_routes_by_how_the_scene_was_reached_the_playthrough_and_the_unlocks()
+        public void EndingDismissRoutesByHowTheSceneWasReachedThePlaythroughAndTheUnlocks()
         {
             Ending e = null;
             RegisterGameScene("Maze", SceneType.Game);
@@ -277,7 +277,7 @@ namespace NorlaNia.Tests
         // ---- J51: subway ----
 
         [Fact]
-        public void Subway_ride_seats_the_oldest_maid_with_compatible_passengers_then_arrives()
+        public void SubwayRideSeatsTheOldestMaidWithCompatiblePassengersThenArrives()
         {
             GameObject[] roots = null;
             GameObject day = null, night = null, conductor = null;
@@ -336,7 +336,7 @@ namespace NorlaNia.Tests
         }
 
         [Fact]
-        public void Intro_cut_to_fake_exterior_plays_the_logo_pans_up_and_enables_the_exterior()
+        public void IntroCutToFakeExteriorPlaysTheLogoPansUpAndEnablesTheExterior()
         {
             Make<NorlaNiaGameScene>("GameScene");
             var flowchart = new GameObject("Flowchart").AddComponent<Fungus.Flowchart>();
@@ -375,7 +375,7 @@ namespace NorlaNia.Tests
         }
 
         [Fact]
-        public void Credits_fade_each_pane_in_and_out_in_turn_after_mandy_enters()
+        public void CreditsFadeEachPaneInAndOutInTurnAfterMandyEnters()
         {
             var panes = new[] { Ui<CanvasGroup>("Pane1"), Ui<CanvasGroup>("Pane2") };
             foreach (var pane in panes) pane.alpha = 0;
@@ -410,7 +410,7 @@ namespace NorlaNia.Tests
         }
 
         [Fact]
-        public void Hallway_drag_walks_runs_each_checkpoint_once_and_the_finish_block_at_the_end()
+        public void HallwayDragWalksRunsEachCheckpointOnceAndTheFinishBlockAtTheEnd()
         {
             var cam = new GameObject("Camera").AddComponent<Camera>();
             cam.orthographic = true;
@@ -473,7 +473,7 @@ namespace NorlaNia.Tests
         }
 
         [Fact]
-        public void Essay_viewer_fades_in_with_blur_swaps_lines_blocks_clicks_and_fades_out()
+        public void EssayViewerFadesInWithBlurSwapsLinesBlocksClicksAndFadesOut()
         {
             var blurImage = Ui<Image>("Blur");
             blurImage.material = new Material(Shader.Find("UI/Blur"));
@@ -514,7 +514,7 @@ namespace NorlaNia.Tests
         }
 
         [Fact]
-        public void Character_creator_buttons_step_colours_then_sprites_skipping_colours_of_masked_sprites()
+        public void CharacterCreatorButtonsStepColoursThenSpritesSkippingColoursOfMaskedSprites()
         {
             var go = Obj("Hair", false);
             var fsm = go.AddComponent<PlayMakerFSM>();
@@ -545,7 +545,7 @@ namespace NorlaNia.Tests
         }
 
         [Fact]
-        public void Maze_scare_cues_play_late_walls_only_cast_shadows_and_the_ouija_eye_covers_on_animation_events()
+        public void MazeScareCuesPlayLateWallsOnlyCastShadowsAndTheOuijaEyeCoversOnAnimationEvents()
         {
             var audio = new GameObject("Audio").AddComponent<AudioSource>();
             audio.playOnAwake = false;
@@ -586,7 +586,7 @@ namespace NorlaNia.Tests
         // ---- J52: the remaining behaviours ----
 
         [Fact]
-        public void Runner_faces_where_it_runs_jumps_to_a_higher_target_and_kicks_a_game_piece()
+        public void RunnerFacesWhereItRunsJumpsToAHigherTargetAndKicksAGamePiece()
         {
             var marty = Obj("Marty", false);
             var controller = Controller("Run");
@@ -638,7 +638,7 @@ namespace NorlaNia.Tests
         }
 
         [Fact]
-        public void Ballistics_count_themselves_in_the_game_fsm_while_alive()
+        public void BallisticsCountThemselvesInTheGameFsmWhileAlive()
         {
             var game = new GameObject("Game").AddComponent<PlayMakerFSM>();
             var count = game.FsmVariables.Add(new HutongGames.PlayMaker.FsmInt("numBalistics"));
@@ -658,7 +658,7 @@ namespace NorlaNia.Tests
         }
 
         [Fact]
-        public void AB_cameras_switch_the_live_camera_in_turn()
+        public void ABCamerasSwitchTheLiveCameraInTurn()
         {
             ABCameraBehaviour Cam(string name, bool isDefault)
             {
@@ -685,7 +685,7 @@ namespace NorlaNia.Tests
         }
 
         [Fact]
-        public void UI_camera_fits_the_game_canvas_when_it_enters_letterboxes_and_takes_screenshots()
+        public void UICameraFitsTheGameCanvasWhenItEntersLetterboxesAndTakesScreenshots()
         {
             Screen.SetResolution(1024, 768, false);
             var canvas = Ui<Canvas>("GameUI");
@@ -721,7 +721,7 @@ namespace NorlaNia.Tests
         }
 
         [Fact]
-        public void A_game_scene_opened_directly_loads_GlobalUI_under_it_and_runs()
+        public void AGameSceneOpenedDirectlyLoadsGlobalUIUnderItAndRuns()
         {
             RegisterGameScene("Maze", SceneType.Game, () => new GameObject("EnsureUI").AddComponent<NorlaNiaEnsureUIBehaviour>());
             GlobalUIScene.Register();
@@ -732,7 +732,7 @@ namespace NorlaNia.Tests
         }
 
         [Fact]
-        public void Hover_selects_and_the_selection_enables_its_highlights()
+        public void HoverSelectsAndTheSelectionEnablesItsHighlights()
         {
             Screen.SetResolution(800, 600, false);
             new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
@@ -775,7 +775,7 @@ namespace NorlaNia.Tests
         }
 
         [Fact]
-        public void Explicit_layout_groups_lay_children_in_a_row_or_a_column()
+        public void ExplicitLayoutGroupsLayChildrenInARowOrAColumn()
         {
             RectTransform Group<T>(string name) where T : HorizontalOrVerticalLayoutGroup
             {
@@ -806,7 +806,7 @@ namespace NorlaNia.Tests
         }
 
         [Fact]
-        public void Animator_state_behaviours_write_parameters_and_resume_at_the_stored_time()
+        public void AnimatorStateBehavioursWriteParametersAndResumeAtTheStoredTime()
         {
             var c = new AnimatorController();
             var idle = c.AddState("Idle", 1f, true);
@@ -846,7 +846,7 @@ namespace NorlaNia.Tests
         }
 
         [Fact]
-        public void Scene_setup_turns_on_ensured_objects_swaps_event_systems_and_toggles_children()
+        public void SceneSetupTurnsOnEnsuredObjectsSwapsEventSystemsAndTogglesChildren()
         {
             GameObject hud = Obj("HUD", false), native = Obj("NativeEventSystem"), inControl = Obj("InControlEventSystem", false);
             Make<EnsureActiveBehaviour>("Ensure", "ensureThese", new[] { hud, null });
@@ -867,7 +867,7 @@ namespace NorlaNia.Tests
         }
 
         [Fact]
-        public void Global_buttons_fade_and_block_input_and_the_build_label_reads_its_asset()
+        public void GlobalButtonsFadeAndBlockInputAndTheBuildLabelReadsItsAsset()
         {
             var buttons = Ui<GlobalButtons>("GlobalButtons");
             var group = buttons.GetComponent<CanvasGroup>();
@@ -889,7 +889,7 @@ namespace NorlaNia.Tests
         }
 
         [Fact]
-        public void Speaking_character_talks_while_its_words_are_written()
+        public void SpeakingCharacterTalksWhileItsWordsAreWritten()
         {
             var c = Controller("Idle");
             c.AddParameter("Talking", AnimatorControllerParameterType.Bool);
@@ -910,7 +910,7 @@ namespace NorlaNia.Tests
         }
 
         [Fact]
-        public void Velocity_clamper_caps_speed_and_tilts_and_the_follower_catches_up()
+        public void VelocityClamperCapsSpeedAndTiltsAndTheFollowerCatchesUp()
         {
             var ball = Make<VelocityClamper2D>("Ball", "maxVelocity", 10f);
             var body = ball.GetComponent<Rigidbody2D>();
@@ -928,7 +928,7 @@ namespace NorlaNia.Tests
             Assert.True(Vector3.Distance(new Vector3(3, 4, -10), cam.transform.position) < 0.01f);
         }
         [Fact]
-        public void Colour_transition_shows_the_image_along_the_in_gradient_and_hides_it_after_the_out_one()
+        public void ColourTransitionShowsTheImageAlongTheInGradientAndHidesItAfterTheOutOne()
         {
             Gradient Fade(float from, float to)
             {

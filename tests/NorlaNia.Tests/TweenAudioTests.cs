@@ -61,7 +61,7 @@ namespace NorlaNia.Tests
         // ---------------- J14: tweens ----------------
 
         [Fact]
-        public void StartTween_overloads_end_on_their_target_then_call_onComplete()
+        public void StartTweenOverloadsEndOnTheirTargetThenCallOnComplete()
         {
             var go = new GameObject("Card");
             var log = new List<string>();
@@ -87,7 +87,7 @@ namespace NorlaNia.Tests
         }
 
         [Fact]
-        public void LeanTweenDescription_Scale_stretches_description_durations_but_not_delays()
+        public void LeanTweenDescriptionScaleStretchesDescriptionDurationsButNotDelays()
         {
             var go = new GameObject("Panel");
             float value = 0f;
@@ -110,7 +110,7 @@ namespace NorlaNia.Tests
         }
 
         [Fact]
-        public void Yielded_tween_resumes_the_coroutine_when_it_ends()
+        public void YieldedTweenResumesTheCoroutineWhenItEnds()
         {
             var host = NewHost();
             var log = new List<string>();
@@ -126,7 +126,7 @@ namespace NorlaNia.Tests
         }
 
         [Fact]
-        public void Terminating_a_tween_wait_completes_it_at_once()
+        public void TerminatingATweenWaitCompletesItAtOnce()
         {
             var host = NewHost();
             var log = new List<string>();
@@ -151,7 +151,7 @@ namespace NorlaNia.Tests
         }
 
         [Fact]
-        public void Composite_waits_for_all_parts_and_terminates_them_all()
+        public void CompositeWaitsForAllPartsAndTerminatesThemAll()
         {
             var host = NewHost();
             var log = new List<string>();
@@ -178,7 +178,7 @@ namespace NorlaNia.Tests
         }
 
         [Fact]
-        public void Async_behaviours_run_their_tweens_and_their_stash_restores()
+        public void AsyncBehavioursRunTheirTweensAndTheirStashRestores()
         {
             AsyncCanvasGroupFadeBehaviour fade = null;
             AsyncRectMoveBehaviour move = null;
@@ -231,7 +231,7 @@ namespace NorlaNia.Tests
         // ---------------- LeanTween rules ----------------
 
         [Fact]
-        public void Eases_end_exactly_and_delays_hold_the_start()
+        public void EasesEndExactlyAndDelaysHoldTheStart()
         {
             var go = new GameObject("Eased");
             var mid = new Dictionary<LeanTweenType, float>();
@@ -275,7 +275,7 @@ namespace NorlaNia.Tests
         }
 
         [Fact]
-        public void Cancel_calls_onComplete_only_when_asked()
+        public void CancelCallsOnCompleteOnlyWhenAsked()
         {
             var go = new GameObject("Cancelled");
             var log = new List<string>();
@@ -302,7 +302,7 @@ namespace NorlaNia.Tests
         }
 
         [Fact]
-        public void At_timeScale_zero_only_estimated_or_unscaled_tweens_move()
+        public void AtTimeScaleZeroOnlyEstimatedOrUnscaledTweensMove()
         {
             var go = new GameObject("Paused");
             float scaled = 0f, estimated = 0f, unscaled = 0f;
@@ -322,7 +322,7 @@ namespace NorlaNia.Tests
         // ---------------- J13: music ----------------
 
         [Fact]
-        public void Conductor_crossfades_between_tracks_and_stops_all()
+        public void ConductorCrossfadesBetweenTracksAndStopsAll()
         {
             Load(() => MakeConductor("BGM", ("Ambience", 60000), ("MainThemeInitial", 60000)));
             Conductor bgm = Conductor.GetByName("BGM");
@@ -360,7 +360,7 @@ namespace NorlaNia.Tests
         }
 
         [Fact]
-        public void Subtracks_start_at_the_live_position_other_tracks_where_asked()
+        public void SubtracksStartAtTheLivePositionOtherTracksWhereAsked()
         {
             Load(() => MakeConductor("BGM", ("MainThemeInitial", 60000), ("maintheme_Loop", 1500), ("Ambience", 60000)));
             Conductor bgm = Conductor.GetByName("BGM");
@@ -393,7 +393,7 @@ namespace NorlaNia.Tests
         }
 
         [Fact]
-        public void ConductorPlay_and_ConductorStop_run_in_a_block_through_the_proxies()
+        public void ConductorPlayAndConductorStopRunInABlockThroughTheProxies()
         {
             Block block = null;
             ConductorPlay play = null;
@@ -436,7 +436,7 @@ namespace NorlaNia.Tests
         }
 
         [Fact]
-        public void SamplePreciseLooper_loops_between_its_sample_positions()
+        public void SamplePreciseLooperLoopsBetweenItsSamplePositions()
         {
             Load(() =>
             {
