@@ -559,6 +559,8 @@ namespace NorlaNia.Tests
 
         static Tree TreeScene()
         {
+            // A static of the game's: no peg is animating when the scene starts.
+            FamilyTreePeg.SomeoneElseIsAnimating = false;
             var t = new Tree { Store = Store(), Scene = Scene() };
             var cam = Go("Main Camera", t.Scene, typeof(Camera), typeof(UnityStandardAssets.ImageEffects.PostEffectsBase), typeof(ZalnoFen.CameraAspectForcer), typeof(NorlaNiaGameCamera));
             cam.tag = "MainCamera";
