@@ -15,6 +15,7 @@ using UnityEngine.SocialPlatforms;
 using UnityEngine.UI;
 using UnityEngine.Video;
 using Xunit;
+using static NorlaNia.Tests.TestScenes;
 
 namespace NorlaNia.Tests
 {
@@ -56,20 +57,6 @@ namespace NorlaNia.Tests
             var c = go.AddComponent<T>();
             Set(c, kv);
             return c;
-        }
-
-        static void Set(object o, params object[] kv)
-        {
-            for (int i = 0; i < kv.Length; i += 2) StandIn.SetField(o, (string)kv[i], kv[i + 1]);
-        }
-
-        static Animator Anim(GameObject go, Action<AnimatorController> build)
-        {
-            var a = go.GetComponent<Animator>() ?? go.AddComponent<Animator>();
-            var c = new AnimatorController();
-            build(c);
-            a.runtimeAnimatorController = c;
-            return a;
         }
 
         /// <summary>Idle, and a trigger that plays a short state then returns.</summary>

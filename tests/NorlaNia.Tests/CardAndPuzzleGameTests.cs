@@ -8,6 +8,7 @@ using UnityEngine;
 using ZalnoFen.Serialization;
 using NorlaNiaStart;
 using Xunit;
+using static NorlaNia.Tests.TestScenes;
 using Image = UnityEngine.UI.Image;
 using Object = UnityEngine.Object;
 
@@ -66,11 +67,6 @@ public class CardAndPuzzleGameTests : StandInTest
 
     /// <summary>An inactive root: objects wake when it is activated, after their fields are set.</summary>
     static GameObject Scene() { var root = new GameObject("Scene"); root.SetActive(false); return root; }
-
-    static void Set(object target, params object[] fieldsAndValues)
-    {
-        for (int i = 0; i < fieldsAndValues.Length; i += 2) StandIn.SetField(target, (string)fieldsAndValues[i], fieldsAndValues[i + 1]);
-    }
 
     /// <summary>States with their action (or none); the first is the start state.</summary>
     static Fsm States(PlayMakerFSM fsm, params (string name, FsmStateAction action)[] states)

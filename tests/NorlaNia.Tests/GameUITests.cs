@@ -10,6 +10,7 @@ using UnityStandardAssets.ImageEffects;
 using ZalnoFen;
 using ZalnoFen.Serialization;
 using Xunit;
+using static NorlaNia.Tests.TestScenes;
 using ACM = UnityEngine.AnimatorConditionMode;
 using PT = UnityEngine.AnimatorControllerParameterType;
 
@@ -22,11 +23,6 @@ namespace NorlaNia.Tests;
 public class GameUITests : StandInTest
 {
     // ---- scene building helpers (as the scene asset would hold the objects) ----
-
-    static void Set(object o, params object[] kv)
-    {
-        for (int i = 0; i < kv.Length; i += 2) StandIn.SetField(o, (string)kv[i], kv[i + 1]);
-    }
 
     /// <summary>Adds T with its serialized fields set before Awake, as scene loading does.</summary>
     static T Make<T>(GameObject go, params object[] kv) where T : Component
@@ -47,15 +43,6 @@ public class GameUITests : StandInTest
     }
 
     static Sprite NewSprite() => Sprite.Create(new Texture2D(8, 8), new Rect(0, 0, 8, 8), Vector2.one / 2);
-
-    static Animator Anim(GameObject go, Action<AnimatorController> build)
-    {
-        var a = go.GetComponent<Animator>() ?? go.AddComponent<Animator>();
-        var c = new AnimatorController();
-        build(c);
-        a.runtimeAnimatorController = c;
-        return a;
-    }
 
     /// <summary>Wait --bool--> Enter --> shown (held), and back through Exit to Wait.</summary>
     static Animator ShowHide(GameObject go, string param, string shown) => Anim(go, c =>

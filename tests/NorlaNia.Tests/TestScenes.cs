@@ -70,6 +70,29 @@ namespace NorlaNia.Tests
             return data;
         }
 
+        /// <summary>
+        /// Sets serialized fields by name, given as name, value pairs.
+        /// </summary>
+        public static void Set(object target, params object[] fieldsAndValues)
+        {
+            for (int i = 0; i < fieldsAndValues.Length; i += 2)
+            {
+                StandIn.SetField(target, (string)fieldsAndValues[i], fieldsAndValues[i + 1]);
+            }
+        }
+
+        /// <summary>
+        /// Gives the object an Animator driven by a controller that the caller builds.
+        /// </summary>
+        public static Animator Anim(GameObject go, Action<AnimatorController> build)
+        {
+            var animator = go.GetComponent<Animator>() ?? go.AddComponent<Animator>();
+            var controller = new AnimatorController();
+            build(controller);
+            animator.runtimeAnimatorController = controller;
+            return animator;
+        }
+
         public static Block AddBlock(Flowchart flowchart, string name, params Command[] commands)
         {
             var block = flowchart.gameObject.AddComponent<Block>();
