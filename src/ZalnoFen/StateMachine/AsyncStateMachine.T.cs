@@ -58,7 +58,6 @@ namespace ZalnoFen.StateMachine
             }
             var previous = State;
             State = state;
-            enteredTime = Time.time;
             int id = ++lastStarted;
             running += 2;
             StartCoroutine(RunExit(previous, state, id));
