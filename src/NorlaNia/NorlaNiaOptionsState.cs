@@ -203,6 +203,7 @@ namespace NorlaNia
 
 		public override IEnumerator Exit(IAsyncState nextState)
 		{
+			SaveDepot.Instance.SaveSystem();
 			audioSource.PlayOneShot(closeClip);
 
 			RootCanvasGroup.interactable = false;
@@ -330,9 +331,12 @@ namespace NorlaNia
 				if (NorlaNiaGameScene.Instance) //LAZY!!
 				{
 					NorlaNiaGameScene.Instance.SerializeIfNeeded();
+					dataStore.Save("", null);
 				}
-
-                dataStore.Save("", null);
+				else
+				{
+					SaveDepot.Instance.SaveSystem();
+				}
 
 				Application.Quit();
 			}));

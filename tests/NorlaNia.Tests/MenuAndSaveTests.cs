@@ -87,6 +87,14 @@ namespace NorlaNia.Tests
             Assert.True(StandIn.RunUntil(() => machine.State is NorlaNiaMainMenu && !machine.IsTransitioning, 60f));
             Assert.True(machine.MainMenuState.transform.Find("Content/ContinueButton").gameObject.activeSelf);
 
+            // Quitting from the options at the menu keeps the saved scene.
+            Confirm(OpenOptions(machine), "QuitButton");
+            Assert.True(StandIn.RunUntil(() => StandIn.QuitRequested, 10f));
+            SceneManager.LoadScene(GlobalUIScene.Name);
+            StandIn.Step();
+            machine = NorlaNiaStateMachine.Instance;
+            Assert.True(StandIn.RunUntil(() => machine.State is NorlaNiaMainMenu && !machine.IsTransitioning, 60f));
+
             Click(machine.MainMenuState, "Content/ContinueButton");
             Assert.True(StandIn.RunUntil(() => InGame(machine, "LocationIntro"), 20f));
         }
@@ -149,8 +157,9 @@ namespace NorlaNia.Tests
             options.transform.Find("Suitcase/MusicVolume").GetComponent<Slider>().value = 0.5f;
             options.transform.Find("Suitcase/VoiceVolume").GetComponent<Slider>().value = 0.25f;
             Assert.Equal(0.5f, SaveDepot.Instance.GetSystem("music_volume", 1f));
-            Confirm(options, "QuitButton");
-            Assert.True(StandIn.RunUntil(() => StandIn.QuitRequested, 10f));
+            Click(options, "Suitcase/CloseButton");
+            Assert.True(StandIn.RunUntil(() => machine.State is NorlaNiaMainMenu && !machine.IsTransitioning, 10f));
+            Click(machine.MainMenuState, "Content/QuitButton");
 
             SceneManager.LoadScene(GlobalUIScene.Name);
             StandIn.Step();
