@@ -24,8 +24,8 @@ public class DiscreteCommandListener : MonoBehaviour, IWriterListener, IDialogIn
     public void OnVoiceover(AudioClip voiceOverClip) {
     }
     /// <summary>
-    /// Writes the finished line to the log roll; after an extending say it replaces the last entry
-    /// instead of adding a duplicate.
+    /// Writes the finished line to the log roll unless the say is kept out of it (or is a clear);
+    /// after an extending say it replaces the last entry instead of adding a duplicate.
     /// </summary>
     public void OnEnd(bool stopAudio) {
         var dialog = SayDialog.ActiveSayDialog;
@@ -38,7 +38,7 @@ public class DiscreteCommandListener : MonoBehaviour, IWriterListener, IDialogIn
                 characterName = SayDialog.speakingCharacter.NameText;
             }
 
-            if (LogRollState.Instance != null) {
+            if (LogRollState.Instance != null && SayCommand.lastSayAddsToLog) {
                 if (SayCommand.lastSayWasExtend) {
                     LogRollState.Instance.ReplaceLastLine(characterName, 
                                                           storyText);

@@ -29,6 +29,9 @@ namespace ZalnoFen
             sd.SetCharacter(null);
             sd.SetCharacterImage(null);
 
+            // A clear adds nothing to the log roll and replaces nothing in it.
+            SayCommand.lastSayAddsToLog = false;
+
             // "{c}" is passed as the text to say. Continue is the completion callback, so the flow
             // advances once that finishes.
             sd.Say("{c}", false, false, fadeWhenDone, stopVoiceover, false, null, Continue);

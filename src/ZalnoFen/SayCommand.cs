@@ -30,6 +30,7 @@ namespace ZalnoFen {
         public BooleanData addToLogRoll = new BooleanData(true);
 
         public static bool lastSayWasExtend = false;
+        public static bool lastSayAddsToLog = true;
 
         public string StoryText { get => storyText; set => storyText = value; }
 
@@ -109,6 +110,7 @@ namespace ZalnoFen {
             string subbedText = flowchart.SubstituteVariables(displayText);
 
             lastSayWasExtend = extendPrevious;
+            lastSayAddsToLog = addToLogRoll.Value;
             sayDialog.Say(subbedText, !extendPrevious, waitForClick,
                           fadeWhenDone, stopVoiceover, waitForVO,
                           voiceOverClip,

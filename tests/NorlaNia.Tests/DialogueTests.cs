@@ -206,6 +206,7 @@ namespace NorlaNia.Tests
             Assert.Equal("", storyText.text);
             Assert.Equal("", dialog.NameText);
             Assert.Null(SayDialog.speakingCharacter);
+            Assert.Equal(new[] { "<b>Guide</b>: Look." }, LogLines());
             Assert.Equal(0, CommandExtensions.RunningCommandCount);
         }
 
@@ -257,11 +258,14 @@ namespace NorlaNia.Tests
                 block = MakeBlock("Start",
                     Cmd<SayCommand>("storyText", "Hi.", "character", guide, "waitForClick", false, "isSentinel", false),
                     Cmd<SayCommand>("storyText", " And more.", "character", guide, "extendPrevious", true, "waitForClick", false, "isSentinel", false),
+                    Cmd<ClearSayDialogCommand>(),
+                    Cmd<SayCommand>("storyText", "(Psst.)", "addToLogRoll", new BooleanData(false), "waitForClick", false, "isSentinel", false),
                     Cmd<SayCommand>("storyText", "Once.", "showAlways", false, "waitForClick", false, "isSentinel", false),
                     Cmd<SayCommand>("storyText", "Again.", "waitForClick", false, "isSentinel", false));
             });
 
-            // The extending line replaces the line it extends in the log roll.
+            // The extending line replaces the line it extends in the log roll; a clear and a line
+            // kept out of the log add nothing and replace nothing.
             flowchart.ExecuteBlock("Start");
             Assert.True(StandIn.RunUntil(() => !block.IsExecuting(), 5f));
             Assert.Equal(new[] { "<b>Guide</b>: Hi. And more.", "Once.", "Again." }, LogLines());
