@@ -163,7 +163,7 @@ namespace NorlaNia.Tests
             Assert.Equal(new object[] { 0.5f }, floats.Values);
         }
 
-        // J16: the ternaries follow the FSM bool each time the state is entered.
+        // J16: the ternaries follow the FSM bool each time the state is entered, or each frame when asked.
         [Fact]
         public void TernaryActionsPickByTheFsmBool()
         {
@@ -172,7 +172,7 @@ namespace NorlaNia.Tests
             var f = fsm.FsmVariables.Add(new FsmFloat("f"));
             var i = fsm.FsmVariables.Add(new FsmInt("i"));
             fsm.Fsm.AddState("Pick",
-                new TernaryFloat { booleanVar = flag, store = f, trueValue = 1.5f, falseValue = -2f },
+                new TernaryFloat { booleanVar = flag, store = f, trueValue = 1.5f, falseValue = -2f, everyFrame = true },
                 new TernaryInt { booleanVar = flag, store = i, trueValue = 7, falseValue = 9 },
                 new TernaryInt { booleanVar = flag, store = i, trueValue = null, falseValue = 0 });
             fsm.Fsm.AddTransition("Pick", "AGAIN", "Pick");
@@ -183,8 +183,10 @@ namespace NorlaNia.Tests
             Assert.Contains(StandIn.Log, l => l.Contains("Null variable in ternary op"));
 
             flag.Value = false;
-            fsm.SendEvent("AGAIN");
+            StandIn.Step();
             Assert.Equal(-2f, f.Value);
+            Assert.Equal(7, i.Value);
+            fsm.SendEvent("AGAIN");
             Assert.Equal(9, i.Value);
         }
 

@@ -34,7 +34,8 @@ namespace NorlaNia.Tests
             StandIn.LoadSceneNow(name, mode);
         }
 
-        // A Conductor as the GlobalUI scene holds one: a child per track with an AudioSource (1000 Hz clip) and a port.
+        // A Conductor as the GlobalUI scene holds one: a child per track with an AudioSource (1000 Hz clip) and a port;
+        // a "_Loop" track loops through a SamplePreciseLooper.
         static void MakeConductor(string name, params (string track, int samples)[] tracks)
         {
             var go = new GameObject(name);
@@ -46,6 +47,7 @@ namespace NorlaNia.Tests
                 source.playOnAwake = false;
                 source.loop = true;
                 source.clip = AudioClip.Create(track, samples, 1, 1000, false);
+                if (track.EndsWith("_Loop")) child.AddComponent<SamplePreciseLooper>();
                 child.AddComponent<AudioSourceProxyPort>();
             }
             var conductor = go.AddComponent<Conductor>();
@@ -369,7 +371,8 @@ namespace NorlaNia.Tests
             int live = Track("MainThemeInitial").timeSamples;
             Assert.InRange(live, 1900, 2100);
 
-            // Same first six letters, any case: the live position, wrapped into the shorter clip.
+            // Same first six letters, any case: the live position, wrapped into the shorter clip
+            // (the looper plays on from it).
             bgm.TransitionTo("maintheme_Loop", 1f, timeSamples: 0);
             Assert.Equal(live % 1500, Track("maintheme_Loop").timeSamples);
 

@@ -71,12 +71,12 @@ namespace ZalnoFen.Audio {
         }
 
         public virtual void Play() {
-            // With a SamplePreciseLooper attached, playback goes through it from position 0
-            // instead of the source directly.
+            // With a SamplePreciseLooper attached, playback goes through it from the position
+            // already set instead of the source directly.
             if (!looper) {
                 audioSource.Play();
             } else {
-                looper.Play(0);
+                looper.Play(null);
             }
         }
 

@@ -52,12 +52,16 @@ namespace NorlaNia.FSMActions.Ternary
 
             DoAssignment();
 
-            // With everyFrame set the action stays active, though only OnEnter is shown performing
-            // the assignment.
+            // With everyFrame set the action stays active and OnUpdate assigns again each frame.
             if(!everyFrame)
             {
                 Finish();
             }
+        }
+
+        public override void OnUpdate()
+        {
+            DoAssignment();
         }
     }
 }
