@@ -104,10 +104,10 @@ namespace NorlaNia
     protected void Update()
     {
       // signal is set by StartRound, so the round-advance event is sent once per round once the
-      // FSM's score reaches 1.
+      // FSM's score reaches 1. The round is stopped and cleared before the event, since a state
+      // entered on it may start the next round at once.
       if (this.signal && this.Score >= 1f)
       {
-        gameFSM.SendEvent("HIPPIE_NEXT_ROUND");
         if (this.runningSpawnCoroutine != null)
         {
           this.StopCoroutine(runningSpawnCoroutine);
@@ -118,6 +118,7 @@ namespace NorlaNia
           Debug.LogWarning("No running spawn routine?!");
         }
         this.signal = false;
+        gameFSM.SendEvent("HIPPIE_NEXT_ROUND");
       }
     }
 

@@ -29,11 +29,11 @@ namespace NorlaNia.Tests
 
         class Host : MonoBehaviour { }
 
-        /// <summary>An FSM action that counts its entries and finishes (so FINISHED leads back).</summary>
+        /// <summary>An FSM action that counts its entries, plays the state's part if given one and finishes (so FINISHED leads back).</summary>
         class Count : FsmStateAction
         {
-            public int n;
-            public override void OnEnter() { n++; Finish(); }
+            public int n; public Action act;
+            public override void OnEnter() { n++; act?.Invoke(); Finish(); }
         }
 
         /// <summary>A block command that runs an action, holds the block for some frames, then continues.</summary>
@@ -407,7 +407,8 @@ namespace NorlaNia.Tests
         {
             var h = new Hippie();
             var game = Go("HippieGame");
-            h.fsm = Fsm(game, "Round1 HIPPIE_NEXT_ROUND Round2");
+            // The next-round state resets the score and starts round 2 on entering.
+            h.fsm = Fsm(game, "Round1", ("Round2", (FsmStateAction)new Count { act = () => { h.Score = 0; h.spawner.StartRound(2); } }), "Round1 HIPPIE_NEXT_ROUND Round2");
             h.fsm.FsmVariables.Add(new FsmFloat("score"));
             var hippieRoot = Go("HippieRoot");
             h.hippie = Anim(Go("HippieSprite", hippieRoot.transform), c => TriggerState(c, "HIT", "Hit"));
@@ -472,37 +473,6 @@ namespace NorlaNia.Tests
             var h = BuildHippie();
             var swat = h.swatter.gameObject;
             var hippie = GameObject.Find("HippieRoot/Hippie");
-            h.spawner.StartRound(1);
-            Assert.True(StandIn.RunUntil(() => Insects("Fly").Length == 2 && Insects("Butterfly").Length == 1, 21, 0.1f));
-
-            // The FSM raises the score on kills; at 1 the spawner asks for the next round and stops spawning.
-            h.Score = 1f; // (set before the spawner's next Update, so the schedule's second pass never starts)
-            StandIn.Step();
-            Assert.Equal("Round2", h.fsm.ActiveStateName);
-            StandIn.RunFor(21, 0.1f);
-            Assert.Equal(3, Insects("").Length);
-
-            // A fly reaching the hippie hurts him, costs score and dies (one life).
-            var fly = Insects("Fly")[0];
-            MoveTo(fly, hippie);
-            StandIn.Step();
-            Assert.True(InState(h.hippie, "Hit"));
-            Assert.Equal(0.5f, h.Score);
-            Assert.Equal("Special0", fly.tag);
-            Assert.True(StandIn.RunUntil(() => fly == null, 5)); // falls off screen
-
-            // Swatting the butterfly: it dies, falls off screen and a penalty wasp comes at once.
-            h.swatter.SlapStart();
-            var butterfly = Insects("Butterfly")[0];
-            MoveTo(butterfly, swat);
-            Assert.Equal("Special0", butterfly.tag);
-            Assert.True(HippieSwatter.KilledThisSlap);
-            h.swatter.SlapDone();
-            Assert.False(HippieSwatter.KilledThisSlap);
-            Assert.True(StandIn.RunUntil(() => butterfly == null, 5));
-            Assert.Single(Insects("Wasp"));
-
-            // Round 2: thirteen wasps, the first two of them paying the two owed; the thirteenth unlocks "AllBees".
             var achievements = new RecordingPlatform();
             Social.Active = achievements;
             var machineGo = Go("StateMachine");
@@ -511,9 +481,42 @@ namespace NorlaNia.Tests
             depot.Initialize(Application.persistentDataPath);
             Make<NorlaNiaStateMachine>(machineGo, "saveDepot", depot).enabled = false; // only its Instance is used here
             machineGo.SetActive(true);
-            h.spawner.StartRound(2);
+            h.spawner.StartRound(1);
+            Assert.True(StandIn.RunUntil(() => Insects("Fly").Length == 2 && Insects("Butterfly").Length == 1, 21, 0.1f));
+
+            // The FSM raises the score on kills; at 1 the spawner stops spawning and asks for the next round, whose
+            // state starts round 2 at once.
+            h.Score = 1f; // (set before the spawner's next Update, so round 1's second pass never starts)
+            StandIn.Step();
+            Assert.Equal("Round2", h.fsm.ActiveStateName);
+            Assert.True(StandIn.RunUntil(() => Insects("Wasp").Length == 1, 21, 0.1f));
+
+            // A fly reaching the hippie hurts him, costs score and dies (one life).
+            var fly = Insects("Fly")[0];
+            MoveTo(fly, hippie);
+            StandIn.Step();
+            Assert.True(InState(h.hippie, "Hit"));
+            Assert.Equal(-0.5f, h.Score);
+            Assert.Equal("Special0", fly.tag);
+            Assert.True(StandIn.RunUntil(() => fly == null, 5)); // falls off screen
+
+            // Swatting the butterfly: it dies, falls off screen and a penalty wasp comes at once.
+            h.swatter.SlapStart();
+            var butterfly = Insects("Butterfly")[0];
+            int wasps = Insects("Wasp").Length;
+            MoveTo(butterfly, swat);
+            Assert.Equal("Special0", butterfly.tag);
+            Assert.True(HippieSwatter.KilledThisSlap);
+            h.swatter.SlapDone();
+            Assert.False(HippieSwatter.KilledThisSlap);
+            Assert.True(StandIn.RunUntil(() => butterfly == null, 5));
+            Assert.Equal(wasps + 1, Insects("Wasp").Length);
+
+            // Round 2's thirteen wasps (two of them paying the two owed) and the penalty one; the thirteenth unlocks
+            // "AllBees". Round 1's schedule spawns no more.
             Assert.True(StandIn.RunUntil(() => Insects("Wasp").Length == 14, 21, 0.1f));
             Assert.Contains("AllBees:100", achievements.Reported);
+            Assert.Single(Insects("Fly"));
         }
 
         // ---------------- J49 Folder game ----------------
@@ -839,6 +842,12 @@ namespace NorlaNia.Tests
             Assert.False(g.music.isPlaying);
             Assert.True(g.ctrl.WaitingToStart);
             Assert.Equal(Color.blue.ToString(), RenderSettings.ambientLight.ToString());
+
+            // The next round's lanes hold its events only (none for FL or MR), also after a restart.
+            g.fsm.FsmVariables.FindFsmInt("round").Value = 2;
+            g.ctrl.DoStartRhythmGame();
+            g.ctrl.Restart();
+            Assert.False(StandIn.RunUntil(() => Notes().Any(x => x.gameObject.activeSelf), 2.5f));
         }
 
         [Fact]

@@ -38,6 +38,13 @@ namespace NorlaNia.GleeClub
             laneEvents.Add(evt);
         }
 
+        /// <summary>Drops the events of an earlier round, so the lane holds only the round being played.</summary>
+        public void ClearEvents()
+        {
+            laneEvents.Clear();
+            Restart();
+        }
+
         public void Restart()
         {
             pendingEventIdx = 0;

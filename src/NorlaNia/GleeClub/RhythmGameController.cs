@@ -381,8 +381,7 @@ namespace NorlaNia.GleeClub
         [NaughtyAttributes.Button("Start!")]
         public void DoStartRhythmGame()
         {
-            // Guards against starting again while a run is active. Without it, lanes would be
-            // given the same events twice.
+            // Guards against starting again while a run is active.
             if (started) { return; }
             Complete = false;
             signaledEnd = false;
@@ -398,6 +397,7 @@ namespace NorlaNia.GleeClub
             // Each round reads its own track: round 1 uses track index 0, round 3 uses index 2.
             // The round FSM int must be 1 or higher, or GetTrackAtIndex gets a negative index.
             var trackContents = playingKoreo.GetTrackAtIndex(Round - 1).GetAllEvents();
+            noteLanes.ForEach(lane => lane.ClearEvents());
             foreach (var koreoEvent in trackContents)
             {
                 // One event may go to more than one lane if several lanes match its text. Events
