@@ -301,4 +301,12 @@ public static class LeanTweenExtensions {
                                  desc.ease,
                                  desc.finalize,
                                  onComplete);
+
+    /// <summary>Sets the image's alpha at once and keeps its RGB.</summary>
+    public static UnityEngine.UI.RawImage LeanSetColorA(this UnityEngine.UI.RawImage image, float a) {
+        Color c = image.color;
+        c.a = a;
+        image.color = c;
+        return image;
+    }
 }

@@ -1,6 +1,5 @@
 // Stand-in for LeanTween's extension methods (the ones the game calls).
 using UnityEngine;
-using UnityEngine.UI;
 
 public static class LeanTweenExt
 {
@@ -20,14 +19,5 @@ public static class LeanTweenExt
         Vector3 p = transform.localPosition;
         transform.localPosition = new Vector3(val, p.y, p.z);
         return transform;
-    }
-
-    /// <summary>Sets the colour's alpha at once.</summary>
-    public static RawImage LeanSetColorA(this RawImage image, float a)
-    {
-        Color c = image.color;
-        c.a = a;
-        image.color = c;
-        return image;
     }
 }
