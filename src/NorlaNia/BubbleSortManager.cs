@@ -110,8 +110,8 @@ public class BubbleSortManager : MonoBehaviour {
     }
 
     /// <summary>
-    /// One bubble-sort pass per loop, with a pause after each swap. An empty plate counts as smaller
-    /// than any filled plate (as PancakeData.CompareTo sorts null), so empty plates move to the left.
+    /// One bubble-sort pass per loop, with a pause after each swap. An empty plate counts as larger
+    /// than any filled plate, so empty plates move to the right.
     /// </summary>
     IEnumerator DoSortCoroutine() {
         while (true) {
@@ -123,7 +123,7 @@ public class BubbleSortManager : MonoBehaviour {
                 var b = plates[stackIdxP1].GetComponent<PancakePlate>().GetStack();
                 var dataA = a.TopData;
                 var dataB = b.TopData;
-                if ((dataB == null && dataA != null) || 
+                if ((dataA == null && dataB != null) || 
                     (dataB != null && dataA != null &&
                     dataA.CompareTo(dataB) > 0)) {
                     swapped = true;

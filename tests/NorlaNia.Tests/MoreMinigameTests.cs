@@ -220,14 +220,14 @@ namespace NorlaNia.Tests
             Assert.True(StandIn.RunUntil(() => fsm.ActiveStateName == "Lost", 16f));
             Assert.Equal(1f, score.Value);
 
-            // Sorting by top pancake: A(3) B(2) C(empty) ends as C, B, A at locations 0, 1, 2.
+            // Sorting by top pancake: A(3) B(2) C(empty) ends as B, A, C at locations 0, 1, 2.
             a.PopulateStack(3);
             b.PopulateStack(2);
             sorter.DoSorting(true);
             StandIn.RunFor(10f);
-            Assert.Equal(locations[0].transform.position, c.transform.position);
-            Assert.Equal(locations[1].transform.position, b.transform.position);
-            Assert.Equal(locations[2].transform.position, a.transform.position);
+            Assert.Equal(locations[0].transform.position, b.transform.position);
+            Assert.Equal(locations[1].transform.position, a.transform.position);
+            Assert.Equal(locations[2].transform.position, c.transform.position);
         }
 
         [Fact]

@@ -72,6 +72,7 @@ namespace NorlaNia.Tests
             // [1,2,2,3] and [3,2,1,1] hold the same set but not the same counts.
             Assert.True(equal.Value);
             Assert.False(same.Value);
+            Assert.Equal(new object[] { 3, 2, 1, 1 }, c.Values); // compared, not reordered
             Assert.Equal("Done", fsm.ActiveStateName);
         }
 
@@ -126,6 +127,10 @@ namespace NorlaNia.Tests
             FsmArray twice1 = Arr(fsm, "t1", VariableType.Int, 1, 1, 2), twice2 = Arr(fsm, "t2", VariableType.Int, 1, 2, 2);
             var zeros = Arr(fsm, "zeros", VariableType.Int, 0, 5, 0, -1);
             var floats = Arr(fsm, "floats", VariableType.Float, 0f, 0.5f);
+            var vectors = Arr(fsm, "vectors", VariableType.Vector3, Vector3.zero, Vector3.one);
+            GameObject g1 = new GameObject("G1"), g2 = new GameObject("G2");
+            FsmArray objs1 = Arr(fsm, "o1", VariableType.GameObject, g1, g2), objs2 = Arr(fsm, "o2", VariableType.GameObject, g2, g1);
+            var objsSame = new FsmBool("os");
             FsmBool emptyEqual = new FsmBool("ee"), emptySame = new FsmBool("es"), twiceEqual = new FsmBool("te"),
                 twiceSame = new FsmBool("ts") { Value = true }, untouched = new FsmBool("u") { Value = true };
             fsm.Fsm.AddState("Rules",
@@ -139,6 +144,8 @@ namespace NorlaNia.Tests
                 new ArrayContentsSame { setA = twice1, setB = twice2, storeBool = twiceSame },
                 new ArrayRemoveAllFalsy { array = zeros },
                 new ArrayRemoveAllFalsy { array = floats },
+                new ArrayRemoveAllFalsy { array = vectors },
+                new ArrayContentsSame { setA = objs1, setB = objs2, storeBool = objsSame },
                 new ArrayEmpty { array = null });
             fsm.Fsm.AddState("Done");
             fsm.Fsm.AddState("Wrong");
@@ -161,6 +168,21 @@ namespace NorlaNia.Tests
             Assert.False(twiceSame.Value);
             Assert.Equal(new object[] { 5, -1 }, zeros.Values);
             Assert.Equal(new object[] { 0.5f }, floats.Values);
+            Assert.Equal(new object[] { Vector3.one }, vectors.Values);
+            Assert.True(objsSame.Value);
+
+            // Every frame: the operation and the comparison follow their sources after entry.
+            var live = new GameObject("Live").AddComponent<PlayMakerFSM>();
+            FsmArray liveA = Arr(live, "la", VariableType.Int, 1), liveU = Arr(live, "lu", VariableType.Int),
+                target = Arr(live, "lt", VariableType.Int, 2, 1);
+            var liveSame = live.FsmVariables.Add(new FsmBool("ls"));
+            live.Fsm.AddState("Every", new ArraySetUnion { destination = liveU, setA = liveA, setB = liveA, everyFrame = true },
+                new ArrayContentsSame { setA = liveA, setB = target, storeBool = liveSame, everyFrame = true });
+            StandIn.Step();
+            liveA.Values = new object[] { 1, 2 };
+            StandIn.Step();
+            Assert.Equal(new object[] { 1, 2 }, Sorted(liveU));
+            Assert.True(liveSame.Value);
         }
 
         // J16: the ternaries follow the FSM bool each time the state is entered, or each frame when asked.

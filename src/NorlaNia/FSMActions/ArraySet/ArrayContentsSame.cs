@@ -1,4 +1,4 @@
-using System;
+using System.Linq;
 using HutongGames.PlayMaker;
 
 namespace NorlaNia.FSMActions.ArraySet
@@ -10,20 +10,17 @@ namespace NorlaNia.FSMActions.ArraySet
         protected override bool PerformComparison()
         {
             // Different lengths cannot hold the same items with the same counts, so this exits
-            // before sorting.
+            // before matching.
             if (setA.Length != setB.Length) { return false; }
 
-            var a = setA.Values;
+            var a = setA.Values.ToList();
             var b = setB.Values;
             
-            // Sorting puts equal items at equal indices so a pairwise check can compare multisets;
-            // element types must be mutually comparable or Sort throws.
-            Array.Sort(a);
-            Array.Sort(b);
-
-            for (int i = 0; i < a.Length; i++)
+            // Each item of B takes one equal item out of a copy of A, so the counts are compared
+            // without reordering either array and for element types that do not compare.
+            for (int i = 0; i < b.Length; i++)
             {
-                if (!object.Equals(a[i], b[i])) return false;
+                if (!a.Remove(b[i])) return false;
             }
 
             return true;

@@ -48,9 +48,13 @@ namespace NorlaNia.FSMActions.ArraySet
             destination.Values = (object[]) source.Values.Clone();
             destination.SaveChanges();
         
-            // With everyFrame the action stays active, though only OnEnter is shown performing the
-            // copy.
+            // With everyFrame the action stays active and OnUpdate copies again each frame.
             if (!everyFrame) { Finish(); }
+        }
+
+        public override void OnUpdate()
+        {
+            OnEnter();
         }
     }
 }

@@ -39,8 +39,10 @@ namespace NorlaNia.FSMActions.ArraySet
                 else
                 {
                     // Other types go through Convert.ToBoolean, so numeric zero and false are
-                    // dropped.
-                    array.Values = array.Values.Where(o => Convert.ToBoolean(o)).ToArray();
+                    // dropped; types that do not convert (vectors, colours, rects, quaternions)
+                    // are falsy at their default value.
+                    array.Values = array.Values.Where(o => o is IConvertible ? Convert.ToBoolean(o)
+                        : o != null && !o.Equals(Activator.CreateInstance(o.GetType()))).ToArray();
                 }
 
                 array.SaveChanges();

@@ -55,6 +55,11 @@ namespace NorlaNia.FSMActions.ArraySet
             Fsm.Event(result ? isTrue : isFalse);
             if (!everyFrame) { Finish(); }
         }
+
+        public override void OnUpdate()
+        {
+            OnEnter();
+        }
         
         public override void Reset()
         {

@@ -45,9 +45,13 @@ namespace NorlaNia.FSMActions.ArraySet
             
             PerformOperation();
 
-            // With everyFrame the action stays active, though only OnEnter is shown running the
-            // operation.
+            // With everyFrame the action stays active and OnUpdate runs the operation each frame.
             if (!everyFrame) { Finish(); }
+        }
+
+        public override void OnUpdate()
+        {
+            PerformOperation();
         }
         
         public override void Reset()
