@@ -191,6 +191,9 @@ namespace NorlaNia
         protected void Apply(GallerySprite sprite, bool execute = true)
         {
             galleryImage.sprite = sprite.sprite;
+            // The photo shown until now takes its own ghost with it.
+            if (currentSprite != null && currentSprite.ghostRoot)
+                currentSprite.ghostRoot.SetActive(false);
             currentSprite = sprite;
             // Ghost mode swaps in the ghost sprite and block; otherwise the plain block runs, with
             // the invert material while ghost mode is on.
@@ -205,7 +208,7 @@ namespace NorlaNia
             }
             else
             {
-                // This turns off the gallery-wide ghost root, not the photo's own.
+                // The gallery-wide ghost root goes off as well.
                 if (ghostRoot)
                     ghostRoot.SetActive(false);
                 galleryImage.material = GhostModeActive ? uiInvertMaterial : null;

@@ -275,6 +275,9 @@ namespace NorlaNia
             {
                 yield return null;
             }
+            ImageAlpha = 0f;
+            RawImage.enabled = false;
+            VideoPlayer.enabled = false;
             VideoCued = false;
         }
         

@@ -142,7 +142,7 @@ namespace NorlaNia
         {
           // Each insect gets its own random spawn time, for example 3 flies might land at 2.4s,
           // 7.1s and 15.9s.
-          spawnsForRound.Add(new SpawnTab(type, UnityEngine.Random.Range(0, ROUND_DURATION)));
+          spawnsForRound.Add(new SpawnTab(type, UnityEngine.Random.Range(0f, ROUND_DURATION)));
         }
         if (isBad(type))
         {
@@ -218,6 +218,9 @@ namespace NorlaNia
           spawnForTemplate(TemplateNameForInsectType(InsectType.Wasp));
           this.punishButterflyKillers--;
         }
+        // A pass that waited for nothing (an empty schedule, or only skipped butterflies) still
+        // gives up the frame.
+        yield return null;
       }
     }
 

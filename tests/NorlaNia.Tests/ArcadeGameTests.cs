@@ -517,6 +517,24 @@ namespace NorlaNia.Tests
             Assert.True(StandIn.RunUntil(() => Insects("Wasp").Length == 14, 21, 0.1f));
             Assert.Contains("AllBees:100", achievements.Reported);
             Assert.Single(Insects("Fly"));
+            h.spawner.StartRound(3); // an empty schedule waits, frame by frame
+            StandIn.Step();
+        }
+
+        // Spawn times are drawn over the whole round, not on whole seconds.
+        [Fact]
+        public void HippieSpawnTimesFallBetweenWholeSeconds()
+        {
+            var h = BuildHippie();
+            h.spawner.StartRound(2);
+            float start = Time.time;
+            var offsets = new List<float>();
+            for (int seen = 0; seen < 12 && Time.time - start < 21;)
+            {
+                StandIn.Step(0.01f);
+                if (Insects("Wasp").Length > seen) { seen = Insects("Wasp").Length; offsets.Add((Time.time - start) % 1f); }
+            }
+            Assert.Contains(offsets, o => o > 0.1f && o < 0.9f);
         }
 
         // ---------------- J49 Folder game ----------------
@@ -573,14 +591,15 @@ namespace NorlaNia.Tests
 
             var galleryGo = Go("Gallery", rootGo.transform);
             var ghostRoot = Go("GhostRoot", galleryGo.transform);
-            ghostRoot.SetActive(false);
+            var photoGhost = Go("PhotoGhost", galleryGo.transform);
+            photoGhost.SetActive(false);
             var ghostButton = Go("GhostModeButton", galleryGo.transform).AddComponent<Button>();
             Anim(ghostButton.gameObject, c => c.AddParameter("GhostMode", AnimatorControllerParameterType.Bool));
             var image = Go("Image", galleryGo.transform).AddComponent<Image>();
             Sprite s1 = Spr("Photo1"), s2 = Spr("Photo2"), ghostSprite = Spr("Ghost");
             var invert = new Material(Shader.Find("UI/Invert"));
             var gallery = Make<FolderGameGallery>(galleryGo, "ghostRoot", ghostRoot, "root", root, "galleryImage", image, "uiInvertMaterial", invert,
-                "ghostModeButton", ghostButton, "sprites", new List<object> { Photo("Photo1", s1), Photo("Photo2", s2, "GhostPhoto", ghostSprite, ghostRoot) });
+                "ghostModeButton", ghostButton, "sprites", new List<object> { Photo("Photo1", s1), Photo("Photo2", s2, "GhostPhoto", ghostSprite, photoGhost) });
 
             var settingsGo = Go("Settings", rootGo.transform);
             var settings = settingsGo.AddComponent<FolderGameScreen>();
@@ -670,11 +689,14 @@ namespace NorlaNia.Tests
             Assert.NotSame(invert, image.material);                 // moving on leaves ghost mode
             gallery.OnGhostModeButtonPressed();
             Assert.Same(ghostSprite, image.sprite);
-            Assert.True(ghostRoot.activeSelf);
+            Assert.True(photoGhost.activeSelf);
             Assert.Equal(1, Runs(fc, "GhostPhoto"));
+            gallery.OnGhostModeButtonPressed();
+            Assert.False(photoGhost.activeSelf);                    // ghost mode off hides the photo's ghost
+            gallery.OnGhostModeButtonPressed();
             gallery.Delete();
             Assert.Equal(1, Runs(fc, "DeleteCorrect"));
-            Assert.False(ghostRoot.activeSelf);
+            Assert.False(photoGhost.activeSelf);
             Assert.True(video.gameObject.activeSelf);               // back, without its block
             Assert.Equal(1, Runs(fc, "Video"));
 

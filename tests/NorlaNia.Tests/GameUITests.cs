@@ -775,6 +775,7 @@ public class GameUITests : StandInTest
         Assert.False(finished);
         Assert.True(StandIn.RunUntil(() => finished, 3)); // WaitForFinish returns once the video ends
         Assert.False(player.Playing);
+        Assert.False(go.GetComponent<RawImage>().enabled || video.enabled);
 
         // ShowPlayDismiss fades in, plays to the end and hides everything again.
         finished = false;
