@@ -194,45 +194,45 @@ namespace NorlaNia
                     return true;
                 }
 							
-                if (SceneName == "LocationArcade" && !dataStore.SawShyTexterSequence(ShyTexterSequence.ArcadeFirstTime))
+                if (SceneName == "LocationArcade" && !DataStore.SawShyTexterSequence(ShyTexterSequence.ArcadeFirstTime))
                 {
-                    dataStore.MarkSawShyTexterSequence(ShyTexterSequence.ArcadeFirstTime);
+                    DataStore.MarkSawShyTexterSequence(ShyTexterSequence.ArcadeFirstTime);
                     phone.OpenAndShowShyText(ShyTexterSequence.ArcadeFirstTime);
                     return true;
                 }
 							
-                if (SceneName != "LocationRestaurantExt" && dataStore.TotalPuzzlePiecesFound() >= 4 && !dataStore.SawShyTexterSequence(ShyTexterSequence.FourPuzzlePieces))
+                if (SceneName != "LocationRestaurantExt" && DataStore.TotalPuzzlePiecesFound() >= 4 && !DataStore.SawShyTexterSequence(ShyTexterSequence.FourPuzzlePieces))
                 {
-                    dataStore.MarkSawShyTexterSequence(ShyTexterSequence.FourPuzzlePieces);
+                    DataStore.MarkSawShyTexterSequence(ShyTexterSequence.FourPuzzlePieces);
                     phone.OpenAndShowShyText(ShyTexterSequence.FourPuzzlePieces);
                     return true;
                 }
 
-                if (dataStore.TimeHours >= 14 && dataStore.GetPlaythrough() == 1 && !dataStore.GameIsComplete(("OldMaid")) && !dataStore.SawShyTexterSequence(ShyTexterSequence.NoNanaRue))
+                if (DataStore.TimeHours >= 14 && DataStore.GetPlaythrough() == 1 && !DataStore.GameIsComplete(("OldMaid")) && !DataStore.SawShyTexterSequence(ShyTexterSequence.NoNanaRue))
                 {
-                    dataStore.MarkSawShyTexterSequence(ShyTexterSequence.NoNanaRue);
+                    DataStore.MarkSawShyTexterSequence(ShyTexterSequence.NoNanaRue);
                     phone.OpenAndShowShyText(ShyTexterSequence.NoNanaRue);
                     return true;
                 }
 
-                if (dataStore.GameWon("OldMaid") && !dataStore.SawShyTexterSequence(ShyTexterSequence.PostNanaRue))
+                if (DataStore.GameWon("OldMaid") && !DataStore.SawShyTexterSequence(ShyTexterSequence.PostNanaRue))
                 {
-                    dataStore.MarkSawShyTexterSequence(ShyTexterSequence.PostNanaRue);
+                    DataStore.MarkSawShyTexterSequence(ShyTexterSequence.PostNanaRue);
                     phone.OpenAndShowShyText(ShyTexterSequence.PostNanaRue);
 					return true;
 				}
 
 				if (SceneName == "LocationBarOutdoors")
 				{
-                    if (!dataStore.SawShyTexterSequence(ShyTexterSequence.FirstVisitBarExt))
+                    if (!DataStore.SawShyTexterSequence(ShyTexterSequence.FirstVisitBarExt))
                     {
-    					dataStore.MarkSawShyTexterSequence(ShyTexterSequence.FirstVisitBarExt);
+    					DataStore.MarkSawShyTexterSequence(ShyTexterSequence.FirstVisitBarExt);
 						phone.OpenAndShowShyText(ShyTexterSequence.FirstVisitBarExt);
 						return true;
                     }
-                    else if (dataStore.TerryPrimed())
+                    else if (DataStore.TerryPrimed())
                     {
-                        dataStore.MarkTerryPrimed(false);
+                        DataStore.MarkTerryPrimed(false);
                         phone.OpenAndShowTerryText();
                         return true;
                     }
@@ -240,9 +240,9 @@ namespace NorlaNia
 
 				}
 							
-                if (dataStore.TimeHours >= 18 && !dataStore.DidUnlockNinthStreet() && !dataStore.SawShyTexterSequence(ShyTexterSequence.CheckOutThatPuzzle))
+                if (DataStore.TimeHours >= 18 && !DataStore.DidUnlockNinthStreet() && !DataStore.SawShyTexterSequence(ShyTexterSequence.CheckOutThatPuzzle))
                 {
-                    dataStore.MarkSawShyTexterSequence(ShyTexterSequence.CheckOutThatPuzzle);
+                    DataStore.MarkSawShyTexterSequence(ShyTexterSequence.CheckOutThatPuzzle);
                     phone.OpenAndShowShyText(ShyTexterSequence.CheckOutThatPuzzle);
 					return true;
                 }
@@ -275,7 +275,7 @@ namespace NorlaNia
                 backButtonRoot.SetActive(IsLocation && !string.IsNullOrEmpty(containingSceneName));
                 if(SceneName == "FamilyTree" || SceneName == "Puzzle")
                     backButtonRoot.SetActive(true);
-                mapButtonRoot.SetActive(IsLocation && SceneData.trollyDestination);
+                mapButtonRoot.SetActive(IsLocation && SceneData && SceneData.trollyDestination);
 
                 // Watch and suitcase buttons are hidden during games.
                 watchButtonRoot.SetActive(!IsGame);
@@ -349,11 +349,18 @@ namespace NorlaNia
             // If we have a text override, go for it.
             if (TryTextOverride())
             {
-                // The start event still fires after a phone message so the scene script runs as
-                // well.
+                // The scene's start script still runs after a phone message.
                 if(flowchart)
                 {
                     flowchart.SendFungusMessage(StartEventName);
+                }
+                else if (luaScript)
+                {
+                    luaScript.OnExecute();
+                }
+                else if (fsm)
+                {
+                    fsm.SendEvent(StartEventName);
                 }
                 return true;
             }
@@ -435,8 +442,8 @@ namespace NorlaNia
         /// </summary>
         public void DemoComplete()
         {
-            dataStore.ClearTransient();
-            dataStore.ClearPersistent();
+            DataStore.ClearTransient();
+            DataStore.ClearPersistent();
             Conductor.GetByName("BGM").StopAll(0.25f);
             NorlaNiaStateMachine.Instance.LoadingState.TransitionThroughAndUnload(NorlaNiaStateMachine.Instance.MainMenuState, false);
         }

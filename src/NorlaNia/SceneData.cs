@@ -28,9 +28,9 @@ namespace NorlaNia
         public string sceneName => name;
 
         /// <summary>
-        /// Unity serializes an empty string rather than null, so an unset human name usually comes
-        /// back empty instead of falling back.
+        /// An unset human name (Unity serializes it as an empty string) falls back to the scene
+        /// name.
         /// </summary>
-        public string HumanName => humanName ?? sceneName;
+        public string HumanName => string.IsNullOrEmpty(humanName) ? sceneName : humanName;
     }
 }

@@ -239,7 +239,8 @@ namespace NorlaNia.Tests
             PhoneBehaviour phone = null;
             foreach (var location in new[] { "LocationArcade", "LocationBarOutdoors" })
             {
-                TestScenes.RegisterGameScene(location, SceneType.Environment, (scene, flowchart) => phone = Phone(scene));
+                // No data store of their own: the scene falls back to the global one.
+                TestScenes.RegisterGameScene(location, SceneType.Environment, (scene, flowchart) => { phone = Phone(scene); StandIn.SetField(scene, "dataStore", null); });
             }
             var sequences = new[] { ShyTexterSequence.ArcadeFirstTime, ShyTexterSequence.FourPuzzlePieces, ShyTexterSequence.NoNanaRue, ShyTexterSequence.PostNanaRue, ShyTexterSequence.FirstVisitBarExt, ShyTexterSequence.CheckOutThatPuzzle };
             int Seen() => sequences.Count(s => store.SawShyTexterSequence(s));
@@ -272,6 +273,28 @@ namespace NorlaNia.Tests
             store.DebugSetTime(8, 0);
             Load(machine, "LocationArcade");
             Assert.False(phone.GetComponent<Animator>().GetBool("Open"));
+
+            // A location with no scene data, run by an FSM: the reminder, then its FSM starts. The demo's end clears the stores.
+            PlayMakerFSM fsm = null;
+            NorlaNiaStart.GlobalUIScene.AllScenes.Remove(TestScenes.RegisterGameScene("LocationMarket", SceneType.Environment, (scene, flowchart) =>
+            {
+                phone = Phone(scene);
+                fsm = new GameObject("Fsm").AddComponent<PlayMakerFSM>();
+                fsm.Fsm.AddState("Idle");
+                fsm.Fsm.AddState("Market");
+                fsm.Fsm.AddTransition("Idle", NorlaNiaGameScene.DefaultStartEventName, "Market");
+                StandIn.SetField(scene, "flowchart", null);
+                StandIn.SetField(scene, "fsm", fsm);
+                StandIn.SetField(scene, "dataStore", null);
+            }));
+            StandIn.SetField(machine, "allScenes", NorlaNiaStart.GlobalUIScene.AllScenes.ToArray());
+            store.DebugSetTime(9, 50);
+            Load(machine, "LocationMarket");
+            Assert.True(phone.GetComponent<Animator>().GetBool("Open"));
+            Assert.Equal("Market", fsm.ActiveStateName);
+            NorlaNiaGameScene.Instance.DemoComplete();
+            Assert.True(StandIn.RunUntil(() => machine.State is NorlaNiaMainMenu && !machine.IsTransitioning, 20f));
+            Assert.Equal(0, Seen());
         }
 
         [Fact]
