@@ -141,6 +141,9 @@ namespace NorlaNia {
         Debug.LogError("Block provided to Notepad dismiss, but no flowchart associated! This is very bad!");
         throw new System.ArgumentException();
       }
+      // A second click while the hide already runs does nothing.
+      if (!Animator.GetBool("Visible"))
+        yield break;
       Animator.SetBool("Visible", false);
       // With animation, waits until the hide transition reaches the Wait state; otherwise jumps
       // straight there.
@@ -150,8 +153,7 @@ namespace NorlaNia {
       } else {
         Animator.Play("Wait", 0);
       }
-      // Visible turns false only after the animation ends, so a second click during the hide still
-      // passes the visibility check.
+      // Visible turns false only after the animation ends.
       Visible = false;
       // Clearing CharKey makes a later Restore throw, because Restore needs the stored character
       // data.

@@ -550,6 +550,8 @@ public class GameUITests : StandInTest
         foreach (var (button, block, key) in new[] { (whom, whomB, "Bob_WhomAsked"), (pat, patB, "Bob_PatAsked"), (evt, evtB, "Bob_EventAsked") })
         {
             button.onClick.Invoke();
+            StandIn.Step();
+            button.onClick.Invoke(); // a second click during the hide runs nothing more
             Assert.True(StandIn.RunUntil(() => Ran(block) && notepad.Visible
                 && pad.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("Hold"), 3), key);
             Assert.True(depot.GetPersistent(key, false));
@@ -560,6 +562,7 @@ public class GameUITests : StandInTest
         next.onClick.Invoke();
         Assert.True(StandIn.RunUntil(() => Ran(nextB), 3));
         Assert.False(notepad.Visible);
+        Assert.Equal(1, whomB.ExecutionCount);
 
         // The backing's cancel hides the notepad and runs the cancel block.
         fc.ExecuteBlock("Talk");
