@@ -11,10 +11,11 @@ namespace ZalnoFen.Audio {
         private AudioSource audioSource;
         private SamplePreciseLooper looper;
         int lastEvalFrame;
+        string registeredName;
 
         /// <summary>
         /// Shared across all instances; each port registers under its PortName in Awake and removes
-        /// itself in OnDestroy, so two ports with the same name throw on Add.
+        /// that entry in OnDestroy, so two ports with the same name throw on Add.
         /// </summary>
         private static Dictionary<string, AudioSourceProxyPort> mappings = new Dictionary<string, AudioSourceProxyPort>();
 
@@ -38,6 +39,7 @@ namespace ZalnoFen.Audio {
             looper = GetComponent<SamplePreciseLooper>();
             // Awake runs in edit mode too, because of ExecuteInEditMode.
             mappings.Add(PortName, this);
+            registeredName = PortName;
         }
 
         protected virtual void Update() {
@@ -50,7 +52,7 @@ namespace ZalnoFen.Audio {
             if (lastEvalFrame != UnityEngine.Time.frameCount) {
                 int lastPSmp = samplePosition;
 
-                dataLoadState = audioSource.clip.loadState;
+                dataLoadState = audioSource.clip ? audioSource.clip.loadState : AudioDataLoadState.Unloaded;
                 isPlaying = audioSource.isPlaying;
                 samplePosition = audioSource.timeSamples;
                 timePosition = audioSource.time;
@@ -67,7 +69,9 @@ namespace ZalnoFen.Audio {
         }
 
         protected virtual void OnDestroy() {
-            mappings.Remove(PortName);
+            if (registeredName != null) {
+                mappings.Remove(registeredName);
+            }
         }
 
         public virtual void Play() {
@@ -98,7 +102,7 @@ namespace ZalnoFen.Audio {
         public virtual int TotalPlaySamplePosition {
             // Example: clip of 44100 samples, loopCount 2, timeSamples 1000 gives 89200 samples
             // played since start.
-            get { DoEval(); return loopCount * audioSource.clip.samples + audioSource.timeSamples; }
+            get { DoEval(); return (audioSource.clip ? loopCount * audioSource.clip.samples : 0) + audioSource.timeSamples; }
         }
 
         public virtual bool NeedsSpecialLoop {

@@ -25,13 +25,14 @@ namespace ZalnoFen.Audio
         }
 
         [SerializeField] private bool unloadAudioOnSceneUnload = false;
+        private string registeredName;
             
         protected override void Awake()
         {
             base.Awake();
-            // Registers under the name at Awake time. OnDestroy removes by the current name, so
-            // renaming the object in between leaves a stale entry.
+            // Registers under the name at Awake time, and OnDestroy removes that entry.
             conductorsByName.Add(name, this);
+            registeredName = name;
 
             // Subscribes to a static event, so OnDestroy must unsubscribe or the destroyed
             // conductor keeps receiving scene unloads.
@@ -39,7 +40,9 @@ namespace ZalnoFen.Audio
         }
 
         protected virtual void OnDestroy() {
-            conductorsByName.Remove(name);
+            if (registeredName != null) {
+                conductorsByName.Remove(registeredName);
+            }
             SceneManager.sceneUnloaded -= SceneUnloaded;
         }
 
@@ -72,10 +75,10 @@ namespace ZalnoFen.Audio
         public string PlayingComponentName { get; private set; }
 
         /// <summary>
-        /// Throws if any child has no clip, because clip is read without a null check.
+        /// A child without a clip is not waiting.
         /// </summary>
         public bool WaitingForLoad =>
-            components.Any(c => (c as AudioSource).clip.loadState == AudioDataLoadState.Loading);
+            components.Any(c => (c as AudioSource).clip && (c as AudioSource).clip.loadState == AudioDataLoadState.Loading);
         
 
         /// <summary>
@@ -183,9 +186,8 @@ namespace ZalnoFen.Audio
                 Debug.LogFormat("Conductor ({2}): transition from {1} => {0}", sourcePort.name, livePort.name, name);
                 
                 // Layers count as subtracks of one piece when the new name starts with the first
-                // six characters of the live name, compared without case. A live name shorter than
-                // six characters makes Substring throw here.
-                if (sourcePort.name.StartsWith(livePort.name.Substring(0,6), StringComparison.CurrentCultureIgnoreCase)) {
+                // six characters of the live name (all of a shorter one), compared without case.
+                if (sourcePort.name.StartsWith(livePort.name.Substring(0,Math.Min(6, livePort.name.Length)), StringComparison.CurrentCultureIgnoreCase)) {
                     
                     Debug.LogFormat("Found overlapping subtracks! {0} v {1}; setting samples {2}", livePort.name, sourcePort.name, livePort.TimeSamples);
                     // Subtracks continue from the live track's position instead of the caller's
@@ -480,6 +482,7 @@ namespace ZalnoFen.Audio
         }
 
         Conductor conductor;
+        string registeredName;
 
         static Dictionary<string, ConductorProxyPort> mappings = new Dictionary<string, ConductorProxyPort>();
 
@@ -497,13 +500,15 @@ namespace ZalnoFen.Audio
 
         protected virtual void Awake() {
             conductor = GetComponent<Conductor>();
-            // Duplicate port names throw here. Removal in OnDestroy uses PortName, so nameOverride
-            // must not change while the object is alive.
+            // Duplicate port names throw here. OnDestroy removes the entry made here.
             mappings.Add(PortName, this);
+            registeredName = PortName;
         }
 
         protected virtual void OnDestroy() {
-            mappings.Remove(PortName);
+            if (registeredName != null) {
+                mappings.Remove(registeredName);
+            }
         }
     }
 }
