@@ -102,9 +102,7 @@ namespace ZalnoFen
                 }
             }
             
-            // The configured duration is doubled before it is passed to the Conductor. For
-            // example, 1.5s becomes 3s, while the summary shows 1.5s.
-            cdu.TransitionTo(AudioSource, Duration * 2, _fadeInEase, _fadeOutEase,
+            cdu.TransitionTo(AudioSource, Duration, _fadeInEase, _fadeOutEase,
                 () =>
                 {
                     if (waitUntilFinished)
