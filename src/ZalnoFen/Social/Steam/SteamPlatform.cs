@@ -177,8 +177,8 @@ namespace ZalnoFen.Social.Steam
 
 
     /// <summary>
-    /// Nothing is cleared immediately. The clearing runs only after the next successful stats reply
-    /// delivers the achievement list.
+    /// Nothing is cleared immediately. The clearing runs, and is stored, only after the next
+    /// successful stats reply delivers the achievement list.
     /// </summary>
     public void ClearAchievements()
     {
@@ -190,6 +190,7 @@ namespace ZalnoFen.Social.Steam
           Debug.Log("\tClearing " + cheevo.id);
           SteamUserStats.ClearAchievement(cheevo.id);
         }
+        SteamUserStats.StoreStats();
       });
     }
 
