@@ -26,10 +26,10 @@ public class ImageAspectEnvelop : MonoBehaviour {
     if (!sprite) { return; }
     var texture = sprite.texture;
     if (!texture) { return; }
-    var height = texture.height;
-    var width = texture.width;
-    // The float cast avoids integer division. For example, a 1920×1080 texture gives 1.777…, while
-    // integer division would give 1.
+    var height = sprite.rect.height;
+    var width = sprite.rect.width;
+    // The sprite's rect, not its texture, which may hold a whole sheet or atlas. For example, a
+    // 1920×1080 sprite gives 1.777….
     aspect = width / (float)height;
     // This is reapplied every frame, in edit mode too, so a sprite swap or a change in the
     // inspector is picked up at once.
