@@ -180,7 +180,7 @@ namespace ZalnoFen.UI
 
                     // The payload index is the cached button slot, not the order of adding. For
                     // example, adding to slots 0 and 2 records idx 0 and 2.
-                    livePayloads.Add(GetPayload(i, text, interactable, targetBlock.BlockName));
+                    livePayloads.Add(GetPayload(i, text, interactable, targetBlock != null ? targetBlock.BlockName : null));
                     addedCount++;
                     
                     return button;
