@@ -22,8 +22,12 @@ namespace ZalnoFen
         {
             base.Initialize();
 
-            // Cached anchors are applied through Mask before being taken as the origin for
-            // Position.
+            // A rerun (LoadStash) first puts the rect back at its origin, so the stash applies
+            // from the same origin. Cached anchors are applied through Mask before being taken as
+            // the origin for Position.
+            if (originTaken)
+                SetPositionNoTargetMod(Vector2.zero);
+            originTaken = true;
             RectTransform.anchorMin = cachedAnchorMin.Mask(RectTransform.anchorMin);
             RectTransform.anchorMax = cachedAnchorMax.Mask(RectTransform.anchorMax);
 
@@ -100,6 +104,7 @@ namespace ZalnoFen
 
         private RectTransform rectTransform;
         private Vector2 startingAnchorMin, startingAnchorMax, targetPosition;
+        private bool originTaken;
 
         private RectTransform RectTransform
         {
