@@ -291,13 +291,14 @@ namespace ZalnoFen
         /// </summary>
         public static Command GetNextAtIndentLevel(this Command c)
         {
-            // The search never stops at a shallower indent. It scans to the end of the block and
-            // returns the first later command with equal indent, ignoring nesting.
+            // The search stops at the first shallower indent, which ends the current nesting.
             for (int i = c.CommandIndex + 1; i < c.ParentBlock.CommandList.Count; i++)
             {
                 Command subC = c.ParentBlock.CommandList[i];
                 if (subC == null || !subC.enabled || subC.GetType() == typeof(Comment) || subC.GetType() == typeof(Label)) continue;
 
+                if (subC.IndentLevel < c.IndentLevel)
+                    return null;
                 if (subC.IndentLevel == c.IndentLevel)
                     return subC;
             }
