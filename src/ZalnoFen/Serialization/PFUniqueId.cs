@@ -70,7 +70,10 @@ namespace ZalnoFen.Serialization {
     void Disable() {
       if (initialized) {
         initialized = false;
-        uniqueIds.Remove(this.guid);
+        // Only the registered holder of the guid removes it; a duplicate leaves the entry alone.
+        PFUniqueId registered;
+        if (uniqueIds.TryGetValue(this.guid, out registered) && registered == this)
+          uniqueIds.Remove(this.guid);
       }
     }
 
