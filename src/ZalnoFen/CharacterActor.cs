@@ -133,12 +133,10 @@ namespace ZalnoFen
             LeanTweenType fadeInEase = LeanTweenType.easeOutQuad, LeanTweenType fadeOutEase = LeanTweenType.easeInQuad,
             float outgoingSpriteTargetOpacity = 0, Action onComplete = null)
         {
-            // debounce things
-            int lastSortingOrder = renderer.sortingOrder;
-            // This check runs after renderer.sortingOrder has already been read above, so that
-            // read happens before the null check.
             if (renderer == null)
                 throw new ArgumentNullException("renderer");
+            // debounce things
+            int lastSortingOrder = renderer.sortingOrder;
             if (!OwnsChild(renderer))
                 throw new ArgumentException(
                     string.Format("{0} doesn't own provided sprite renderer {1}", this.name, renderer.name),

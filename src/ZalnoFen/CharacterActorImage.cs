@@ -52,9 +52,9 @@ namespace ZalnoFen
 		{
             get
 			{
-                if (spriteRenderer == null) return null;
-                // Assumes the sprite is a direct child of its CharacterActor. Deeper nesting
-                // yields null, and the command is then skipped.
+                if (spriteRenderer == null || spriteRenderer.transform.parent == null) return null;
+                // Assumes the sprite is a direct child of its CharacterActor. Deeper nesting, or
+                // none, yields null, and the command is then skipped.
                 return spriteRenderer.transform.parent.GetComponent<CharacterActor>();
 			}
 		}

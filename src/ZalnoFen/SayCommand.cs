@@ -176,7 +176,7 @@ namespace ZalnoFen {
             this.MarkTerminated();
         }
 
-        public virtual bool MayTerminate => true;
+        public virtual bool MayTerminate => allowEarlyTerminate;
 
     }
 }

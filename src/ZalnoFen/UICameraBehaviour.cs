@@ -94,6 +94,7 @@ namespace ZalnoFen
 
             var origMask = Camera.cullingMask;
             var rect = Camera.rect;
+            var origTarget = Camera.targetTexture;
 
             Camera.rect = new Rect(0, 0, 1, 1);
             Camera.cullingMask = screenShotMask;
@@ -107,7 +108,7 @@ namespace ZalnoFen
             // ReadPixels copies from RenderTexture.active, so it must run after Render and before
             // active is cleared.
             screenshot.ReadPixels(new Rect(0, 0, screenshotTexture.width, screenshotTexture.height), 0, 0);
-            Camera.targetTexture = null;
+            Camera.targetTexture = origTarget;
             RenderTexture.active = null;
             Camera.cullingMask = origMask;
             Camera.rect = rect;
