@@ -418,6 +418,31 @@ namespace NorlaNia.Tests
             ClickOption(0);
             Assert.True(StandIn.RunUntil(() => left.ExecutionCount == 1 && !left.IsExecuting(), 3f));
             Assert.Equal(new[] { "Right it is.", "Left it is." }, LogLines());
+
+            // An option may have no target block.
+            menu.gameObject.SetActive(true);
+            menu.Clear();
+            Assert.True(menu.AddOption("Stay", true, false, null));
+            Assert.Null(menu.LivePayloads.Single().targetBlockName);
+        }
+
+        [Fact]
+        public void NextAtIndentLevelStopsAtAShallowerCommand()
+        {
+            // An if's two commands, its else, and the else's command: the block's list as a scene holds it.
+            var go = new GameObject("Branches");
+            go.SetActive(false);
+            Command C(int indent)
+            {
+                var c = go.AddComponent<ClearSayDialogCommand>();
+                StandIn.SetField(c, "indentLevel", indent);
+                return c;
+            }
+            var list = new System.Collections.Generic.List<Command> { C(1), C(1), C(0), C(1) };
+            StandIn.SetField(go.AddComponent<Block>(), "commandList", list);
+            go.SetActive(true);
+            Assert.Same(list[1], list[0].GetNextAtIndentLevel());
+            Assert.Null(list[1].GetNextAtIndentLevel());
         }
     }
 }

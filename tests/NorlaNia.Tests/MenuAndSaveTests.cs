@@ -311,6 +311,10 @@ namespace NorlaNia.Tests
             PFUniqueId.ClearDeadIds();
             Assert.DoesNotContain(second, PFUniqueId.UniqueIds);
             Assert.Contains(first, PFUniqueId.UniqueIds);
+
+            // A copy shares the guid; destroying it keeps the original's entry.
+            UnityEngine.Object.DestroyImmediate(UnityEngine.Object.Instantiate(first.gameObject));
+            Assert.Contains(first, PFUniqueId.UniqueIds);
         }
 
         [Fact]

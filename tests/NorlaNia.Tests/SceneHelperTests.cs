@@ -806,6 +806,18 @@ namespace NorlaNia.Tests
         }
 
         [Fact]
+        public void ImageEnvelopTakesTheSpritesProportionsNotItsSheets()
+        {
+            var image = Ui<Image>("Portrait");
+            image.sprite = Sprite.Create(new Texture2D(400, 100), new Rect(0, 0, 50, 100), new Vector2(0.5f, 0.5f));
+            var fitter = image.gameObject.AddComponent<AspectRatioFitter>();
+            image.gameObject.AddComponent<ZalnoFen.UI.ImageAspectEnvelop>();
+            StandIn.Step();
+            Assert.Equal(AspectRatioFitter.AspectMode.EnvelopeParent, fitter.aspectMode);
+            Assert.Equal(0.5f, fitter.aspectRatio);
+        }
+
+        [Fact]
         public void AnimatorStateBehavioursWriteParametersAndResumeAtTheStoredTime()
         {
             var c = new AnimatorController();

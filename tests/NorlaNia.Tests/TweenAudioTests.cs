@@ -228,6 +228,15 @@ namespace NorlaNia.Tests
             Near(new Vector2(0.1f, 0.1f), rect.anchorMin);
             Near(Vector3.zero, rect.localEulerAngles);
             Near(Vector3.one, rect.localScale);
+
+            // Without cached anchors a stash loaded after a move goes back to the first origin.
+            var free = new GameObject("Free", typeof(RectTransform));
+            ((RectTransform)free.transform).anchorMin = ((RectTransform)free.transform).anchorMax = new Vector2(0.2f, 0.2f);
+            move = free.AddComponent<AsyncRectMoveBehaviour>();
+            move.SaveStash();
+            move.Move(new Vector2(0.5f, 0f));
+            move.LoadStash();
+            Near(new Vector2(0.2f, 0.2f), ((RectTransform)free.transform).anchorMin);
         }
 
         // ---------------- LeanTween rules ----------------
@@ -359,12 +368,26 @@ namespace NorlaNia.Tests
             Assert.Equal(-1, bgm.CurrentSamplePosition);
             bgm.StopAll(1f, onComplete: () => log.Add("nothing to stop"));
             Assert.Equal("nothing to stop", log[3]);
+
+            // A port without a clip answers; a renamed port or conductor leaves no entry when destroyed.
+            var mute = new GameObject("Mute");
+            mute.AddComponent<AudioSource>();
+            var mutePort = mute.AddComponent<AudioSourceProxyPort>();
+            StandIn.Step();
+            Assert.Equal(0, mutePort.TotalPlaySamplePosition);
+            mute.name = "Renamed";
+            bgm.name = "RenamedBGM";
+            UnityEngine.Object.DestroyImmediate(mute);
+            UnityEngine.Object.DestroyImmediate(bgm.gameObject);
+            Assert.Null(AudioSourceProxyPort.GetByName("Mute"));
+            Assert.Null(Conductor.GetByName("BGM"));
+            Assert.Null(ConductorProxyPort.GetByName("BGM"));
         }
 
         [Fact]
         public void SubtracksStartAtTheLivePositionOtherTracksWhereAsked()
         {
-            Load(() => MakeConductor("BGM", ("MainThemeInitial", 60000), ("maintheme_Loop", 1500), ("Ambience", 60000)));
+            Load(() => MakeConductor("BGM", ("MainThemeInitial", 60000), ("maintheme_Loop", 1500), ("Ambience", 60000), ("Rain", 60000)));
             Conductor bgm = Conductor.GetByName("BGM");
             bgm.TransitionTo("MainThemeInitial", 0f);
             StandIn.RunFor(2f);
@@ -393,6 +416,11 @@ namespace NorlaNia.Tests
             Assert.True(bgm.TransitionTo("MainThemeInitial", 1f, onComplete: () => done = true).IsComplete);
             Assert.True(done);
             Assert.Equal(pos, Track("MainThemeInitial").timeSamples);
+
+            // A live name shorter than six letters compares whole.
+            bgm.TransitionTo("Rain", 0f);
+            bgm.TransitionTo("Ambience", 0f);
+            Assert.True(Track("Ambience").isPlaying);
         }
 
         [Fact]
@@ -428,8 +456,8 @@ namespace NorlaNia.Tests
             Assert.Same(Conductor.GetByName("BGM"), stop.conductor.Conductor);
 
             block.GetFlowchart().ExecuteBlock("Music");
-            StandIn.RunFor(0.4f);
-            Assert.Same(play, block.ActiveCommand);            // the set 0.25 s fade runs doubled
+            StandIn.RunFor(0.2f);
+            Assert.Same(play, block.ActiveCommand);            // the set 0.25 s fade
             Assert.True(Track("MainThemeInitial").isPlaying);
             StandIn.RunFor(0.2f);
             Assert.Same(stop, block.ActiveCommand);
