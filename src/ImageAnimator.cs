@@ -25,6 +25,7 @@ public class ImageAnimator : MonoBehaviour
     /// </summary>
     protected virtual void OnEnable() {
         timer = 0;
+        currentIdx = 0;
         image = GetComponent<Image>();
         image.enabled = true;
 

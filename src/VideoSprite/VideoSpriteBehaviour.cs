@@ -194,6 +194,8 @@ namespace VideoSprite
 			if (!CheckConfigured())
 				return;
 
+			SetMaterialColor(Color);
+			SetMaterialFlip(FlipX, FlipY);
 			Setup();
 		}
 
@@ -204,7 +206,7 @@ namespace VideoSprite
 			MeshRenderer.enabled = false;
 		}
 
-		protected void OnDestroy() { }
+		protected void OnDestroy() { if (Application.isPlaying) Destroy(MeshFilter.sharedMesh); }
 
 		protected void Reset()
         {		
@@ -249,16 +251,21 @@ namespace VideoSprite
 			PopulateMesh();
 
 			// Every handler subscribed here must be removed in TearDown; OnValidate calls Setup
-			// again, so a handler missing from TearDown would fire more than once.
+			// again while enabled, so each handler is removed before it is added.
+			VideoPlayer.started -= VideoPlayer_Started;
 			VideoPlayer.started += VideoPlayer_Started;
 			VideoPlayer.sendFrameReadyEvents = NeedsFrameReady;
+			VideoPlayer.seekCompleted -= VideoPlayer_seekCompleted;
 			VideoPlayer.seekCompleted += VideoPlayer_seekCompleted;
+			VideoPlayer.frameReady -= VideoPlayer_frameReady;
 			VideoPlayer.frameReady += VideoPlayer_frameReady;
 
+			VideoPlayer.loopPointReached -= VideoPlayer_LoopPointReached;
 			VideoPlayer.loopPointReached += VideoPlayer_LoopPointReached;
 
 			// Runs the completion handler at once if already prepared, since prepareCompleted
 			// would not be raised again.
+			VideoPlayer.prepareCompleted -= VideoPlayer_PrepareCompleted;
 			if (VideoPlayer.isPrepared) VideoPlayer_PrepareCompleted(VideoPlayer);
 			else VideoPlayer.prepareCompleted += VideoPlayer_PrepareCompleted;
 		}
@@ -285,7 +292,7 @@ namespace VideoSprite
 
         private void InitializeMeshRenderer()
 		{
-			if (!Material) ValidateMaterial();
+			if (!Material || customMaterial) ValidateMaterial();
 		}
 
 		private void ValidateMaterial()

@@ -638,6 +638,26 @@ namespace NorlaNia.Tests
         }
 
         [Fact]
+        public void VideoSpriteShowsItsTintFlipAndCustomMaterialOverTheOneResetGaveIt()
+        {
+            var go = Obj("Sprite", false);
+            go.AddComponent<VideoPlayer>().clip = new VideoClip("Loop", 1.5f);
+            var sprite = go.AddComponent<VideoSprite.VideoSpriteBehaviour>();
+            var renderer = go.GetComponent<MeshRenderer>();
+            renderer.sharedMaterial = new Material(Shader.Find("Sprites/Default"));
+            var custom = new Material(Shader.Find("Custom"));
+            foreach (var (f, v) in new (string, object)[] { ("color", Color.red), ("flipX", true), ("hideDuringWait", false), ("customMaterial", custom) })
+                StandIn.SetField(sprite, f, v);
+            go.SetActive(true);
+            Assert.True(StandIn.RunUntil(() => go.GetComponent<VideoPlayer>().isPlaying, 5f));
+            var block = new MaterialPropertyBlock();
+            renderer.GetPropertyBlock(block);
+            Assert.Equal(Color.red, block.GetColor("_RendererColor"));
+            Assert.Equal(new Vector4(-1, 1, 0, 0), block.GetVector("_Flip"));
+            Assert.Same(custom, renderer.sharedMaterial);
+        }
+
+        [Fact]
         public void BallisticsCountThemselvesInTheGameFsmWhileAlive()
         {
             var game = new GameObject("Game").AddComponent<PlayMakerFSM>();

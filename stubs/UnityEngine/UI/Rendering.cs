@@ -280,6 +280,7 @@ namespace UnityEngine
         public Color GetColor(int nameID) { return Get<Color>(nameID); }
         public void SetVector(string name, Vector4 value) { values[Shader.PropertyToID(name)] = value; }
         public void SetVector(int nameID, Vector4 value) { values[nameID] = value; }
+        public Vector4 GetVector(string name) { return Get<Vector4>(Shader.PropertyToID(name)); }
         public void SetTexture(string name, Texture value) { values[Shader.PropertyToID(name)] = value; }
         public void SetTexture(int nameID, Texture value) { values[nameID] = value; }
         public Texture GetTexture(string name) { return Get<Texture>(Shader.PropertyToID(name)); }
