@@ -138,10 +138,11 @@ namespace NorlaNia {
         }
 
         /// <summary>
-        /// Sets the character's controller; if none is mapped it becomes null.
+        /// Sets the character's controller unless a modal is already up; if none is mapped it
+        /// becomes null.
         /// </summary>
         public IEnumerator ShowMedalAsync(CollectibleCharacter character) {
-            medalAnimator.runtimeAnimatorController = ControllerForCharacter(character);
+            if (!Visible) medalAnimator.runtimeAnimatorController = ControllerForCharacter(character);
             return InternalShowMedal(medalGroup, MedalRootAnimator);
         }
 

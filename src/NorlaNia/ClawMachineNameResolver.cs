@@ -97,9 +97,9 @@ namespace NorlaNia
 			{
 				DoSpawn(spawn);
 				leftoverCount--;
-				// The check runs after spawning, so the pool loop spawns one more than the count
-				// left.
-				if (leftoverCount < 0) break;
+				// The check runs after spawning, so the pool stops once the count left is used up
+				// (one ball still spawns if none was left).
+				if (leftoverCount <= 0) break;
 			}
 		}
 
@@ -132,8 +132,8 @@ namespace NorlaNia
 				liveJunk.Set(i, result);
 			}
 
-			// Stores the configured total, not the number of balls actually spawned.
-			gameFSM.FsmVariables.FindFsmInt("liveJunkCount").Value = JunkCount;
+			// Stores the number of balls actually live, which can differ from the configured total.
+			gameFSM.FsmVariables.FindFsmInt("liveJunkCount").Value = liveJunk.Length;
 		}
 
 		private GameObject SpawnObject(string[] validSpriteNames)

@@ -19,9 +19,9 @@ namespace NorlaNia
 
 		public static void ForceRefresh()
 		{
-			// Finds only active objects, so characters hidden by RefreshState are never shown
-			// again by this call.
-			foreach (var character in FindObjectsOfType<EndingCharacter>())
+			// Includes inactive objects, so characters hidden by RefreshState are shown again
+			// once unlocked.
+			foreach (var character in FindObjectsOfType<EndingCharacter>(true))
 			{
 				if (character) character.RefreshState();
 			}

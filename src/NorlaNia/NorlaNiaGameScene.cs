@@ -103,9 +103,8 @@ namespace NorlaNia
         public bool DoingSoftSceneChange { get; private set; }
 
         /// <summary>
-        /// Scene data wins when present; otherwise the name decides. "LocationIntro" starts with
-        /// "Location", so the Intro branch below is never reached by name and it reads as
-        /// Environment.
+        /// Scene data wins when present; otherwise the name decides. "LocationIntro" is checked
+        /// before the "Location" prefix, so it reads as Intro.
         /// </summary>
         public SceneType SceneType
         {
@@ -124,13 +123,13 @@ namespace NorlaNia
                     {
                         return SceneType.SubwayCar;
                     }
-                    else if (scene.name.StartsWith("Location", StringComparison.InvariantCultureIgnoreCase))
-                    {
-                        return SceneType.Environment;
-                    }
                     else if (scene.name == "LocationIntro")
                     {
                         return SceneType.Intro;
+                    }
+                    else if (scene.name.StartsWith("Location", StringComparison.InvariantCultureIgnoreCase))
+                    {
+                        return SceneType.Environment;
                     }
                     else
                     {

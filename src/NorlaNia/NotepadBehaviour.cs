@@ -192,8 +192,9 @@ namespace NorlaNia {
       Animator.SetBool("Visible", true);
       if (!animate) {
         Animator.Play("Hold", 0);
-        // Returns a finished coroutine so callers can yield on the result either way.
-        return StartCoroutine(NoOp());
+        // Sets layout and checkmarks too, and finishes once Hold is played, so callers can
+        // yield on the result either way.
+        return StartCoroutine(RunReveal());
       } else {
         return StartCoroutine(RunReveal());
       }
@@ -202,8 +203,7 @@ namespace NorlaNia {
     IEnumerator NoOp() { yield break; }
 
     /// <summary>
-    /// Layout and checkmarks are set only on the animated path; the non-animated path keeps
-    /// whatever sprites and position were there before.
+    /// Sets layout and checkmarks for the current character, then waits for the Hold state.
     /// </summary>
     private IEnumerator RunReveal() {
       GetComponent<RectTransform>().anchoredPosition =
@@ -227,7 +227,7 @@ namespace NorlaNia {
       Animator.SetBool("Visible", true);
       if (!animate) {
         Animator.Play("Hold", 0);
-        return StartCoroutine(NoOp());
+        return StartCoroutine(RunReveal());
       } else {
         return StartCoroutine(RunReveal());
       }

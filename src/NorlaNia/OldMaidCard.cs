@@ -193,8 +193,8 @@ namespace NorlaNia
         {
             Animation[AnimClipName].speed = -1;
             Animation[AnimClipName].normalizedTime = 1;
-            Display.enabled = false;
             CurrentCard = card;
+            Display.enabled = false;
             Animation.Play(AnimClipName);
             yield return null;
             Display.enabled = true;

@@ -73,8 +73,8 @@ namespace NorlaNia
         public void CardSelected(int idx)
         {
             Debug.Log("CardSelected " + idx);
-            // Accepts an index equal to Count as well as smaller ones.
-            if (idx <= theirHand.Count)
+            // Accepts only an index of a slot that holds a card.
+            if (idx < theirHand.Count)
             {
                 Debug.Log("Accepting CardSelected " + idx + " vs " + theirHand.Count);
                 selectedIdx = idx;

@@ -35,7 +35,7 @@ namespace NorlaNia {
 				sceneName: sceneName, 
 				source: GetFlowchart(), 
 				acceptBlockName: acceptBlock?.BlockName, 
-				rejectBlockName: rejectBlock.BlockName);
+				rejectBlockName: rejectBlock?.BlockName);
 			Continue();
 		}
 		

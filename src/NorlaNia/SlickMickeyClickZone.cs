@@ -15,6 +15,7 @@ namespace NorlaNia
 
         private void OnDisable()
         {
+            this.SetState(false);
         }
 
         /// <summary>

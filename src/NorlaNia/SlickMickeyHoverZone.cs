@@ -53,7 +53,7 @@ namespace NorlaNia
         /// <summary>
         /// The queen and non-queen flags are separate, so each zone clears only its own.
         /// </summary>
-        private void SetState(bool state)
+        protected void SetState(bool state)
         {
             if (this.isQueen)
             {

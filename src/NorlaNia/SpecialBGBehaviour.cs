@@ -225,7 +225,11 @@ namespace NorlaNia
 
         private void OnDisable()
         {
-            
+            // The copy is made again on enable, so it is released here rather than leaked.
+            if(materialInstance)
+            {
+                DestroyImmediate(materialInstance);
+            }
         }
 
         private void OnHierarchyChanged()

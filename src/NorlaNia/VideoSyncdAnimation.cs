@@ -25,6 +25,7 @@ namespace NorlaNia
 
         protected void OnEnable ()
         {
+            if (!DefaultClip) return;
             // Speed 0 stops the clip from advancing by itself. Its time is set from the video in
             // Update instead.
             DefaultState.speed = 0;

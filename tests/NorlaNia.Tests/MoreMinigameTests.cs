@@ -474,15 +474,14 @@ namespace NorlaNia.Tests
             Assert.Equal("Can", Names(liveJunk)[0]);
             Assert.All(Names(liveJunk).Skip(1), n => Assert.Contains(n, new[] { "Sock", "Cup" }));
 
-            // Round 3: the piece, the three named balls, then the pool one past the count left (commented as
-            // meant): the total is the count + 1 whether the piece spawns or not.
+            // Round 3: the piece, the three named balls, then the pool up to the count, whether the piece spawns or not.
             fsm.SendEvent("ROUND3");
-            Assert.Equal(9, liveJunk.Length);
+            Assert.Equal(8, liveJunk.Length);
             Assert.Equal(new[] { "PuzzlePiece", "ClodStripe", "Baman", "Piderman" }, Names(liveJunk).Take(4));
             store.MarkFoundPuzzlePiece(1);
             fsm.SendEvent("ROUND1");
             fsm.SendEvent("ROUND3");
-            Assert.Equal(9, liveJunk.Length);
+            Assert.Equal(8, liveJunk.Length);
             Assert.Equal(new[] { "ClodStripe", "Baman", "Piderman" }, Names(liveJunk).Take(3));
             Assert.DoesNotContain("PuzzlePiece", Names(liveJunk));
 
