@@ -126,14 +126,16 @@ namespace NorlaNia
     }
 
     /// <summary>
-    /// Returns at once if already visible. Otherwise waits until the current state's normalized
-    /// time reaches 1, which is the end of one play of the opening clip.
+    /// Returns at once if already visible. Otherwise waits for the animator to leave Wait, then
+    /// until the current state's normalized time reaches 1, the end of one play of the opening clip.
     /// </summary>
     public IEnumerator OpenAsync()
     {
       if (Visible) yield break;
 
       animator.SetBool(PhoneBehaviour.OpenParameterHash, true);
+      while (!Visible)
+        yield return null;
       normalizedTime = animator.GetCurrentAnimatorStateInfo(0).normalizedTime;
       while (animator.GetCurrentAnimatorStateInfo(0).normalizedTime < 1.0)
       {

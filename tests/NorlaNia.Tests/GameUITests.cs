@@ -389,6 +389,16 @@ public class GameUITests : StandInTest
         StandIn.RunFor(0.6f);
         ClickOnce();
         Assert.True(StandIn.RunUntil(() => !phone.Visible, 3));
+
+        // Opened after a long wait, the phone is open only once its opening clip has played.
+        StandIn.RunFor(1.5f);
+        bool opened = false;
+        IEnumerator Open() { yield return phone.OpenAsync(); opened = true; }
+        phone.StartCoroutine(Open());
+        StandIn.Step();
+        Assert.False(opened);
+        Assert.True(StandIn.RunUntil(() => opened, 2));
+        Assert.True(phone.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("Open"));
     }
 
     [Fact]
