@@ -160,6 +160,17 @@ namespace NorlaNia
             {
                 yield return null;
             }
+            // then wait for that reaction to play out
+            while (
+                    sodaKidAnimator.GetCurrentAnimatorStateInfo(0).IsName("ToMeh")
+                    ||
+                    sodaKidAnimator.GetCurrentAnimatorStateInfo(0).IsName("ToYuck")
+                    ||
+                    sodaKidAnimator.GetCurrentAnimatorStateInfo(0).IsName("ToHappy")
+            )
+            {
+                yield return null;
+            }
         }
 
         // manage hand visibility

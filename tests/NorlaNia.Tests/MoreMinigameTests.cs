@@ -276,7 +276,7 @@ namespace NorlaNia.Tests
             cup = fsm.FsmVariables.Add(new FsmArray("temp_recipe") { ElementType = VariableType.Enum, ObjectType = typeof(SodaKidIngredient.IngredientName) });
             fsm.FsmVariables.Add(new FsmString("returnBlock"));
             var helperGo = Go("SodaKid", scene);
-            var kidCtl = Controller(("Idle", "ToHappy", "Happy"));
+            var kidCtl = Controller(("Idle", "ToHappy", "Happy"), ("ToHappy", "HappyFace", null));
             kidCtl.AddParameter("showHand", AnimatorControllerParameterType.Bool);
             var helper = helperGo.AddComponent<SodaKidHelper>();
             StandIn.SetField(helper, "flowchart", flowchart);
@@ -356,6 +356,7 @@ namespace NorlaNia.Tests
             kidAnimator.SetBool("showHand", true);
             kidAnimator.SetTrigger("Happy");
             Assert.True(StandIn.RunUntil(() => reacted, 1f));
+            Assert.True(kidAnimator.GetCurrentAnimatorStateInfo(0).IsName("HappyFace")); // the reaction has played out
             Assert.True(GameObject.Find("Hand").activeSelf);
         }
 
