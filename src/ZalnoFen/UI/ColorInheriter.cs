@@ -26,7 +26,8 @@ public class ColorInheriter : MonoBehaviour {
       .GetComponent<CanvasRenderer>()
       .GetColor();
     // Assigning every frame overrides any colour set on the target elsewhere earlier in the frame.
-    targetGraphic.color = sourceGraphic.color;
+    // The renderer's tint (a selectable's colour transition) is part of the visible colour.
+    targetGraphic.color = sourceGraphicColor * sourceCanvasGroupColor;
   }
 }
 

@@ -109,6 +109,7 @@ namespace ZalnoFen.StateMachine.VN
 				return;
 			}
 			waitingSceneName = sceneName;
+			waitingSaveFile = sceneName;
 			VNStateMachine.Instance.TransitionToState(this, completeListener: 
 				() =>
 				{
