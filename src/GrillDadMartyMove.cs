@@ -49,8 +49,7 @@ public class GrillDadMartyMove : MonoBehaviour
 			return 0;
 		}
 		//initialSpeed = Math.sqrt(2 * decelleration * distance)
-		var ret = Mathf.Sqrt(2*jumpDecel*moveAmount);
-		return ret;
+		return Mathf.Sqrt(2*jumpDecel*moveAmount);
 
 	}
 
