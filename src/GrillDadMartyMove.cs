@@ -111,7 +111,7 @@ public class GrillDadMartyMove : MonoBehaviour
 		transform.localScale = newScale;
 		
 		var newPosition = transform.position;
-		(newPosition.x, newPosition.y) = (newPosition.x += xVel * deltaTime, newPosition.y + yVel * deltaTime);
+		(newPosition.x, newPosition.y) = (newPosition.x + xVel * deltaTime, newPosition.y + yVel * deltaTime);
 		// Clamping keeps a landing frame from sinking below the floor, so the next frame's landing
 		// check sees y equal to groundY.
 		if(newPosition.y < groundY)
