@@ -388,8 +388,7 @@ namespace VideoSprite
 			var height = ClipHeight / pixelsPerUnit;
 			var x = -(width * pivot.x);
 			var y = -(height * pivot.y);
-			var size = new Rect(x, y, width, height);
-			return size;
+			return new Rect(x, y, width, height);
 		}
 
 		protected bool CheckConfigured()
