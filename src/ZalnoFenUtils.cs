@@ -14,8 +14,7 @@ public static class ZalnoFenUtils {
     /// For example, -6 dB gives about 0.5 and 0 dB gives 1.
     /// </summary>
     public static float DecibelToLinear(float dB) {
-        float linear = Mathf.Pow(10.0f, dB / 20.0f);
-        return linear;
+        return Mathf.Pow(10.0f, dB / 20.0f);
     }
 
     
