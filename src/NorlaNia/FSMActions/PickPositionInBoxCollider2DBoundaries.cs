@@ -28,10 +28,10 @@ namespace NorlaNia.FSMActions
 
     public override void Reset()
     {
-      this.gameObject = (FsmOwnerDefault) null;
-      this.position = (FsmVector2) null;
-      this.x = (FsmFloat) null;
-      this.y = (FsmFloat) null;
+      this.gameObject = null;
+      this.position = null;
+      this.x = null;
+      this.y = null;
       this.everyFrame = false;
     }
 
@@ -58,8 +58,8 @@ namespace NorlaNia.FSMActions
       }
       else
       {
-        BoxCollider2D component1 = ownerDefaultTarget.GetComponent<BoxCollider2D>();
-        if ((UnityEngine.Object) component1 == (UnityEngine.Object) null)
+        BoxCollider2D boxCollider = ownerDefaultTarget.GetComponent<BoxCollider2D>();
+        if ((UnityEngine.Object) boxCollider == (UnityEngine.Object) null)
         {
           this.LogError("No BoxCollider2D given to bounds picker in " + this.State.Name);
         }
@@ -67,19 +67,19 @@ namespace NorlaNia.FSMActions
         {
           // Bounds is the world-space axis-aligned box, so a rotated collider yields points from
           // its enclosing box, not only inside the collider.
-          var bounds = ((Collider2D) component1).bounds;
+          var bounds = boxCollider.bounds;
           // Each axis lerps independently by a uniform 0..1 factor; with min.x 2 and max.x 6, a
           // factor of 0.25 gives x = 3.
-          Vector2 vector2 = new Vector2(
+          Vector2 point = new Vector2(
             Mathf.Lerp(bounds.min.x, bounds.max.x, UnityEngine.Random.Range(0.0f, 1f)),
             Mathf.Lerp(bounds.min.y, bounds.max.y, UnityEngine.Random.Range(0.0f, 1f))
           );
           
           // All three outputs are written on every pick, so position, x and y always describe the
           // same point.
-          this.position.Value = (Vector2) vector2;
-          this.x.Value = vector2.x;
-          this.y.Value = vector2.y;
+          this.position.Value = point;
+          this.x.Value = point.x;
+          this.y.Value = point.y;
         }
       }
     }
