@@ -26,7 +26,7 @@ namespace NorlaNia.FSMActions
 			{
                 // insideUnitCircle has length at most 1, so scaling gives a point within the given
                 // radius; a radius of 3 allows lengths up to 3.
-                storeResult.Value = (Vector2)(UnityEngine.Random.insideUnitCircle * radius.Value);
+                storeResult.Value = UnityEngine.Random.insideUnitCircle * radius.Value;
             }
 			
 			Finish();

@@ -28,7 +28,7 @@ namespace NorlaNia.FSMActions
         public override void Reset()
         {
             this.range = new Vector2(0.0f, 1.0f);
-            this.finishEvent = (FsmEvent) null;
+            this.finishEvent = null;
             this.realTime = false;
         }
 
@@ -38,7 +38,7 @@ namespace NorlaNia.FSMActions
             this.time = Random.Range(range.Value.x, range.Value.y);
             
             // A zero or negative draw ends the wait at once without waiting a frame.
-            if ((double) this.time <= 0.0)
+            if (this.time <= 0.0)
             {
                 this.Fsm.Event(this.finishEvent);
                 this.Finish();
@@ -60,7 +60,7 @@ namespace NorlaNia.FSMActions
                 this.timer = FsmTime.RealtimeSinceStartup - this.startTime;
             else
                 this.timer += UnityEngine.Time.deltaTime;
-            if ((double) this.timer < (double) this.time)
+            if (this.timer < this.time)
                 return;
             // Finish comes before the event so the state counts this action done when it
             // transitions.
