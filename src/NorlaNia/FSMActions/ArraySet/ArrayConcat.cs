@@ -13,8 +13,8 @@ namespace NorlaNia.FSMActions.ArraySet
             // before B's.
             List<object> combi = new List<object>(setA.Length + setB.Length);
             
-            combi.AddRange((object[]) setA.Values);
-            combi.AddRange((object[]) setB.Values);
+            combi.AddRange(setA.Values);
+            combi.AddRange(setB.Values);
             destination.Values = combi.ToArray();
             destination.SaveChanges();
         }

@@ -12,8 +12,8 @@ namespace NorlaNia.FSMActions.ArraySet
             // Cleared first so stray items from another use of the shared set cannot leak in.
             TemporarySet.Clear();
 
-            TemporarySet.UnionWith((object[]) setA.Values);
-            TemporarySet.ExceptWith((object[]) setB.Values);
+            TemporarySet.UnionWith(setA.Values);
+            TemporarySet.ExceptWith(setB.Values);
             
             // The result is A's distinct items that are not in B, in hash-set order rather than
             // array order.

@@ -10,9 +10,9 @@ namespace NorlaNia.FSMActions.ArraySet
         {
             TemporarySet.Clear();
             
-            TemporarySet.UnionWith((object[]) setA.Values);
+            TemporarySet.UnionWith(setA.Values);
             // Duplicates and order are ignored, so [1, 1, 2] equals [2, 1].
-            bool result = TemporarySet.SetEquals((object[]) setB.Values);
+            bool result = TemporarySet.SetEquals(setB.Values);
             
             // Cleared so the shared set keeps no items for the next user.
             TemporarySet.Clear();

@@ -11,9 +11,9 @@ namespace NorlaNia.FSMActions.ArraySet
         {
             TemporarySet.Clear();
 
-            TemporarySet.UnionWith((object[]) setA.Values);
+            TemporarySet.UnionWith(setA.Values);
             // Keeps only A's distinct items that are also in B; result order follows the hash set.
-            TemporarySet.IntersectWith((object[]) setB.Values);
+            TemporarySet.IntersectWith(setB.Values);
             
             destination.Values = TemporarySet.ToArray();
             destination.SaveChanges();

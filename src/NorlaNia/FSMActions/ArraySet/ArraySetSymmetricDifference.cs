@@ -11,10 +11,10 @@ namespace NorlaNia.FSMActions.ArraySet
         {
             TemporarySet.Clear();
 
-            TemporarySet.UnionWith((object[]) setA.Values);
+            TemporarySet.UnionWith(setA.Values);
             // Keeps items found in exactly one of A and B; with A [1, 2] and B [2, 3] the result
             // holds 1 and 3.
-            TemporarySet.SymmetricExceptWith((object[]) setB.Values);
+            TemporarySet.SymmetricExceptWith(setB.Values);
             
             destination.Values = TemporarySet.ToArray();
             destination.SaveChanges();

@@ -12,8 +12,8 @@ namespace NorlaNia.FSMActions.ArraySet
             TemporarySet.Clear();
 
             // Items of A and B go into one set, so duplicates within or across them appear once.
-            TemporarySet.UnionWith((object[]) setA.Values);
-            TemporarySet.UnionWith((object[]) setB.Values);
+            TemporarySet.UnionWith(setA.Values);
+            TemporarySet.UnionWith(setB.Values);
             
             destination.Values = TemporarySet.ToArray();
             destination.SaveChanges();
