@@ -25,7 +25,7 @@ namespace NorlaNia.FSMActions.ArraySet
         public static void PushValues(this FsmArray array, IEnumerable<object> values)
         {
             // Existing items come first, then the new values, and the result is saved back once.
-            List<object> combi = new List<object>((object[]) array.Values);
+            List<object> combi = new List<object>(array.Values);
             combi.AddRange(values);
 
             array.Values = combi.ToArray();
@@ -100,9 +100,9 @@ namespace NorlaNia.FSMActions.ArraySet
         public static T Pop<T>(this IList<T> list)
         {
             // Takes the last item; an empty list throws because index -1 is out of range.
-            T index = list[(list.Count - 1)];
+            T item = list[(list.Count - 1)];
             list.RemoveAt(list.Count - 1);
-            return index;
+            return item;
         }
     }
 }
