@@ -141,11 +141,11 @@ namespace NorlaNia.BabyMon
         class SpawnTab : IComparable<SpawnTab>
         {
 
-            public SpawnTab(GameObject archetype_c, float time_c, float speed_boost_c)
+            public SpawnTab(GameObject archetype, float time, float speedBoost)
             {
-                this.archetype = archetype_c;
-                this.time = time_c;
-                this.speedBoost = speed_boost_c;
+                this.archetype = archetype;
+                this.time = time;
+                this.speedBoost = speedBoost;
             }
 
             public int CompareTo(SpawnTab other)
@@ -311,10 +311,10 @@ namespace NorlaNia.BabyMon
 
             this.spawnPlus = this.spawnPlusCollider.bounds;
             this.spawnMinus = this.spawnMinusCollider.bounds;
-            var pp = this.spawnMinus.extents;
+            var extents = this.spawnMinus.extents;
             // A large z extent makes Contains depend only on x and y for the z = 0 spawn points.
-            pp.z = 100;
-            this.spawnMinus.extents = pp;
+            extents.z = 100;
+            this.spawnMinus.extents = extents;
 
             this.liveGhosts = new List<GameObject>();
             this.revealColor = this.revealColors[0];
@@ -328,8 +328,8 @@ namespace NorlaNia.BabyMon
 
             if (this.darkRoom)
             {
-                var len = -Time.deltaTime * this.brightDeltaPerSec;
-                this.brightness = Mathf.Clamp(this.brightness + len, 0, 1);
+                var change = -Time.deltaTime * this.brightDeltaPerSec;
+                this.brightness = Mathf.Clamp(this.brightness + change, 0, 1);
             }
 
             var newReveal = this.revealColors[0];
