@@ -123,12 +123,12 @@ namespace NorlaNia.BabyMon
         private void UpdateAppearance()
         {
             // Unrevealed ghosts are drawn dim grey (0.3) at alpha 0.7.
-            var grayNess = revealed ? 1: 0.7f;
-            grayNess = Mathf.Clamp(grayNess, 0, 1);
-            float colorNess = revealed ? 1 : 0.3f;
+            var alpha = revealed ? 1: 0.7f;
+            alpha = Mathf.Clamp(alpha, 0, 1);
+            float shade = revealed ? 1 : 0.3f;
             gameObject.GetComponent<SpriteRenderer>().color = new Color(
-                colorNess,
-                colorNess, colorNess, grayNess);
+                shade,
+                shade, shade, alpha);
         }
 
         private void Update()
@@ -211,11 +211,11 @@ namespace NorlaNia.BabyMon
                 return;
             }
             this.transform.position += move;
-            var scal = this.transform.localScale;
+            var scale = this.transform.localScale;
             // The x scale is negative when moving right, which flips the sprite to face its
             // direction.
-            scal.x = (move.x > 0 ? -1f : 1f) * Mathf.Abs(scal.x);
-            this.transform.localScale = scal;
+            scale.x = (move.x > 0 ? -1f : 1f) * Mathf.Abs(scale.x);
+            this.transform.localScale = scale;
         }
 
         void OnTriggerEnter2D(Collider2D collision)
