@@ -73,7 +73,7 @@ namespace NorlaNia
             {
                 // The scene search runs until a flowchart is found; once a lookup fails the
                 // warning flag stops it, so later flowcharts are never picked up.
-                if (!(bool)cachedFlowchart && !warnedMissingFlowchart)
+                if (!cachedFlowchart && !warnedMissingFlowchart)
                 {
                     var flowchart = UnityEngine.Object.FindObjectOfType<Flowchart>();
 

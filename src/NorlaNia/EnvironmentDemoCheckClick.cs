@@ -28,7 +28,7 @@ namespace NorlaNia
             {
                 // The soft-scene-change check repeats one already in the base class; it adds
                 // nothing.
-                return base.SomethingIsRunning || (bool)NorlaNiaGameScene.Instance && NorlaNiaGameScene.Instance.DoingSoftSceneChange;
+                return base.SomethingIsRunning || NorlaNiaGameScene.Instance && NorlaNiaGameScene.Instance.DoingSoftSceneChange;
             }
         }
     }
