@@ -175,12 +175,12 @@ namespace NorlaNia
         {
           // This skip happens before the wait, so the skipped butterfly's time gap is folded into
           // the next entry's wait.
-          if (tab.val == InsectType.Butterfly && this.knownButterfles >= 4) continue;
+          if (tab.insectType == InsectType.Butterfly && this.knownButterfles >= 4) continue;
 
           yield return new WaitForSeconds(tab.time - lastTime);
           lastTime = tab.time;
 
-          string templateName = TemplateNameForInsectType(tab.val);
+          string templateName = TemplateNameForInsectType(tab.insectType);
           // A penalty wasp replaces the spawned object only. Butterfly and wasp counting below
           // still go by the scheduled type.
           if (this.punishButterflyKillers > 0)
@@ -190,12 +190,12 @@ namespace NorlaNia
           }
           spawnForTemplate(templateName);
 
-          if (tab.val == InsectType.Butterfly)
+          if (tab.insectType == InsectType.Butterfly)
           {
             this.knownButterfles++;
           }
 
-          if (tab.val == InsectType.Wasp)
+          if (tab.insectType == InsectType.Wasp)
           {
             this.knownHornets++;
           }
@@ -260,13 +260,13 @@ namespace NorlaNia
 
     private class SpawnTab : IComparable<SpawnTab>
     {
-      public InsectType val;
+      public InsectType insectType;
       public float time;
 
-      public SpawnTab(InsectType val_c, float time_c)
+      public SpawnTab(InsectType insectType, float time)
       {
-        val = val_c;
-        time = time_c;
+        this.insectType = insectType;
+        this.time = time;
       }
 
       public int CompareTo(SpawnTab other)
