@@ -223,9 +223,9 @@ namespace NorlaNia
     {
       // Each row gets a mask that covers only its own sorting range, rowIndex to rowIndex + 1, so
       // rows do not mask each other.
-      this.spriteMask.frontSortingOrder = (int)rowIndex + 1;
-      this.spriteMask.backSortingOrder = (int)rowIndex;
-      this.sortingGroup.sortingOrder = (int)rowIndex + 1;
+      this.spriteMask.frontSortingOrder = rowIndex + 1;
+      this.spriteMask.backSortingOrder = rowIndex;
+      this.sortingGroup.sortingOrder = rowIndex + 1;
     }
   }
 }
