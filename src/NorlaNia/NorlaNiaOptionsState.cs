@@ -494,7 +494,7 @@ namespace NorlaNia
 			yield break;
 		}
 
-		private IEnumerator DismissConfirmationDialog(Action dothis = null)
+		private IEnumerator DismissConfirmationDialog(Action onDismissed = null)
 		{
 			if (!ConfirmDialogShown)
 			{
@@ -524,7 +524,7 @@ namespace NorlaNia
 			confirmButton.onClick.RemoveAllListeners();
 			cancelButton.onClick.RemoveAllListeners();
 
-            dothis?.Invoke();
+            onDismissed?.Invoke();
 
 			yield break;
 		}
