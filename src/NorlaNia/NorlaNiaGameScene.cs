@@ -188,8 +188,8 @@ namespace NorlaNia
                 // already due.
                 if (DataStore.MinutesUntilNextEvent <= MinutesPerTrolly)
                 {
-                    var loc = DataStore.NextEvent;
-                    phone.OpenAndShowSpecial(loc.description);
+                    var nextEvent = DataStore.NextEvent;
+                    phone.OpenAndShowSpecial(nextEvent.description);
                     return true;
                 }
 							
