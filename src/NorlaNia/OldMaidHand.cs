@@ -80,10 +80,10 @@ public class OldMaidHand : MonoBehaviour {
         if (pair == OldMaidCardPair.NoPairs) {
             yield break;
         }
-        var ctempo = StartCoroutine(pair.Item1.PullAsPair());
-        var cotempo = StartCoroutine(pair.Item2.PullAsPair());
-        yield return ctempo;
-        yield return cotempo;
+        var firstPull = StartCoroutine(pair.Item1.PullAsPair());
+        var secondPull = StartCoroutine(pair.Item2.PullAsPair());
+        yield return firstPull;
+        yield return secondPull;
     }
 
     /// <summary>
@@ -140,14 +140,14 @@ public class OldMaidHand : MonoBehaviour {
     /// </summary>
     public IEnumerator Stack() {
         coroutines.Clear();
-        var cettarget = Vector3.zero;
-        var cerot = Vector3.zero;
+        var packPosition = Vector3.zero;
+        var packRotation = Vector3.zero;
         Scratch.Fill(Card.UNASSIGNED);
         var scratchIdx = 0;
         for (int i = 0; i < cardSlots.Length; i++) {
             if (cardSlots[i].CurrentCard != Card.UNASSIGNED) {
                 if (NumCards > 1) {
-                    coroutines.Add(StartCoroutine(cardSlots[i].MoveToPackCoords(cettarget, cerot, 0.333f)));
+                    coroutines.Add(StartCoroutine(cardSlots[i].MoveToPackCoords(packPosition, packRotation, 0.333f)));
                 }
                 Scratch[scratchIdx] = cardSlots[i].CurrentCard;
                 scratchIdx++;
@@ -155,7 +155,7 @@ public class OldMaidHand : MonoBehaviour {
                 if (NumCards > 1) {
                     // Zero duration with the coroutine not started, so an empty slot is not
                     // animated here.
-                    cardSlots[i].MoveToPackCoords(cettarget, cerot, 0f);
+                    cardSlots[i].MoveToPackCoords(packPosition, packRotation, 0f);
                 }
             }
         }
@@ -247,10 +247,10 @@ public class OldMaidYourHand : OldMaidHand {
         }
         var card1 = pair.Item1;
         var card2 = pair.Item2;
-        var ctempo = StartCoroutine(card1.Pull());
-        var cotempo = StartCoroutine(card2.Pull());
-        yield return ctempo;
-        yield return cotempo;
+        var firstPull = StartCoroutine(card1.Pull());
+        var secondPull = StartCoroutine(card2.Pull());
+        yield return firstPull;
+        yield return secondPull;
         card1.CurrentCard = Card.UNASSIGNED;
         card2.CurrentCard = Card.UNASSIGNED;
         yield return StartCoroutine(Pack());
