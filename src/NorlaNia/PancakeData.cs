@@ -12,8 +12,8 @@ public class PancakeData : ScriptableObject, System.IComparable, System.ICompara
     public int CompareTo(object obj) {
         // Null sorts below any pancake.
         if (obj == null) return 1;
-        var otheras = obj as PancakeData;
-        if (otheras != null) return CompareTo(otheras);
+        var otherPancake = obj as PancakeData;
+        if (otherPancake != null) return CompareTo(otherPancake);
         throw new System.ArgumentException("Object is not a PancakeData");
     }
 
