@@ -151,7 +151,7 @@ namespace NorlaNia
             // Layer 2 is the left hand layer (LHandLayer). The first loop waits for the pick
             // animation to start, then an animation event sets selectPointed at the moment the
             // card is taken.
-            while (oldMaidAnimator.GetCurrentAnimatorStateInfo(2).IsName("Idle"))
+            while (oldMaidAnimator.GetCurrentAnimatorStateInfo(LHandLayer).IsName("Idle"))
             {
                 yield return null;
             }
@@ -161,17 +161,17 @@ namespace NorlaNia
             }
 
             yield return yourCard.Pull();
-            while (!oldMaidAnimator.GetCurrentAnimatorStateInfo(2).IsName("Idle"))
+            while (!oldMaidAnimator.GetCurrentAnimatorStateInfo(LHandLayer).IsName("Idle"))
             {
                 yield return null;
             }
 
             oldMaidAnimator.SetTrigger("AddCard");
-            while (oldMaidAnimator.GetCurrentAnimatorStateInfo(2).IsName("Idle"))
+            while (oldMaidAnimator.GetCurrentAnimatorStateInfo(LHandLayer).IsName("Idle"))
             {
                 yield return null;
             }
-            while (oldMaidAnimator.GetCurrentAnimatorStateInfo(2).IsName("AddCard"))
+            while (oldMaidAnimator.GetCurrentAnimatorStateInfo(LHandLayer).IsName("AddCard"))
             {
                 yield return null;
             }
@@ -190,11 +190,11 @@ namespace NorlaNia
                 flowchart.ExecuteBlock("OldMaid-FindsPair");
 
                 oldMaidAnimator.SetTrigger("RemoveCard");
-                while (oldMaidAnimator.GetCurrentAnimatorStateInfo(2).IsName("Idle"))
+                while (oldMaidAnimator.GetCurrentAnimatorStateInfo(LHandLayer).IsName("Idle"))
                 {
                     yield return null;
                 }
-                while (!oldMaidAnimator.GetCurrentAnimatorStateInfo(2).IsName("Idle"))
+                while (!oldMaidAnimator.GetCurrentAnimatorStateInfo(LHandLayer).IsName("Idle"))
                 {
                     yield return null;
                 }
