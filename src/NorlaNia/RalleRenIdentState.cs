@@ -152,7 +152,7 @@ namespace NorlaNia {
         /// player.
         /// </summary>
         IEnumerator CutToCalnoZo() {
-            yield return LeanTween.color(videoImage.rectTransform, new Color(1, 1, 1, 0), FadeTime).GetEnumerator();
+            yield return LeanTween.color(videoImage.rectTransform, whiteClear, FadeTime).GetEnumerator();
             renderTexture.ColorFill(Color.black);
             VideoPlayer.clip = calnozoClip;
             VideoPlayer.Play();
@@ -161,7 +161,7 @@ namespace NorlaNia {
         IEnumerator WeDone() {
             // Set first so input in Update cannot start a second transition while fading out.
             dismissing = true;
-            yield return LeanTween.color(videoImage.rectTransform, new Color(1, 1, 1, 0), FadeTime).GetEnumerator();
+            yield return LeanTween.color(videoImage.rectTransform, whiteClear, FadeTime).GetEnumerator();
             if (!AttractMode) {
                 // The intro gets an extra second of black before the menu; attract mode leaves at
                 // once.
