@@ -106,12 +106,10 @@ namespace NorlaNia
         {
             SyncGlobalButtons(value, true);
 
-            IEnumerator t = LeanTween.value(Alpha, value, time).setEase(ease).setOnUpdate((float f) =>
+            return LeanTween.value(Alpha, value, time).setEase(ease).setOnUpdate((float f) =>
             {
                 Alpha = f;
             }).GetEnumerator();
-
-            return t;
         }
 
         /// <summary>
