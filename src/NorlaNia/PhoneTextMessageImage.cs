@@ -29,9 +29,8 @@ namespace NorlaNia
       Layout.minHeight = 0.0f;
       image.sprite = sprite;
       transform.SetParent(targetTransform, false);
-      var totalHeight = SIZE;
 
-      var heightTween = LeanTween.value(0.0f, totalHeight, 0.5f)
+      var heightTween = LeanTween.value(0.0f, SIZE, 0.5f)
                                  .setOnUpdate((f) =>
                                               {
                                                 Layout.preferredHeight = f;
@@ -39,7 +38,7 @@ namespace NorlaNia
                                  .setEase(LeanTweenType.easeOutQuad)
                                  .setIgnoreTimeScale(true);
       // Whole bubble fades in over about 0.133s after a 0.333s delay.
-      var dotsFade = LeanTween.value(0.0f, 1.0f, 2.0f / 15)
+      var canvasFade = LeanTween.value(0.0f, 1.0f, 2.0f / 15)
                                     .setOnUpdate((f) =>
                                                  {
                                                    CanvasGroup.alpha = f;
@@ -50,7 +49,7 @@ namespace NorlaNia
 
       return new CompositeTerminableInstruction(
         new LeanTweenYieldInstruction(heightTween, true),
-        new LeanTweenYieldInstruction(dotsFade, true));
+        new LeanTweenYieldInstruction(canvasFade, true));
     }
 
   }
