@@ -28,8 +28,7 @@ public class PancakeStack : MonoBehaviour {
 
     public PancakeData TopData {
         get {
-            var t = TopPopulated;
-            return t?.PopulatedData;
+            return TopPopulated?.PopulatedData;
         }
     }
 
