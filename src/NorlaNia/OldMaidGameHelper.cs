@@ -260,7 +260,7 @@ namespace NorlaNia
             // so with 5 the player gets 5 and the other hand 6.
             Card[] deal = new Card[dealThisMany];
             Card[] them = new Card[dealThisMany + 1];
-            Card[] card;
+            Card[] suitCards;
             int i;
             for (i = 0; i < dealThisMany; ++i)
             {
@@ -269,10 +269,10 @@ namespace NorlaNia
                 // hand, which makes every card pairable. dealThisMany must not be larger than the
                 // suit length.
                 cardPool.ShuffleInPlace();
-                card = cardPool[0];
-                deal[i] = card[card.Length - (i + 1)];
-                card = cardPool[1];
-                them[i] = card[card.Length - (i + 1)];
+                suitCards = cardPool[0];
+                deal[i] = suitCards[suitCards.Length - (i + 1)];
+                suitCards = cardPool[1];
+                them[i] = suitCards[suitCards.Length - (i + 1)];
             }
             them[i] = Card.Joker;
             deal.ShuffleInPlace();
