@@ -404,8 +404,8 @@ namespace NorlaNia.GleeClub
                 // with empty text are never put in a lane.
                 foreach (var lane in noteLanes)
                 {
-                    var test = koreoEvent.GetTextValue();
-                    if (!string.IsNullOrEmpty(test) && lane.DoesMatchTrackName(test))
+                    var payload = koreoEvent.GetTextValue();
+                    if (!string.IsNullOrEmpty(payload) && lane.DoesMatchTrackName(payload))
                     {
                         lane.AddEventToLane(koreoEvent);
                     }
