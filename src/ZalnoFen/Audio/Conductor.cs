@@ -55,17 +55,17 @@ namespace ZalnoFen.Audio
         {
             get
             {
-                AudioSource lived = null;
+                AudioSource live = null;
                 // Returns the first playing child in collection order. A source fading out still
                 // counts as live until its tween stops it.
-                for(int i = 0; lived == null && i < components.Count; i++)
+                for(int i = 0; live == null && i < components.Count; i++)
                 {
                     var audio = components[i] as AudioSource;
                     if (audio && audio.isPlaying) {
-                        lived = audio;
+                        live = audio;
                     }
                 }
-                return lived;
+                return live;
             }
         }
 
@@ -175,9 +175,9 @@ namespace ZalnoFen.Audio
             //kill any running tweens
             CancelRunningTransition();
 
-            LTDescr relentinator = null;
+            LTDescr fadeOutTween = null;
 
-            LTDescr back;
+            LTDescr fadeInTween;
             var active = LiveComponent;
             var livePort = active ? active.GetComponent<AudioSourceProxyPort>() : null;
             var sourcePort = sourceAudioSourceRaw.GetComponent<AudioSourceProxyPort>();
@@ -227,7 +227,7 @@ namespace ZalnoFen.Audio
                     return LeanTweenTransitionDescription.COMPLETE;
                 }
 
-                var wait = LeanTween.value(gameObject, sourcePort.Volume, 1f, duration)
+                var fadeBackIn = LeanTween.value(gameObject, sourcePort.Volume, 1f, duration)
                     .setEase(fadeInEase)
                     .setOnUpdate((float f) => {
                         sourcePort.Volume = f;
@@ -239,7 +239,7 @@ namespace ZalnoFen.Audio
                         onComplete?.Invoke();
                     });
                 
-                runningTransition = new LeanTweenTransitionDescription(wait);
+                runningTransition = new LeanTweenTransitionDescription(fadeBackIn);
                 
                 return runningTransition;
             }
@@ -268,7 +268,7 @@ namespace ZalnoFen.Audio
 
             
             if (livePort) {
-                relentinator = LeanTween.value(gameObject, livePort.Volume, 0f, duration)
+                fadeOutTween = LeanTween.value(gameObject, livePort.Volume, 0f, duration)
                     .setEase(fadeOutEase)
                     .setOnUpdate((float f) => {
                         livePort.Volume = f;
@@ -304,7 +304,7 @@ namespace ZalnoFen.Audio
             // cleared.
             bool played = true;
             sourcePort.Play();
-            back = LeanTween.value(gameObject, 0f, 1f, duration)
+            fadeInTween = LeanTween.value(gameObject, 0f, 1f, duration)
                 .setEase(fadeInEase)
                 .setOnUpdate((float f) => {
 
@@ -334,7 +334,7 @@ namespace ZalnoFen.Audio
             
             // The fade-in is primary and the fade-out is secondary. The secondary is null when
             // nothing was playing before.
-            runningTransition = new LeanTweenTransitionDescription(back, relentinator);
+            runningTransition = new LeanTweenTransitionDescription(fadeInTween, fadeOutTween);
             
             return runningTransition;
         }
