@@ -73,15 +73,15 @@ namespace ZalnoFen
             if ( clip && clip.loadState == AudioDataLoadState.Unloaded )
 			{
                 
-                float bef = Time.realtimeSinceStartup;
+                float loadStart = Time.realtimeSinceStartup;
                 clip.LoadAudioData();
-                Debug.LogFormat("Preload for {0} took {1} seconds", clip.name, Time.realtimeSinceStartup - bef);
+                Debug.LogFormat("Preload for {0} took {1} seconds", clip.name, Time.realtimeSinceStartup - loadStart);
 			}
 		}
 
         public override void OnEnter()
         {
-            Conductor cdu = ConductorForSource;
+            Conductor targetConductor = ConductorForSource;
             // The conductor lookup runs twice here. Both results must be non-null for the command
             // to proceed.
             if (ConductorForSource == null)
@@ -93,7 +93,7 @@ namespace ZalnoFen
             int? samplePosition = null;
             if (inheritSamplePosition)
             {
-                int samples = cdu.CurrentSamplePosition;
+                int samples = targetConductor.CurrentSamplePosition;
                 // -1 from CurrentSamplePosition is treated as "nothing playing", so the new track
                 // then starts from its default position.
                 if (samples != -1)
@@ -102,7 +102,7 @@ namespace ZalnoFen
                 }
             }
             
-            cdu.TransitionTo(AudioSource, Duration, _fadeInEase, _fadeOutEase,
+            targetConductor.TransitionTo(AudioSource, Duration, _fadeInEase, _fadeOutEase,
                 () =>
                 {
                     if (waitUntilFinished)

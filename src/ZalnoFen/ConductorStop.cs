@@ -40,8 +40,8 @@ namespace ZalnoFen
                 return;
             }
 
-            Conductor cdu = conductor.Conductor;
-            if ( ! cdu )
+            Conductor targetConductor = conductor.Conductor;
+            if ( ! targetConductor )
             {
                 Continue();
                 return;
@@ -49,7 +49,7 @@ namespace ZalnoFen
 
             // With waitUntilFinished set, the flow waits until the Conductor invokes this
             // callback. Otherwise it continues immediately and the fade runs on its own.
-            cdu.StopAll(Duration, _fadeOutEase, 
+            targetConductor.StopAll(Duration, _fadeOutEase, 
                 () => 
                 {
                     if (waitUntilFinished)
