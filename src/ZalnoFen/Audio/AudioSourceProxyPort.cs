@@ -50,7 +50,7 @@ namespace ZalnoFen.Audio {
             // Runs at most once per frame, so calling LoopCount or TotalPlaySamplePosition several
             // times in a frame does not count one wrap twice.
             if (lastEvalFrame != UnityEngine.Time.frameCount) {
-                int lastPSmp = samplePosition;
+                int previousSamplePosition = samplePosition;
 
                 dataLoadState = audioSource.clip ? audioSource.clip.loadState : AudioDataLoadState.Unloaded;
                 isPlaying = audioSource.isPlaying;
@@ -60,7 +60,7 @@ namespace ZalnoFen.Audio {
                 // Stopping resets the loop count, so a restarted source counts from zero.
                 if (!isPlaying) {
                     loopCount = 0;
-                } else if (samplePosition < lastPSmp) {
+                } else if (samplePosition < previousSamplePosition) {
                     loopCount++;
                 }
 
