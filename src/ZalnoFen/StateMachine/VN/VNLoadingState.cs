@@ -52,10 +52,10 @@ namespace ZalnoFen.StateMachine.VN
 				{
 					if(unloadMe == null || scene.name == unloadMe)
 					{
-						var lod = SceneManager.UnloadSceneAsync(scene.buildIndex);
-						lod.priority = -20;
+						var unloadOp = SceneManager.UnloadSceneAsync(scene.buildIndex);
+						unloadOp.priority = -20;
 						// Scenes unload one at a time, each awaited before the next.
-						yield return lod;
+						yield return unloadOp;
 					}
 				}
 			}
@@ -174,11 +174,11 @@ namespace ZalnoFen.StateMachine.VN
 			do
 			{
 				Debug.LogFormat("LoadingState: Loading progress of {0}: {1}", sceneName, asyncOp.progress);
-				bool r = false;
-				readyToPop.TryGetValue(sceneName, out r);
+				bool ready = false;
+				readyToPop.TryGetValue(sceneName, out ready);
 				// Activation is released only once the load reaches 0.9 and the scene is flagged.
 				// The first pass is always skipped, so at least one loop of frames runs first.
-				if(!first && (asyncOp.progress >= 0.9f) && r)
+				if(!first && (asyncOp.progress >= 0.9f) && ready)
 				{
 					// The only way to get out of this state...
 					if(Application.isEditor && debugTime > 0f)
