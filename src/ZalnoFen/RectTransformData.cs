@@ -23,8 +23,8 @@ public struct RectTransformData {
   [SerializeField]
   public RectTransform rectTransformVal;
 
-  public static implicit operator RectTransform(RectTransformData vector3Data) {
-    return vector3Data.Value;
+  public static implicit operator RectTransform(RectTransformData rectTransformData) {
+    return rectTransformData.Value;
   }
 
   public RectTransform Value {
