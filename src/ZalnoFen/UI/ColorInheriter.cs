@@ -11,7 +11,7 @@ public class ColorInheriter : MonoBehaviour {
   private Graphic targetGraphic;
 
   private Color sourceGraphicColor;
-  private Color sourceCanvasGroupColor;
+  private Color sourceRendererColor;
   private Color targetColor;
 
   /// <summary>
@@ -22,12 +22,12 @@ public class ColorInheriter : MonoBehaviour {
     if (!sourceGraphic || !targetGraphic) { return; }
     targetColor = targetGraphic.color;
     sourceGraphicColor = sourceGraphic.color;
-    sourceCanvasGroupColor = sourceGraphic
+    sourceRendererColor = sourceGraphic
       .GetComponent<CanvasRenderer>()
       .GetColor();
     // Assigning every frame overrides any colour set on the target elsewhere earlier in the frame.
     // The renderer's tint (a selectable's colour transition) is part of the visible colour.
-    targetGraphic.color = sourceGraphicColor * sourceCanvasGroupColor;
+    targetGraphic.color = sourceGraphicColor * sourceRendererColor;
   }
 }
 
