@@ -30,7 +30,7 @@ public class ImageAspectEnvelop : MonoBehaviour {
     var width = sprite.rect.width;
     // The sprite's rect, not its texture, which may hold a whole sheet or atlas. For example, a
     // 1920×1080 sprite gives 1.777….
-    aspect = width / (float)height;
+    aspect = width / height;
     // This is reapplied every frame, in edit mode too, so a sprite swap or a change in the
     // inspector is picked up at once.
     aspectRatioFitter.aspectMode = aspectMode;
