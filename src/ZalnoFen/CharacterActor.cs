@@ -356,9 +356,9 @@ namespace ZalnoFen
 
             // Only the part before the first '-' counts. "BG-Park" matches, while "BGPark" and
             // "bg-park" do not.
-            string[] a = incomingName.Split(SPLIT_THESE);
+            string[] parts = incomingName.Split(SPLIT_THESE);
 
-            return (a[0] == "BG" || a[0] == "CG");
+            return (parts[0] == "BG" || parts[0] == "CG");
         }
 
         public static bool ForceHoldPrevious(string liveName, string incomingName)
