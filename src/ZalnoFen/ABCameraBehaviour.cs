@@ -35,11 +35,11 @@ namespace ZalnoFen
         protected virtual void Activate()
         {
             currentIdx = availableCameras.IndexOf(this);
-            int prev = (currentIdx + 1) % availableCameras.Count;
-            while (prev != currentIdx)
+            int otherIdx = (currentIdx + 1) % availableCameras.Count;
+            while (otherIdx != currentIdx)
             {
-                availableCameras[prev].Deactivate();
-                prev = (prev + 1) % availableCameras.Count;
+                availableCameras[otherIdx].Deactivate();
+                otherIdx = (otherIdx + 1) % availableCameras.Count;
             }
 
             myCamera.enabled = true;
