@@ -66,7 +66,7 @@ namespace ZalnoFen
         {
             var blur = GetComponent<PostEffectsBase>();
             var mode = Camera.depthTextureMode;
-            var renderTex = Camera.targetTexture;
+            var origTarget = Camera.targetTexture;
             var aspect = GetComponent<CameraAspectForcer>();
 
             aspect.CorrectAspect(renderTexture.width, renderTexture.height);
@@ -78,7 +78,7 @@ namespace ZalnoFen
 
             blur.enabled = false;
             Camera.depthTextureMode = mode;
-            Camera.targetTexture = renderTex;
+            Camera.targetTexture = origTarget;
 
             aspect.CorrectAspect();
         }
