@@ -123,13 +123,13 @@ namespace ZalnoFen
                 return;
 
             // This creates an empty group for an unknown handle as a side effect.
-            List<Command> commandsToRun = EnsureLongRunCommandList(longRunHandle);
+            List<Command> commandsToTerminate = EnsureLongRunCommandList(longRunHandle);
             
             // terminate commands in a copied list because the command itself will
             // call SignalCommandComplete, deleting itself from the running command list and 
             // breaking the iterator.
-            Command[] copiedList = new Command[commandsToRun.Count];
-            commandsToRun.CopyTo(copiedList);
+            Command[] copiedList = new Command[commandsToTerminate.Count];
+            commandsToTerminate.CopyTo(copiedList);
             foreach (Command c in copiedList)
             {
                 ITerminatable t = c as ITerminatable;
