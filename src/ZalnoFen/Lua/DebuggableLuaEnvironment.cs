@@ -78,8 +78,7 @@ namespace ZalnoFen.Lua {
                 return null;
             }
 
-            Closure fn = result.Function;
-            return fn;
+            return result.Function;
 		}
         
         /// <summary>

@@ -43,8 +43,7 @@ public class GlobalLuaStore : Fungus.LuaStore {
     }
 
     // This uses Lua truthiness: only nil and false are false, so 0 or "false" read as true.
-    var result = value.CastToBool();
-    return result;
+    return value.CastToBool();
   }
 
   public virtual bool GetBool(string key, bool def)
@@ -106,8 +105,7 @@ public class GlobalLuaStore : Fungus.LuaStore {
       return null;
     }
 
-    string result = value.CastToString();
-    return result;
+    return value.CastToString();
   }
 
   public virtual string GetString(string key, string def)
@@ -120,8 +118,7 @@ public class GlobalLuaStore : Fungus.LuaStore {
       return def;
     }
 
-    string result = value.CastToString();
-    return result;
+    return value.CastToString();
   }
 
   public virtual void SetFloat(string key, float value)
