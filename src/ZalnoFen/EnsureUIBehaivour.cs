@@ -31,13 +31,13 @@ namespace ZalnoFen {
     /// Initialise this instance.
     /// </summary>
     protected virtual void Awake() {
-      var ui = false;
+      var uiSceneLoaded = false;
       // The UI scene is matched by its full asset path among all loaded scenes, and the search
       // stops at the first match.
-      for (int i = 0; i < SceneManager.sceneCount && !ui; i++) {
-        ui = SceneManager.GetSceneAt(i).path == UISceneFullPath;
+      for (int i = 0; i < SceneManager.sceneCount && !uiSceneLoaded; i++) {
+        uiSceneLoaded = SceneManager.GetSceneAt(i).path == UISceneFullPath;
       }
-      if (!ui) {
+      if (!uiSceneLoaded) {
         if (string.IsNullOrEmpty(UIScenePath)) {
           Debug.LogError("No UI scene found, but also no path provided; failing!", gameObject);
           return;
